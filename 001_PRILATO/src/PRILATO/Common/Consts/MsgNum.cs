@@ -1,0 +1,7 @@
+namespace PRILATO.Common.Consts
+{
+    class MsgNum
+    {
+
+    }
+}

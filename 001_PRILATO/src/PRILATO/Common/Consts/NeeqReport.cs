@@ -1,0 +1,6 @@
+namespace PRILATO.Common.Consts
+{
+    class NeeqReport
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace PRILATO.Common.XbrlMapping
+{
+	/// <summary>
+	/// Declares no members.
+	/// </summary>
+	internal class Consts
+	{
+	}
+}

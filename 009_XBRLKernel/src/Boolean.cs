@@ -1,0 +1,15 @@
+namespace XBRLKernel
+{
+    /// <summary>
+    /// xsd:booleanを表すクラスです。
+    /// </summary>
+    public class Boolean : AnySimpleType
+    {
+        /// <summary>
+        /// 新しいxsd:boolean型のフラグメントをインスタンス化します。
+        /// </summary>
+        public Boolean()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace XBRLKernel
+{
+    /// <summary>
+    /// xsd:doubleを表すクラスです。
+    /// </summary>
+    public class Double : AnySimpleType
+    {
+        /// <summary>
+        /// 新しいxsd:double型のフラグメントをインスタンス化します。
+        /// </summary>
+        public Double()
+        {
+        }
+    }
+}
