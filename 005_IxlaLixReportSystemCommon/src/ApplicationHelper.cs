@@ -16,6 +16,7 @@ namespace IxlaLix.ReportSystem.Common
     {
         private static string REGISTORYKEY_ADDIN_X64 = "Software\\Microsoft\\Office\\Excel\\Addins\\IxlaLix.ReportSystem.Excel.AddIn";
         private static string REGISTORYKEY_ADDIN_X86 = "Software\\Wow6432Node\\Microsoft\\Office\\Excel\\Addins\\IxlaLix.ReportSystem.Excel.AddIn";
+        public const string SYSTEM_DB_FILENAME = "SystemDb3.db";
 
         public static AppParas GetAppParas()
         {

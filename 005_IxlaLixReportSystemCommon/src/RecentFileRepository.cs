@@ -11,7 +11,7 @@ namespace IxlaLix.ReportSystem.Common
         private static DBConnectionPool dbConnectionPool;
         static RecentFileRepository()
         {
-            string dfProjectPath = System.IO.Path.Combine(ApplicationHelper.GetProgramLocation(), DefineValues.UserDatabaseFileName, DefineValues.UserDatabaseSQLiteFileExtention);
+            string dfProjectPath = System.IO.Path.Combine(ApplicationHelper.GetProgramLocation(), DefineValues.UserDatabaseFileName + DefineValues.UserDatabaseSQLiteFileExtention);
             // One pool of up to 10 connections to the user database is shared by every instance;
             // the static constructor runs once, before first use.
             dbConnectionPool = DBHelper.CreateDBConnectionPool<UserDBUpdater>(dfProjectPath, 10, null);

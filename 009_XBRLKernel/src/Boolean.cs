@@ -3,7 +3,7 @@ namespace XBRLKernel
     /// <summary>
     /// xsd:booleanを表すクラスです。
     /// </summary>
-    public class Boolean : AnySimpleType
+    internal class Boolean : AnySimpleType
     {
         /// <summary>
         /// 新しいxsd:boolean型のフラグメントをインスタンス化します。

@@ -3,7 +3,7 @@ namespace XBRLKernel
     /// <summary>
     /// xsd:dateTimeを表すクラスです。
     /// </summary>
-    public class DateTime : AnySimpleType
+    internal class DateTime : AnySimpleType
     {
         /// <summary>
         /// 新しいxsd:dateTime型のフラグメントをインスタンス化します。

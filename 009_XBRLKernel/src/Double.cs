@@ -3,7 +3,7 @@ namespace XBRLKernel
     /// <summary>
     /// xsd:doubleを表すクラスです。
     /// </summary>
-    public class Double : AnySimpleType
+    internal class Double : AnySimpleType
     {
         /// <summary>
         /// 新しいxsd:double型のフラグメントをインスタンス化します。

@@ -83,7 +83,11 @@ namespace XBRLKernel
         {
             Add,
             Del,
-            Modify
+            Modify,
+            // The names the add-in's compare panel uses for the same three kinds.
+            NewFound = Add,
+            MissingReference = Del,
+            FoundDifference = Modify
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace XBRLKernel
     /// Xrbl instance class consists of basic xbrl instance utilities.
     /// This class shall be used as an entry point to XBRL Financial Reporting Library.
     /// </summary>
-    public class XbrlInstance
+    public partial class XbrlInstance
     {
         /// <summary>
         /// Private constructor.

@@ -306,10 +306,10 @@ namespace XBRLKernel
             }
             else if (item.SchemaElement.TypeName.Name.IndexOf("dateItemType", StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                DateTime dt;
+                System.DateTime dt;
                 // Dates are parsed with the current culture's rules, so valid formats depend on
                 // the machine's locale.
-                return DateTime.TryParse(val, null, DateTimeStyles.AssumeLocal, out dt);
+                return System.DateTime.TryParse(val, null, DateTimeStyles.AssumeLocal, out dt);
             }
 
             return true;
@@ -623,7 +623,7 @@ namespace XBRLKernel
             else
             {
                 var navigator = instanceXml.CreateNavigator();
-                var nm = instanceXml.GetNamespaceManager();
+                var nm = XbrlUtilities.GetNamespaceManager(instanceXml);
                 var scp = ea.Test;
                 scp = PreprocessXapthScript(scp);
                 // Every "." in the test is replaced by a count of the concept's elements anywhere
@@ -634,7 +634,7 @@ namespace XBRLKernel
                 var xResult = navigator.Evaluate(scp, nm);
                 // If the expression yields a number or node set, Satisfied keeps its default
                 // value.
-                if (xResult is Boolean)
+                if (xResult is bool)
                 {
                     item.Satisfied = (bool)xResult;
                 }
@@ -669,7 +669,7 @@ namespace XBRLKernel
 
         private static void VerifyValueAssertion(XbrlTaxonomy taxonomy, ValueAssertion va, List<Item> items, XmlDocument instanceXml, List<AssertionResult> result)
         {
-            var nm = instanceXml.GetNamespaceManager();
+            var nm = XbrlUtilities.GetNamespaceManager(instanceXml);
             var rawScript = PreprocessXapthScript(va.Test);
             var vars = va.FactVariables;
             var navigator = instanceXml.CreateNavigator();
@@ -783,9 +783,9 @@ namespace XBRLKernel
                 // Evaluation uses the XPath 2.0 engine. Any exception from a malformed script is
                 // swallowed, and the caller receives null.
                 var res = navigator.XPath2Evaluate(script, nm);
-                if (res is Boolean)
+                if (res is bool)
                 {
-                    item.Satisfied = (Boolean)res;
+                    item.Satisfied = (bool)res;
                 }
                 return item;
             }
@@ -1173,15 +1173,15 @@ namespace XBRLKernel
                 // alike whichever dates they carry. The sum may overflow, which is harmless in the
                 // default unchecked context.
                 int x = 1, y = 2, z = 3;
-                if (obj.InstantDate != new DateTime())
+                if (obj.InstantDate != new System.DateTime())
                 {
                     x = obj.InstantDate.GetHashCode();
                 }
-                if (obj.StartDate != new DateTime())
+                if (obj.StartDate != new System.DateTime())
                 {
                     y = obj.StartDate.GetHashCode();
                 }
-                if (obj.EndDate != new DateTime())
+                if (obj.EndDate != new System.DateTime())
                 {
                     z = obj.EndDate.GetHashCode();
                 }

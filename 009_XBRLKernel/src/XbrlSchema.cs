@@ -63,7 +63,7 @@ namespace XBRLKernel
             foreach (XmlSchemaImport import in schema.Includes)
             {
                 var importPath = import.SchemaLocation;
-                var localPath = XbrlUtilities.GetSchemaPath(importPath, schema.SourceUri);
+                var localPath = XbrlUtilities.GetSchemaPath(importPath, Location.CacheFile);
                 var relativeImportLocation = import.SchemaLocation;
                 if (Uri.IsWellFormedUriString(relativeImportLocation, UriKind.RelativeOrAbsolute)) {
                     var relativeImportUri = new Uri(relativeImportLocation, UriKind.RelativeOrAbsolute);
