@@ -41,10 +41,6 @@ namespace NetOffice
         private bool _released;
         private bool _disposingChildren;
 
-        public COMObject() : this(null)
-        {
-        }
-
         public COMObject(COMObject parentObject)
         {
             ParentObject = parentObject;

@@ -1,4 +1,4 @@
-// Stand-in for Excel's object model (NetOffice.ExcelApi): a workbook is its .xlsx file held in
+// Stand-in for Word's object model (NetOffice): its Excel part (NetOffice.ExcelApi). A workbook is its .xlsx file held in
 // memory (DocumentFormat.OpenXml); Range.Value reads and writes the cell's stored value. Formulas
 // are not calculated and nothing is shown.
 using System;

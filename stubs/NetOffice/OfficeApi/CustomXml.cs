@@ -105,9 +105,7 @@ namespace NetOffice.OfficeApi
 
         public CustomXMLPrefixMappings NamespaceManager { get; }
 
-        public bool BuiltIn => false;
-
-        public bool LoadXML(string xml)
+        internal bool LoadXML(string xml)
         {
             Xml.LoadXml(xml);
             NamespaceManager.AddDeclaredNamespaces(Xml.DocumentElement);
@@ -115,8 +113,6 @@ namespace NetOffice.OfficeApi
         }
 
         public CustomXMLNode SelectSingleNode(string xPath) => CustomXMLNode.Wrap(this, Select(Xml, xPath).FirstOrDefault());
-
-        public CustomXMLNodes SelectNodes(string xPath) => new CustomXMLNodes(this, Select(Xml, xPath).Select(n => CustomXMLNode.Wrap(this, n)));
 
         public void Delete()
         {
@@ -171,10 +167,6 @@ namespace NetOffice.OfficeApi
 
         public override bool EqualsOnServer(ICOMObject obj) => obj is CustomXMLNode other && ReferenceEquals(other.Node, Node);
 
-        public string BaseName => Node.LocalName;
-
-        public string NamespaceURI => Node.NamespaceURI;
-
         public MsoCustomXMLNodeType NodeType
         {
             get
@@ -195,13 +187,7 @@ namespace NetOffice.OfficeApi
         /// <summary>The Word document the part belongs to.</summary>
         public object OwnerDocument => Part.OwnerDoc;
 
-        public CustomXMLPart OwnerPart => Part;
-
-        public CustomXMLNode ParentNode => Wrap(Part, Node is XmlAttribute a ? a.OwnerElement : Node.ParentNode is XmlDocument ? null : Node.ParentNode);
-
         public CustomXMLNodes ChildNodes => new CustomXMLNodes(this, Node.ChildNodes.Cast<XmlNode>().Select(n => Wrap(Part, n)));
-
-        public string XML => Node.OuterXml;
 
         public string Text
         {
@@ -257,8 +243,6 @@ namespace NetOffice.OfficeApi
         }
 
         public CustomXMLNode SelectSingleNode(string xPath) => Wrap(Part, Part.Select(Node, xPath).FirstOrDefault());
-
-        public CustomXMLNodes SelectNodes(string xPath) => new CustomXMLNodes(this, Part.Select(Node, xPath).Select(n => Wrap(Part, n)));
 
         /// <summary>Appends a child element (or attribute / text, by <paramref name="nodeType"/>).</summary>
         public void AppendChildNode(object name = null, object namespaceURI = null, object nodeType = null, object nodeValue = null)
@@ -319,10 +303,6 @@ namespace NetOffice.OfficeApi
             _items = items.ToList();
         }
 
-        public int Count => _items.Count;
-
-        public CustomXMLNode this[int index] => _items[index - 1];
-
         public IEnumerator<CustomXMLNode> GetEnumerator() => _items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -348,8 +328,6 @@ namespace NetOffice.OfficeApi
         {
         }
 
-        public int Count => _items.Count;
-
         public void AddNamespace(string prefix, string namespaceURI)
         {
             _items.RemoveAll(m => m.Prefix == prefix);
@@ -358,7 +336,7 @@ namespace NetOffice.OfficeApi
 
         public string LookupPrefix(string namespaceURI) => _items.FirstOrDefault(m => m.NamespaceURI == namespaceURI)?.Prefix;
 
-        public string LookupNamespace(string prefix) => _items.FirstOrDefault(m => m.Prefix == prefix)?.NamespaceURI;
+        internal string LookupNamespace(string prefix) => _items.FirstOrDefault(m => m.Prefix == prefix)?.NamespaceURI;
 
         public IEnumerator<CustomXMLPrefixMapping> GetEnumerator() => _items.ToList().GetEnumerator();
 

@@ -13,22 +13,19 @@ namespace NetOffice.OfficeApi
     {
         string Id { get; }
         object Context { get; }
-        string Tag { get; }
     }
 
     /// <summary>A ribbon control a host program passes to a ribbon callback.</summary>
     public class RibbonControl : IRibbonControl
     {
-        public RibbonControl(string id, object context = null, string tag = null)
+        public RibbonControl(string id, object context = null)
         {
             Id = id;
             Context = context;
-            Tag = tag;
         }
 
         public string Id { get; }
         public object Context { get; }
-        public string Tag { get; }
     }
 
     /// <summary>The loaded ribbon; records what the add-in asked to refresh or show.</summary>
@@ -114,7 +111,7 @@ namespace NetOffice.OfficeApi
 
     public delegate void CommandBarButton_ClickEventHandler(CommandBarButton ctrl, ref bool cancelDefault);
 
-    public class _CommandBars : COMObject, IEnumerable<CommandBar>
+    public class _CommandBars : COMObject
     {
         private readonly List<CommandBar> _bars = new List<CommandBar>();
 
@@ -137,12 +134,6 @@ namespace NetOffice.OfficeApi
                 return bar;
             }
         }
-
-        public int Count => _bars.Count;
-
-        public IEnumerator<CommandBar> GetEnumerator() => _bars.ToList().GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class CommandBars : _CommandBars
@@ -160,11 +151,7 @@ namespace NetOffice.OfficeApi
             Controls = new CommandBarControls(this);
         }
 
-        public string Name { get; }
-
-        public bool Enabled { get; set; } = true;
-
-        public bool Visible { get; set; }
+        internal string Name { get; }
 
         public CommandBarControls Controls { get; }
 
@@ -206,11 +193,7 @@ namespace NetOffice.OfficeApi
         }
 
         public CommandBarControl Add(object type = null, object id = null, object parameter = null, object before = null, object temporary = null)
-        {
-            var control = AddControl(id is int i ? i : 1, before is int b ? b : (int?)null, temporary is bool t && t);
-            control.Parameter = parameter as string;
-            return control;
-        }
+            => AddControl(id is int i ? i : 1, before is int b ? b : (int?)null, temporary is bool t && t);
 
         internal CommandBarControl AddControl(int id, int? before, bool temporary)
         {
@@ -239,10 +222,7 @@ namespace NetOffice.OfficeApi
         public int Index => Owner.IndexOf(this);
         public string Caption { get; set; }
         public string Tag { get; set; }
-        public string Parameter { get; set; }
         public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
-        public bool BeginGroup { get; set; }
         internal bool Temporary { get; set; }
 
         public void Delete() => Owner.Items.Remove(this);
@@ -350,17 +330,8 @@ namespace NetOffice.OfficeApi
 
 namespace NetOffice.OfficeApi.Enums
 {
-    public enum MsoTriState
-    {
-        msoTrue = -1,
-        msoFalse = 0
-    }
-
     public enum MsoButtonStyle
     {
-        msoButtonAutomatic = 0,
-        msoButtonIcon = 1,
-        msoButtonCaption = 2,
         msoButtonIconAndCaption = 3
     }
 
@@ -372,27 +343,17 @@ namespace NetOffice.OfficeApi.Enums
     public enum MsoCTPDockPosition
     {
         msoCTPDockPositionLeft = 0,
-        msoCTPDockPositionTop = 1,
-        msoCTPDockPositionRight = 2,
-        msoCTPDockPositionBottom = 3,
-        msoCTPDockPositionFloating = 4
+        msoCTPDockPositionRight = 2
     }
 
     public enum MsoCTPDockPositionRestrict
     {
-        msoCTPDockPositionRestrictNone = 0,
-        msoCTPDockPositionRestrictNoChange = 1,
-        msoCTPDockPositionRestrictNoHorizontal = 2,
-        msoCTPDockPositionRestrictNoVertical = 3
+        msoCTPDockPositionRestrictNone = 0
     }
 
     public enum MsoDocProperties
     {
-        msoPropertyTypeNumber = 1,
-        msoPropertyTypeBoolean = 2,
-        msoPropertyTypeDate = 3,
-        msoPropertyTypeString = 4,
-        msoPropertyTypeFloat = 5
+        msoPropertyTypeString = 4
     }
 
     public enum MsoCustomXMLNodeType

@@ -10,8 +10,6 @@ namespace NetOffice.OfficeApi
 {
     public delegate void CustomTaskPane_VisibleStateChangeEventHandler(_CustomTaskPane customTaskPaneInst);
 
-    public delegate void CustomTaskPane_DockPositionStateChangeEventHandler(_CustomTaskPane customTaskPaneInst);
-
     /// <summary>Creates task panes; Word hands it to the add-in when it connects.</summary>
     public class ICTPFactory : COMObject
     {
@@ -22,8 +20,8 @@ namespace NetOffice.OfficeApi
             _activeWindow = activeWindow;
         }
 
-        /// <summary>The panes created so far (deleted ones drop out).</summary>
-        public List<CustomTaskPane> Panes { get; } = new List<CustomTaskPane>();
+        // The panes created so far (deleted ones drop out).
+        internal readonly List<CustomTaskPane> Panes = new List<CustomTaskPane>();
 
         /// <summary>Creates the pane; its control is a new instance of the type whose full name is <paramref name="ctpAxID"/>.</summary>
         public _CustomTaskPane CreateCTP(string ctpAxID, string title, object ctpParentWindow = null)
@@ -110,11 +108,7 @@ namespace NetOffice.OfficeApi
 
         public event CustomTaskPane_VisibleStateChangeEventHandler VisibleStateChangeEvent;
 
-        public event CustomTaskPane_DockPositionStateChangeEventHandler DockPositionStateChangeEvent;
-
         public void RaiseVisibleStateChangeEvent() => VisibleStateChangeEvent?.Invoke(this);
-
-        public void RaiseDockPositionStateChangeEvent() => DockPositionStateChangeEvent?.Invoke(this);
     }
 }
 
@@ -134,7 +128,6 @@ namespace NetOffice.OfficeApi.Tools
         public CustomTaskPane Pane { get; set; }
         public bool Visible { get; set; }
         public int Width { get; set; }
-        public int Height { get; set; }
         public MsoCTPDockPosition DockPosition { get; set; }
         public MsoCTPDockPositionRestrict DockPositionRestrict { get; set; }
         public object[] Arguments { get; set; }
@@ -147,8 +140,6 @@ namespace NetOffice.OfficeApi.Tools
                 return;
             if (Width > 0)
                 Pane.Width = Width;
-            if (Height > 0)
-                Pane.Height = Height;
             Pane.DockPosition = DockPosition;
             Pane.DockPositionRestrict = DockPositionRestrict;
         }
@@ -157,10 +148,6 @@ namespace NetOffice.OfficeApi.Tools
     public class CustomTaskPaneCollection : IEnumerable<TaskPaneInfo>
     {
         private readonly List<TaskPaneInfo> _items = new List<TaskPaneInfo>();
-
-        public int Count => _items.Count;
-
-        public TaskPaneInfo this[int index] => _items[index];
 
         public TaskPaneInfo Add(Type taskPaneType, string title)
         {

@@ -83,11 +83,6 @@ namespace NetOffice.WordApi
 
         public BuildingBlock PlaceholderText => new BuildingBlock(this, null, () => Props.PlaceholderText, v => Props.PlaceholderText = v);
 
-        public void SetPlaceholderText(object buildingBlock = null, object range = null, object text = null)
-        {
-            Props.PlaceholderText = text as string ?? (buildingBlock as BuildingBlock)?.Value ?? (range as Range)?.Text ?? string.Empty;
-        }
-
         public ContentControlListEntries DropdownListEntries { get; }
 
         public XMLMapping XMLMapping { get; }
@@ -305,8 +300,6 @@ namespace NetOffice.WordApi
 
         private int Position => _control.Props.Entries.IndexOf(_entry);
 
-        public int Index => Position + 1;
-
         public string Text
         {
             get => _entry.Key;
@@ -520,8 +513,6 @@ namespace NetOffice.WordApi
         internal Templates(Application parent) : base(parent)
         {
         }
-
-        public int Count => Items.Count;
 
         /// <summary>The loaded template of that file; loads it (and its building blocks) the first time.</summary>
         internal Template Get(string fullName)

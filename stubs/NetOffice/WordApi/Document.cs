@@ -1,7 +1,7 @@
 // Stand-in for Word's object model (NetOffice): documents held in memory. A document keeps its
 // main story (and a header story), bookmarks, variables, document properties, custom XML parts,
 // comments and styles in lists; Save/Open go through DocxIO (a .docx file), PDF export writes
-// the text to a plain one-page-per-part PDF. Nothing is laid out, rendered or printed.
+// the text as plain lines into a PDF (PdfWriter). Nothing is laid out, rendered or printed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -64,8 +64,6 @@ namespace NetOffice.WordApi
 
         public bool FormsDesign { get; private set; }
 
-        public bool ReadOnly { get; internal set; }
-
         internal bool ShowHiddenBookmarks { get; set; }
 
         public WdDocumentType Type => FullName.EndsWith(".dotx", StringComparison.OrdinalIgnoreCase) || FullName.EndsWith(".dotm", StringComparison.OrdinalIgnoreCase)
@@ -116,11 +114,12 @@ namespace NetOffice.WordApi
         /// <summary>The attached template; set it to a template path (or a Template).</summary>
         public object AttachedTemplate
         {
-            get => AppRef.TemplateList.Get(_templatePath ?? NormalTemplatePath);
+            get => AppRef?.TemplateList.Get(_templatePath ?? NormalTemplatePath);
             set
             {
                 _templatePath = value is Template t ? t.FullName : Convert.ToString(value);
                 BuiltInProperties.Set("Template", global::System.IO.Path.GetFileName(_templatePath));
+                AppRef?.TemplateList.Get(_templatePath);
             }
         }
 
@@ -270,11 +269,6 @@ namespace NetOffice.WordApi
 
         public int Count => _application.DocumentList.Count;
 
-        /// <summary>By 1-based index or name.</summary>
-        public Document this[object index] => index is string name
-            ? _application.DocumentList.FirstOrDefault(d => d.Name == name || d.FullName == name) ?? throw new global::System.Runtime.InteropServices.COMException("The requested member of the collection does not exist.")
-            : _application.DocumentList[Convert.ToInt32(index) - 1];
-
         /// <summary>A new document, based on <paramref name="template"/> (a .dotx/.docx path) when given.</summary>
         public Document Add(object template = null, object newTemplate = null, object documentType = null, object visible = null)
         {
@@ -303,7 +297,7 @@ namespace NetOffice.WordApi
                 return open;
             if (!global::System.IO.File.Exists(path))
                 throw new global::System.Runtime.InteropServices.COMException("Sorry, we couldn't find your file. (" + path + ")");
-            var document = new Document(_application, path) { ReadOnly = readOnly is bool r && r };
+            var document = new Document(_application, path);
             DocxIO.Load(document, path);
             document.Saved = true;
             _application.Add(document, !(visible is bool v) || v);
@@ -384,8 +378,6 @@ namespace NetOffice.WordApi
             }
         }
 
-        public bool Exists(string name) => _query().Any(b => string.Equals(b.Name, name, StringComparison.OrdinalIgnoreCase));
-
         /// <summary>Adds (or moves) a bookmark over <paramref name="range"/> (the collection's range by default).</summary>
         public Bookmark Add(string name, object range = null)
         {
@@ -430,8 +422,6 @@ namespace NetOffice.WordApi
             }
         }
 
-        public int Index => IndexOf() + 1;
-
         public void Delete()
         {
             int i = IndexOf();
@@ -450,11 +440,6 @@ namespace NetOffice.WordApi
         }
 
         public int Count => _document.VariableList.Count;
-
-        /// <summary>By name (a missing name reads as a variable without value) or 1-based index.</summary>
-        public Variable this[object index] => index is string name
-            ? new Variable(_document, name)
-            : new Variable(_document, _document.VariableList[Convert.ToInt32(index) - 1].Key);
 
         public Variable Add(string name, object value = null)
         {
@@ -492,8 +477,6 @@ namespace NetOffice.WordApi
         }
 
         public Paragraph Next(object count = null) => Step(count == null || count == Type.Missing ? 1 : Convert.ToInt32(count));
-
-        public Paragraph Previous(object count = null) => Step(-(count == null || count == Type.Missing ? 1 : Convert.ToInt32(count)));
 
         private Paragraph Step(int by)
         {
@@ -557,8 +540,6 @@ namespace NetOffice.WordApi
         /// <summary>The comment's own text.</summary>
         public Range Range => new Range(TextStory, 0, TextStory.Length, this);
 
-        public string Author { get; set; }
-
         public void Delete()
         {
             Document.CommentList.Remove(this);
@@ -584,11 +565,9 @@ namespace NetOffice.WordApi
 
         public int Count => _query().Count();
 
-        public Comment this[int index] => _query().ElementAt(index - 1);
-
         public Comment Add(Range range, object text = null)
         {
-            var comment = new Comment(_document, range, text as string) { Author = _document.Application?.UserName };
+            var comment = new Comment(_document, range, text as string);
             _document.CommentList.Add(comment);
             return comment;
         }
@@ -616,8 +595,6 @@ namespace NetOffice.WordApi
         {
             _items = items;
         }
-
-        public int Count => _items.Count;
 
         public IEnumerator<Hyperlink> GetEnumerator() => _items.ToList().GetEnumerator();
 
@@ -668,10 +645,6 @@ namespace NetOffice.WordApi
             _document = document;
         }
 
-        public int Count => 1;
-
-        public Section this[int index] => new Section(_document);
-
         public IEnumerator<Section> GetEnumerator() => new List<Section> { new Section(_document) }.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -698,10 +671,6 @@ namespace NetOffice.WordApi
         {
             _document = document;
         }
-
-        public int Count => 1;
-
-        public HeaderFooter this[object index] => new HeaderFooter(this, _document);
 
         public IEnumerator<HeaderFooter> GetEnumerator() => new List<HeaderFooter> { new HeaderFooter(this, _document) }.GetEnumerator();
 

@@ -23,13 +23,13 @@ namespace NetOffice.WordApi.Enums
         wdContentControlRepeatingSection = 9
     }
 
-    public enum WdCursorType { wdCursorWait = 0, wdCursorIBeam = 1, wdCursorNormal = 2 }
+    public enum WdCursorType { wdCursorWait = 0, wdCursorNormal = 2 }
 
     public enum WdDocumentType { wdTypeDocument = 0, wdTypeTemplate = 1 }
 
     public enum WdExportFormat { wdExportFormatPDF = 17 }
 
-    public enum WdFindWrap { wdFindStop = 0, wdFindContinue = 1 }
+    public enum WdFindWrap { wdFindStop = 0 }
 
     public enum WdReplace { wdReplaceNone = 0, wdReplaceOne = 1, wdReplaceAll = 2 }
 
@@ -57,11 +57,11 @@ namespace NetOffice.WordApi.Enums
 
     public enum WdPreferredWidthType { wdPreferredWidthAuto = 1, wdPreferredWidthPoints = 3 }
 
-    public enum WdRevisionsMarkup { wdRevisionsMarkupNone = 0, wdRevisionsMarkupSimple = 1, wdRevisionsMarkupAll = 2 }
+    public enum WdRevisionsMarkup { wdRevisionsMarkupNone = 0, wdRevisionsMarkupAll = 2 }
 
     public enum WdRulerStyle { wdAdjustNone = 0 }
 
-    public enum WdSaveFormat { wdFormatDocument = 0, wdFormatFilteredHTML = 10, wdFormatDocumentDefault = 16 }
+    public enum WdSaveFormat { wdFormatFilteredHTML = 10, wdFormatDocumentDefault = 16 }
 
     public enum WdSaveOptions { wdDoNotSaveChanges = 0, wdSaveChanges = -1, wdPromptToSaveChanges = -2 }
 
@@ -80,5 +80,5 @@ namespace NetOffice.WordApi.Enums
 
     public enum WdViewType { wdPrintView = 3 }
 
-    public enum WdWindowState { wdWindowStateNormal = 0, wdWindowStateMaximize = 1, wdWindowStateMinimize = 2 }
+    public enum WdWindowState { wdWindowStateNormal = 0, wdWindowStateMaximize = 1 }
 }

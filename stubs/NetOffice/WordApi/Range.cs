@@ -59,8 +59,14 @@ namespace NetOffice.WordApi
             get => StoryRef.GetText(Start, End);
             set
             {
-                int s = ClearSpan();
-                StoryRef.Replace(s, s, value, Owner);
+                int s = Start;
+                if (HasTableMarks())
+                {
+                    ClearSpan();
+                    StoryRef.Replace(s, s, value, Owner);
+                }
+                else
+                    StoryRef.Replace(s, End, value, Owner);
                 Span.Start = s;
                 Span.End = s + (value ?? string.Empty).Length;
             }
@@ -333,17 +339,7 @@ namespace NetOffice.WordApi
         internal int ClearSpan()
         {
             int s = Start, e = End;
-            var marks = new List<KeyValuePair<int, int>>();
-            foreach (var table in StoryRef.Tables.Where(t => t.Start < e && s < t.End && !(t.Start >= s && t.End <= e)))
-            {
-                foreach (var row in table.RowList)
-                {
-                    foreach (var cell in row.CellList)
-                        marks.Add(new KeyValuePair<int, int>(cell.Anchor.End, cell.Anchor.End + 2));
-                    marks.Add(new KeyValuePair<int, int>(row.End - 2, row.End));
-                }
-            }
-            marks = marks.Where(m => m.Key < e && s < m.Value).OrderByDescending(m => m.Key).ToList();
+            var marks = TableMarks(s, e);
             if (marks.Count == 0)
             {
                 StoryRef.Replace(s, e, string.Empty, Owner);
@@ -359,6 +355,24 @@ namespace NetOffice.WordApi
             if (s < upper)
                 StoryRef.Replace(s, upper, string.Empty, Owner);
             return s;
+        }
+
+        private bool HasTableMarks() => TableMarks(Start, End).Count > 0;
+
+        // End marks of cells and rows in [s, e) of tables not lying wholly inside it, last first.
+        private List<KeyValuePair<int, int>> TableMarks(int s, int e)
+        {
+            var marks = new List<KeyValuePair<int, int>>();
+            foreach (var table in StoryRef.Tables.Where(t => t.Start < e && s < t.End && !(t.Start >= s && t.End <= e)))
+            {
+                foreach (var row in table.RowList)
+                {
+                    foreach (var cell in row.CellList)
+                        marks.Add(new KeyValuePair<int, int>(cell.Anchor.End, cell.Anchor.End + 2));
+                    marks.Add(new KeyValuePair<int, int>(row.End - 2, row.End));
+                }
+            }
+            return marks.Where(m => m.Key < e && s < m.Value).OrderByDescending(m => m.Key).ToList();
         }
 
         private void InsertFragment(Fragment fragment)

@@ -42,7 +42,9 @@ namespace NetOffice.WordApi
         internal const string CellMark = "\r\a";
 
         private static long s_lastControlId = 1000000000;
+        // Every anchor, weakly: ranges nobody holds any more drop out.
         private readonly List<WeakReference<Anchor>> _anchors = new List<WeakReference<Anchor>>();
+        private int _pruneAt = 1024;
 
         public Story(Document document, WdStoryType type)
         {
@@ -65,6 +67,11 @@ namespace NetOffice.WordApi
             start = Clamp(start);
             end = Math.Max(start, Clamp(end));
             var anchor = new Anchor { Start = start, End = end, Inclusive = inclusive };
+            if (_anchors.Count >= _pruneAt)
+            {
+                _anchors.RemoveAll(w => !w.TryGetTarget(out _));
+                _pruneAt = Math.Max(1024, _anchors.Count * 2);
+            }
             _anchors.Add(new WeakReference<Anchor>(anchor));
             return anchor;
         }

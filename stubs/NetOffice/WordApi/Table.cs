@@ -35,8 +35,6 @@ namespace NetOffice.WordApi
 
         public float PreferredWidth { get; set; }
 
-        public WdPreferredWidthType PreferredWidthType { get; set; } = WdPreferredWidthType.wdPreferredWidthAuto;
-
         /// <summary>True when every row has the same number of cells.</summary>
         public bool Uniform => RowList.Select(r => r.CellList.Count).Distinct().Count() <= 1;
 
@@ -158,7 +156,7 @@ namespace NetOffice.WordApi
         // The row ends after its last cell's mark and the end-of-row mark.
         internal int End => CellList.Count == 0 ? 0 : CellList[CellList.Count - 1].Anchor.End + 4;
 
-        public int Index => Table.RowList.IndexOf(this) + 1;
+        internal int Index => Table.RowList.IndexOf(this) + 1;
 
         public Range Range => new Range(Table.StoryRef, Start, End, this);
 
@@ -199,10 +197,6 @@ namespace NetOffice.WordApi
                 return items[index - 1];
             }
         }
-
-        public Row First => this[1];
-
-        public Row Last => this[Count];
 
         /// <summary>Adds an empty row before <paramref name="beforeRow"/>, or at the end.</summary>
         public Row Add(object beforeRow = null)
@@ -314,7 +308,5 @@ namespace NetOffice.WordApi
         }
 
         public WdLineStyle OutsideLineStyle { get; set; } = WdLineStyle.wdLineStyleSingle;
-
-        public WdLineStyle InsideLineStyle { get; set; } = WdLineStyle.wdLineStyleSingle;
     }
 }

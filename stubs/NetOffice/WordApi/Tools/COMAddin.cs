@@ -36,7 +36,8 @@ namespace NetOffice.WordApi.Tools
 
         /// <summary>
         /// Connects the add-in to <paramref name="application"/> as Word does on load: lists it in
-        /// COMAddIns, raises OnConnection, then reads the ribbon XML and calls its onLoad callback.
+        /// COMAddIns, raises OnConnection (AddInInst is that COMAddIns entry), then reads the ribbon
+        /// XML and calls its onLoad callback with the new RibbonUI.
         /// </summary>
         public void Connect(Application application, ext_ConnectMode connectMode = ext_ConnectMode.ext_cm_Startup)
         {
@@ -50,10 +51,21 @@ namespace NetOffice.WordApi.Tools
             entry.ConnectChanged = OnConnectChanged;
             entry.SetConnected(true);
 
+            // As in NetOffice, an exception thrown by a handler does not stop the add-in from loading.
             Array custom = new object[0];
-            OnConnection?.Invoke(application, connectMode, this, ref custom);
+            try
+            {
+                OnConnection?.Invoke(application, connectMode, entry, ref custom);
+            }
+            catch (Exception e)
+            {
+                ConnectionError = e;
+            }
             LoadRibbon();
         }
+
+        /// <summary>The exception an OnConnection handler threw, if any.</summary>
+        public Exception ConnectionError { get; private set; }
 
         /// <summary>Disconnects the add-in as Word does when it unloads it: raises OnDisconnection.</summary>
         public void Disconnect(ext_DisconnectMode removeMode = ext_DisconnectMode.ext_dm_UserClosed)
