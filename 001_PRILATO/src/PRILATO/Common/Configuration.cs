@@ -1,6 +1,6 @@
 using PRILATO.Common;
 using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
 using NetOffice.WordApi;

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using EncryptHelper = IxlaLix.ReportSystem.Common.EncryptHelper;
 
 namespace PRILATO.Common.DBRepositories
 {

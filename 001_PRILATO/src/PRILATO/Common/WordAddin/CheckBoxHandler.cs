@@ -1,6 +1,8 @@
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin.Model;
 using NetOffice;
+using NetOffice.OfficeApi;
+using GlobalHelperModules = NetOffice.WordApi.GlobalHelperModules;
 using NetOffice.OfficeApi.Tools.Utils;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;

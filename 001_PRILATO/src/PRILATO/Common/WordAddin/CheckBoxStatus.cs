@@ -1,4 +1,4 @@
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using NetOffice.WordApi;
 using System.Collections.Generic;
 using NetOffice.OfficeApi.Enums;

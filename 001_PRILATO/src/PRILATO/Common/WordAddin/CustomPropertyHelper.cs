@@ -1,4 +1,4 @@
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using NetOffice.OfficeApi;
 using NetOffice.OfficeApi.Enums;
 using NetOffice.WordApi;

@@ -1,5 +1,5 @@
 using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using DocumentFormat.OpenXml.Packaging;
 using NetOffice.WordApi;
 using System;

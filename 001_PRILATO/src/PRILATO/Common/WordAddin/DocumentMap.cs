@@ -660,7 +660,7 @@ namespace PRILATO.Common.WordAddin
             {
                 //检查其Id是否与mapInfoHeaders中的id相匹配
                 Tuple tuple;
-                if (m.ElementType == ElementType.Section || ((tuple = m as Tuple) != null && tuple.Type == TupleType.Section))
+                if (m.ElementType == MappingElementType.Section || ((tuple = m as Tuple) != null && tuple.Type == TupleType.Section))
                 {
                     // Matching is by mapping Id anywhere in the tree, not by position.
                     // sectionHeaders is not refreshed within one call, but each recursive call

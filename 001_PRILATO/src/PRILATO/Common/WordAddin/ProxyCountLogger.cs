@@ -2,7 +2,7 @@ using NetOffice;
 using System;
 using System.Runtime.CompilerServices;
 using NetOffice.WordApi;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 
 namespace PRILATO.Common.WordAddin
 {

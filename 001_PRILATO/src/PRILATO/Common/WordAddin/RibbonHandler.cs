@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using NetOffice.OfficeApi;
 using System.Runtime.CompilerServices;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 
 namespace PRILATO.Common.WordAddin
 {
@@ -81,8 +82,18 @@ namespace PRILATO.Common.WordAddin
         static RibbonHandlerManager()
         {
             handlersDic = new Dictionary<string, RibbonHandlerBase>();
-            var ass = typeof(RibbonHandlerManager).Assembly;
-            var types = ass.GetTypes();
+            // PRILATO.Common is a library of its own: the handlers sit in the running add-in's assembly.
+            var ass = WordAddinBase.Instance?.GetType().Assembly ?? typeof(RibbonHandlerManager).Assembly;
+            Type[] types;
+            try
+            {
+                types = ass.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                // Where WPF is missing (Mono, where the tests run), the WPF types cannot load; the rest are scanned.
+                types = e.Types.Where(t => t != null).ToArray();
+            }
             foreach (var t in types)
             {
                 // Each concrete handler is created once, here, so it needs a public parameterless

@@ -7,6 +7,7 @@ using Word = NetOffice.WordApi;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
+using Document = NetOffice.WordApi.Document;
 
 namespace PRILATO.Common.WordAddin
 {

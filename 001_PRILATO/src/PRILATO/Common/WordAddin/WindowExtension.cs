@@ -2,6 +2,8 @@ using NetOffice.WordApi;
 using System;
 using System.Windows;
 using System.Windows.Interop;
+using Window = System.Windows.Window;
+using Application = NetOffice.WordApi.Application;
 
 namespace PRILATO.Common.WordAddin
 {

@@ -79,7 +79,8 @@ namespace PRILATO.Common.WordAddin
                 try
                 {
                     Evidence accessEvidence = new Evidence();
-                    accessEvidence.AddHostEvidence(new Zone(System.Security.SecurityZone.MyComputer));
+                    // AddHost, the older form of AddHostEvidence, as Mono (where the tests run) has only it.
+                    accessEvidence.AddHost(new Zone(System.Security.SecurityZone.MyComputer));
 
                     AppDomain domain = Thread.GetDomain();
                     // Sets the domain's non-public evidence field through reflection. If that

@@ -4,6 +4,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using ICSharpCode.SharpZipLib.Zip;
 using HtmlAgilityPack;
+using NetOffice;
 using NetOffice.OfficeApi;
 using NetOffice.OfficeApi.Enums;
 using NetOffice.WordApi;
@@ -19,10 +20,11 @@ using System.Xml.XPath;
 using Document = NetOffice.WordApi.Document;
 using Table = NetOffice.WordApi.Table;
 using Shape = NetOffice.WordApi.Shape;
+using Section = NetOffice.WordApi.Section;
 
 namespace PRILATO.Common.WordAddin
 {
-    internal class WordHelper
+    internal static class WordHelper
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static IntPtr GetWordDocWorkingAreaHwnd(IntPtr wordHwnd)
@@ -147,7 +149,7 @@ namespace PRILATO.Common.WordAddin
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static Document TryGetActiveWordDocument(Application app = null)
+        public static Document TryGetActiveWordDocument(this Application app)
         {
             try
             {
@@ -737,7 +739,7 @@ namespace PRILATO.Common.WordAddin
         /// <param name="doc"></param>
         /// <returns></returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static Document DuplicateDocProxy(Document doc)
+        public static Document DuplicateDocProxy(this Document doc)
         {
 
             // The document is removed from its parent's child list so it outlives the using block.
@@ -1738,7 +1740,7 @@ namespace PRILATO.Common.WordAddin
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void ResetParentObject(COMObject obj, COMObject newParent)
+        public static void ResetParentObject(this COMObject obj, COMObject newParent)
         {
             // Moves ownership of the proxy from its current NetOffice parent to newParent. Its
             // lifetime then follows newParent instead of a collection that is about to be

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Xml;
-using PRILATO.Common.LogManager;
 using DocumentFormat.OpenXml.Packaging;
 using NetOffice.WordApi.Enums;
 using Document = NetOffice.WordApi.Document;

@@ -8,9 +8,9 @@ using System.Text.RegularExpressions;
 using System.Xml.XPath;
 
 using XBRLKernel;
-using XBRLKernel.Enums;
+using static XBRLKernel.Enums;
 using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 
 namespace PRILATO.Common.XbrlMapping
 {
@@ -429,7 +429,7 @@ namespace PRILATO.Common.XbrlMapping
                 // Only elements whose local name is one of the five mapping kinds become mappings;
                 // ParseMappingElement returns null for any other element, and that element is
                 // dropped.
-                foreach (XElement item in mappingEle.XPathSelectElements(".//cm:*", NamespaceManager))
+                foreach (XElement item in mappingEle.XPathSelectElements("cm:*", NamespaceManager))
                 {
                     MappingElementBase mapping = this.ParseMappingElement(item);
                     if (mapping != null)
@@ -441,7 +441,7 @@ namespace PRILATO.Common.XbrlMapping
         }
 
         /// <summary>
-        /// Builds one mapping from a cm element and attaches its parsed cm descendants as Children,
+        /// Builds one mapping from a cm element and attaches its parsed cm child elements as Children,
         /// with Parent set. Boolean attributes that are absent take the defaults given in the calls
         /// below.
         /// </summary>
@@ -527,7 +527,7 @@ namespace PRILATO.Common.XbrlMapping
 
             if (mapping != null && element.HasElements)
             {
-                foreach (var child in element.XPathSelectElements(".//cm:*", NamespaceManager))
+                foreach (var child in element.XPathSelectElements("cm:*", NamespaceManager))
                 {
                     MappingElementBase childMapping = this.ParseMappingElement(child);
                     if (childMapping != null)
@@ -578,7 +578,7 @@ namespace PRILATO.Common.XbrlMapping
         private void ReadConstEles(XElement rootElement)
         {
             this.ConstItems = new List<XElement>();
-            var constEles = rootElement.XPathSelectElements("//cm:*", NamespaceManager);
+            var constEles = rootElement.XPathSelectElements("//cm:consts/*", NamespaceManager);
             foreach (XElement ele in constEles)
             {
                 if(ele.Name.LocalName != Constants.ConstsElement)
@@ -591,10 +591,10 @@ namespace PRILATO.Common.XbrlMapping
             // A new XbrlCheck is always created, so it is never null after parsing, even when
             // there are no rules.
             this.XbrlCheck = new XbrlCheck();
-            var checkEles = rootElement.XPathSelectElements("//xbrlCheck/*", NamespaceManager);
+            var checkEles = rootElement.XPathSelectElements("//cm:xbrlCheck/*", NamespaceManager);
             foreach (XElement item in checkEles)
             {
-                if (item.Name.LocalName == Existence.TagName)
+                if (item.Name.LocalName == Existence.XElement)
                 {
                     Existence existence = new Existence();
                     // A missing concept attribute here, or a missing element or value attribute on
@@ -619,7 +619,7 @@ namespace PRILATO.Common.XbrlMapping
                     }
                     this.XbrlCheck.Existences.Add(existence);
                 }
-                else if (item.Name.LocalName == Expression.TagName)
+                else if (item.Name.LocalName == Expression.XElement)
                 {
                     Expression expression = new Expression(string.Empty);
                     // The expression is the element's whole text content.
@@ -645,7 +645,7 @@ namespace PRILATO.Common.XbrlMapping
             XElement extPartMappingsElement = rootElement.XPathSelectElement("//cm:ExtPartMappings", NamespaceManager);
             if (extPartMappingsElement != null)
             {
-                foreach (XElement mappingFile in extPartMappingsElement.XPathSelectElements("//cm:mappings", NamespaceManager))
+                foreach (XElement mappingFile in extPartMappingsElement.XPathSelectElements("cm:mappings", NamespaceManager))
                 {
                     // Each part mapping holds only mappings, Version and Key. Its taxonomy,
                     // contexts and units stay empty, and GenerateExtPartMappings lends it this
@@ -655,7 +655,7 @@ namespace PRILATO.Common.XbrlMapping
                     map.Version = mappingFile.GetAttributeValue("Version");
                     map.Key = mappingFile.GetAttributeValue("Key");
 
-                    foreach (XElement item in mappingFile.XPathSelectElements(".//cm:*", NamespaceManager))
+                    foreach (XElement item in mappingFile.XPathSelectElements("cm:*", NamespaceManager))
                     {
                         // This uses this instance's ParseMappingElement, so part concepts resolve
                         // through the main taxonomy.
