@@ -384,28 +384,23 @@ namespace XBRLKernel
                 {
                     if (nsManager == null)
                     {
-                        // The first schema supplies only the name table, not its bindings; its
-                        // prefixes are added only where later schemas declare them.
                         nsManager = new XmlNamespaceManager(item.NamespaceManager.NameTable);
                     }
-                    else
+                    // Merge namespaces.
+                    foreach (string ns in item.NamespaceManager)
                     {
-                        // Merge namespaces.
-                        foreach (string ns in item.NamespaceManager)
+                        var value = item.NamespaceManager.LookupNamespace(ns);
+                        // Where later schemas bind the same prefix, the first binding wins.
+                        // The reserved xmlns prefix is skipped, and rejected bindings are
+                        // ignored.
+                        if (!nsManager.HasNamespace(ns) && !ns.Equals("xmlns"))
                         {
-                            var value = item.NamespaceManager.LookupNamespace(ns);
-                            // Where later schemas bind the same prefix, the first binding wins.
-                            // The reserved xmlns prefix is skipped, and rejected bindings are
-                            // ignored.
-                            if (!nsManager.HasNamespace(ns) && !ns.Equals("xmlns"))
+                            try
                             {
-                                try
-                                {
-                                    nsManager.AddNamespace(ns, value);
-                                }
-                                catch
-                                {
-                                }
+                                nsManager.AddNamespace(ns, value);
+                            }
+                            catch
+                            {
                             }
                         }
                     }

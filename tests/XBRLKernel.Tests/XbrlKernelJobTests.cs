@@ -130,6 +130,7 @@ namespace XBRLKernel.Tests
 
             Assert.Equal(new XmlQualifiedName("monetaryItemType", "http://www.xbrl.org/2003/instance"), assets.TypeName);
             Assert.Same(assets, taxonomy.GetElement(new XmlQualifiedName("Assets", T.NamespaceName)));
+            Assert.Equal(T.NamespaceName, taxonomy.GenerateNamespaceManager().LookupNamespace("t"));
             Assert.Null(taxonomy.GetElement("Liabilities"));
             Assert.Equal("资产总计", taxonomy.GetZhLabel(assets, "http://www.xbrl.org/2003/role/label"));
             Assert.Equal("资产", taxonomy.GetZhLabel(assets));
