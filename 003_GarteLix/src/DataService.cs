@@ -12,6 +12,7 @@ using IxlaLix.ReportSystem.Common;
 using ServiceStack;
 using ServiceStack.Text;
 using GarteLix.MSG;
+using UserInfo = GarteLix.MSG.UserInfo;
 
 namespace GarteLix
 {

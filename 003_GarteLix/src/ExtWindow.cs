@@ -5,6 +5,15 @@ namespace GarteLix
 {
     public class ExtWindow : Window
     {
+        /// <summary>
+        /// Takes the application's DefaultWindowStyle (ExtWindowStyle.xaml, merged into the
+        /// application resources) as its style.
+        /// </summary>
+        public ExtWindow()
+        {
+            SetResourceReference(StyleProperty, "DefaultWindowStyle");
+        }
+
         #region 依赖属性
 
         /// <summary>

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using IxlaLix.CommonFunction;
-using Word = Microsoft.Office.Interop.Word;
+using Word = NetOffice.WordApi;
 
 namespace GarteLix
 {

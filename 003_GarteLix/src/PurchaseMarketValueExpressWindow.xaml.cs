@@ -12,7 +12,7 @@ using System.Linq.Expressions;
 using ZXing.Presentation;
 using System.Windows.Interop;
 using System.Runtime.Serialization.Json;
-using Microsoft.Office.Interop.Word;
+using NetOffice.WordApi;
 using System.Diagnostics.PerformanceData;
 using System.Windows.Markup;
 

@@ -6,6 +6,7 @@ using System.Windows;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GarteLix.MSG;
+using UserInfo = IxlaLix.ReportSystem.Common.UserInfo;
 using IxlaLix.ReportSystem.Common;
 
 

@@ -8,6 +8,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Newtonsoft.Json;
 using GarteLix.MSG;
+using UserInfo = IxlaLix.ReportSystem.Common.UserInfo;
 
 namespace GarteLix
 {

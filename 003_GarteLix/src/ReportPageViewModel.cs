@@ -503,7 +503,7 @@ namespace GarteLix
 
         private void CreateNewReport()
         {
-            view.NavigationService.Navigate(new Uri(@"Controls\NewReport.xaml", UriKind.Relative));
+            view.NavigationService.Navigate(new Uri("ReportCreationPage.xaml", UriKind.Relative));
         }
 
         private void DeleteRecords()
@@ -564,7 +564,7 @@ namespace GarteLix
 
         private void CombineWord()
         {
-            view.NavigationService.Navigate(new Uri(@"Controls\CombineWord.xaml", UriKind.Relative));
+            view.NavigationService.Navigate(new Uri("CombineReportsPage.xaml", UriKind.Relative));
         }
 
         private void ConvertXbrlToWord()

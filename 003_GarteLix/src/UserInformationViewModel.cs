@@ -7,6 +7,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System.Windows;
 using IxlaLix.ReportSystem.Common;
+using IxlaLix.ReportSystem.WordAddinCommon;
 using GarteLix.MSG;
 using System.Text.RegularExpressions;
 using GalaSoft.MvvmLight.Messaging;

@@ -2,6 +2,7 @@ using System;
 using System.Timers;
 using System.Windows;
 using IxlaLix.ReportSystem.Common;
+using IxlaLix.ReportSystem.WordAddinCommon;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
@@ -505,7 +506,7 @@ namespace GarteLix
                             ContactPerson = Contact.Trim(),
                             UserType = this.UserType,
                             BrokerID = int.Parse(HostingBroker.BrokerId),
-                            VipType = MSG.VipType.NotVip,
+                            VipType = IxlaLix.ReportSystem.Common.VipType.NotVip,
                         };
                         // The login name is an e-mail address, so it also fills Email.
                         registeringUserInfo.Email = registeringUserInfo.UserName;

@@ -188,7 +188,7 @@ namespace GarteLix
                     var dataStr = System.IO.File.ReadAllText(configFilePath).Replace("DataYear", dataYear.ToString()).Replace("PreviousOneYear", (dataYear - 1).ToString()).Replace("PreviousTwoYear", (dataYear - 2).ToString()).Replace("PreviousThreeYear", (dataYear - 3).ToString());
                     var tempPath = System.IO.Path.GetTempFileName();
                     System.IO.File.WriteAllText(tempPath, dataStr);
-                    xc.ImportFromFile(tempPath);
+                    xc.ImportFromFile(tempPath, null);
                 }
 
                 // Extra formula rules run only for members whose type is not 无会员 and whose expiry

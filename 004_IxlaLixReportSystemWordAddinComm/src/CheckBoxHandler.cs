@@ -12,7 +12,7 @@ using NetOffice.WordApi.Enums;
 using Constants = IxlaLix.ReportSystem.WordAddinCommon.Constants;
 using System.Windows.Forms;
 using System.IO;
-using IxlaLix.XBRLKernel;
+using XBRLKernel;
 using System.Runtime.CompilerServices;
 namespace IxlaLix.ReportSystem.WordAddinCommon
 {

@@ -17,6 +17,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
     /// </summary>
     public class ClearCCValuesFunc
     {
+        /// <summary>What the summary writes into a supplier-information control left empty.</summary>
+        public const string StrEmptySupplierInfo = "无";
+
         public static void ClearSelectedCCs(NetOffice.WordApi.Selection selection)
         {
             using (new ProcessTimer(LogHelperLocator.LogHelper, "清除内容控件"))

@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using XBRLKernel;
-using XBRLKernel.XbrlComparer;
+using static XBRLKernel.XbrlComparer;
 
 namespace IxlaLix.ReportSystem.WordAddinCommon
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using XBRLKernel.XbrlComparer;
+using static XBRLKernel.XbrlComparer;
 using NetOffice.WordApi;
 using System.Windows.Interop;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using XBRLKernel.XbrlComparer;
+using static XBRLKernel.XbrlComparer;
 using System.Windows.Forms.Integration;
 using NetOffice.WordApi;
 

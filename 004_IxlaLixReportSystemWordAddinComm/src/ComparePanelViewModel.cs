@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using XBRLKernel;
-using XBRLKernel.XbrlComparer;
+using static XBRLKernel.XbrlComparer;
 using NetOffice.WordApi;
 using System.Text;
 using System.Collections.ObjectModel;

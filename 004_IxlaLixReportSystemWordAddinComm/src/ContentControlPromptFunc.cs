@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IxlaLix.ReportSystem.WordAddinCommon.Resources;
-using IxlaLix.ReportSystem.XBRLKernel;
+using XBRLKernel;
 using NetOffice.OfficeApi;
 using NetOffice.OfficeApi.Tools;
 using NetOffice.WordApi;

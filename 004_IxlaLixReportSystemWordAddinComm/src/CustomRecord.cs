@@ -1,6 +1,6 @@
 using System;
 using NetOffice.WordApi;
-using LogHelperLocator;
+using static IxlaLix.ReportSystem.WordAddinCommon.LogHelperLocator;
 
 namespace IxlaLix.ReportSystem.WordAddinCommon
 {

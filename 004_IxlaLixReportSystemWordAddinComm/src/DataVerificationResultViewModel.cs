@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using LogHelperLocator;
+using static IxlaLix.ReportSystem.WordAddinCommon.LogHelperLocator;
 using NetOffice.OfficeApi.Enums;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;

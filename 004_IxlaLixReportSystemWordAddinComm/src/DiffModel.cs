@@ -4,7 +4,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using XBRLKernel;
-using XBRLKernel.XbrlComparer;
+using static XBRLKernel.XbrlComparer;
 
 namespace IxlaLix.ReportSystem.WordAddinCommon
 {

@@ -75,7 +75,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         System.Windows.MessageBox.Show("计算公式文件未找到！");
                         return;
                     }
-                    var context = IxlaLix.ReportSystem.Common.DocumentContext.GetContext(wordDoc);
+                    var context = IxlaLix.ReportSystem.WordAddinCommon.DocumentContext.GetContext(wordDoc);
                     XbrlInfo xbrlInfo = new XbrlInfo(wordDoc);
                     XbrlInstance currentXbrlInstance = XbrlUtils.ExportXbrlInstance(wordDoc, false, null);
                     XbrlInstance lastXbrlInstance = null;
@@ -122,7 +122,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 }
                 catch(Exception ex)
                 {
-                    IxlaLix.ReportSystem.Common.LogHelperLocator.LogHelper.LogErrMsg(ex);
+                    IxlaLix.ReportSystem.WordAddinCommon.LogHelperLocator.LogHelper.LogErrMsg(ex);
                     System.Windows.MessageBox.Show("计算公式文件存储失败，请关闭已打开表格！");
                 }
 
@@ -139,7 +139,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         System.Windows.MessageBox.Show("计算公式文件未找到！");
                         return;
                     }
-                    var context = IxlaLix.ReportSystem.Common.DocumentContext.GetContext(wordDoc);
+                    var context = IxlaLix.ReportSystem.WordAddinCommon.DocumentContext.GetContext(wordDoc);
                     string tempPath = Path.GetTempFileName();
                     XbrlInfo xbrlInfo = new XbrlInfo(wordDoc);
                     XbrlInstance currentXbrlInstance = XbrlUtils.ExportXbrlInstance(wordDoc, false, null);
@@ -172,7 +172,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 }
                 catch (Exception ex)
                 {
-                    IxlaLix.ReportSystem.Common.LogHelperLocator.LogHelper.LogErrMsg(ex);
+                    IxlaLix.ReportSystem.WordAddinCommon.LogHelperLocator.LogHelper.LogErrMsg(ex);
                     System.Windows.MessageBox.Show("计算公式文件存储失败，请关闭已打开表格！");
                 }
                 #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text.RegularExpressions;
 using XBRLKernel;
+using Tuple = XBRLKernel.Tuple;
 
 
 namespace IxlaLix.ReportSystem.WordAddinCommon

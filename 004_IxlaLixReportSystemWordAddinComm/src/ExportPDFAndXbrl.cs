@@ -64,7 +64,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon {
           return;
         }
 
-        string xbrlMd5 = MD5Helper.GetFileMD5(tempXbrlFilePath);
+        string xbrlMd5 = Utilities.GetMD5HashFromFile(tempXbrlFilePath);
 
         // The PDF embeds the XBRL text read from tempXbrlFilePath and its MD5, so the XBRL must be
         // complete before this call.
@@ -72,7 +72,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon {
           return;
         }
 
-        string pdfMd5 = MD5Helper.GetFileMD5(tempPdfFilePath);
+        string pdfMd5 = Utilities.GetMD5HashFromFile(tempPdfFilePath);
 
         // The PDF MD5 is appended only after the PDF is built, so the XBRL text embedded in the
         // PDF and the xbrlMd5 stored in it both describe the file without this trailing comment.

@@ -152,7 +152,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         DeleteBindings(wordDoc);
                         DeleteCustomXmls(wordDoc);
                         DeleteContentControls(wordDoc, out allCCDeleted);
-                        wordDoc.Package.Flush();
+                        wordDoc.Save();
                         wordDoc.MainDocumentPart.Document.Save();
                         wordDoc.Close();
                         return;

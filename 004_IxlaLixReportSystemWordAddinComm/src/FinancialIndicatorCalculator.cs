@@ -135,7 +135,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 }
 
                 //保存
-                doc.Package.Flush();
+                doc.Save();
                 // Close writes the changes back into the stream before the using block disposes
                 // it.
                 doc.Close();

@@ -60,7 +60,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         wordSystem.Cursor = WdCursorType.wdCursorWait;
                         string tempDataFilePath = System.IO.Path.GetTempFileName();
                         XbrlInfo xbrl = new XbrlInfo(wordDoc);
-                        XbrlUtils.ExportXbrlInstanceFile(wordDoc, tempDataFilePath);
+                        XbrlUtils.ExportXbrlInstanceFile(wordDoc, tempDataFilePath, true);
 
                         ApplicationHelper.SetAppParas(new AppParas
                         {
@@ -83,7 +83,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                             ResetReportSN(tempDoc);
 
-                            ClearCCValuesFunc.FillCC(tempDoc, ClearCCValuesFunc.StrEmptySupplierInfo);
+                            ClearCCValuesFunc.FillCC(tempDoc, ClearCCValuesFunc.StrEmptySupplierInfo, true);
 
                             WordHelper.DeleteContentControls(checkedCCs, tempDoc);
 

@@ -8,6 +8,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon;
 /// </summary>
 public class ImageConverter : AxHost
 {
+    private ImageConverter() : base(null) { }
+
     public static stdole.Picture ImageToIPicture(Image image)
     {
         return (stdole.Picture)AxHost.GetIPictureDispFromPicture(image);

@@ -1234,7 +1234,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 PrepareTupleBlocksInOpenXml(
                     wordDoc, wordProcessingDoc, xbrlMapping, xbrlInstance.Facts, changedItems, allContentControls, keepExistingData, string.Empty);
 
-                wordProcessingDoc.Package.Flush();
+                wordProcessingDoc.Save();
                 wordProcessingDoc.MainDocumentPart.Document.Save();
 
                 UpdateOpenXmlChangingToWord(wordDoc, allContentControls, changedItems);
@@ -1748,10 +1748,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         ResetPlaceholderDocPartReference(destTable, tableOpenXml);//数据来自，新节点，原节点
                         //复原、替换节点数据
                         destTable.InnerXml = tableOpenXml.InnerXml;
-                        destWordProcessingDoc.Package.Flush();
+                        destWordProcessingDoc.Save();
                         destWordProcessingDoc.MainDocumentPart.Document.Save();
 
-                        var finalHtml = OpcHelper.OpcToFlatOpc(destWordProcessingDoc.Package).ToString();
+                        var finalHtml = OpcHelper.OpcToFlatOpc(destWordProcessingDoc).ToString();
 
                         table.Delete();
                         //将数据插入原数据区
@@ -1850,10 +1850,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         // package inserted below holds only the new blocks.
                         destWordProcessingDoc.MainDocumentPart.Document.Body.InnerXml = string.Join("", tupleSdts.Select(e => e.OuterXml));
 
-                        destWordProcessingDoc.Package.Flush();
+                        destWordProcessingDoc.Save();
                         destWordProcessingDoc.MainDocumentPart.Document.Save();
 
-                        var finalHtml = OpcHelper.OpcToFlatOpc(destWordProcessingDoc.Package).ToString();
+                        var finalHtml = OpcHelper.OpcToFlatOpc(destWordProcessingDoc).ToString();
 
                         // A new paragraph is made after the template block and the clones are
                         // inserted there, so they follow the template directly.

@@ -134,7 +134,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             DocumentContext dc = DocumentContext.GetContext(wordDoc);
 
             //在这个报告中查找是否在该文档的条件下存在额外的映射
-            Condition c = cfg.Conditions.FirstOrDefault(cond => cond.Name == "FinacialStatementLast");
+            IxlaLix.ReportSystem.Common.Condition c = cfg.Conditions.FirstOrDefault(cond => cond.Name == "FinacialStatementLast");
             if (c == null)
             {
                 return null;

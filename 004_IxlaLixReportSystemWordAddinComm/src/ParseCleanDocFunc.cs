@@ -1022,12 +1022,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 }
 
                 //依次访问cleanDocTable中所有的cell
-                using (var cleanDocCells = cleanDocTable.Range.Cells)
+                using (var tableCells = cleanDocTable.Range.Cells)
                 {
                     var rowCells = new Dictionary<int, List<NetOffice.WordApi.Cell>>();
 
-                    //cleanDocCells先按行折叠
-                    foreach (NetOffice.WordApi.Cell cell in cleanDocCells)
+                    //tableCells先按行折叠
+                    foreach (NetOffice.WordApi.Cell cell in tableCells)
                     {
                         int rowIndex = cell.RowIndex;
                         // Rows outside headRowsCount to cleanDocTableBodyMaxRowIndex are left to

@@ -621,7 +621,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                                         // setting text.
                                         if (ccInCell.Type == WdContentControlType.wdContentControlDropdownList)
                                         {
-                                            XbrlUtils.ClearCCValue(ccInCell);
+                                            XbrlUtils.ClearCCValue(ccInCell, xbrlMapping);
                                         }
                                         else
                                         {
@@ -697,7 +697,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                                             }
                                             else
                                             {
-                                                XbrlUtils.ClearCCValue(ccInCell);
+                                                XbrlUtils.ClearCCValue(ccInCell, xbrlMapping);
                                             }
                                         }
                                         else

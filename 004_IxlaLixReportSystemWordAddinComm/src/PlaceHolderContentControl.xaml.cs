@@ -1,4 +1,4 @@
-using IxlaLix.ReportSystem.Common.Utilities;
+using static IxlaLix.ReportSystem.Common.Utilities;
 using NetOffice.WordApi;
 using System;
 using System.Collections.Generic;

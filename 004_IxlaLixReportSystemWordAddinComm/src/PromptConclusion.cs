@@ -258,12 +258,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
     public class XbrlCheck
     {
         /// <summary>
-        /// SchemNamespace, Check_NSLocalName and Root_XElement must be assigned before any XML is
-        /// built, loaded or saved.
+        /// The rules' custom XML part: its namespace, the namespace's prefix and the root element.
         /// </summary>
-        public static string SchemNamespace;
-        public static string Check_NSLocalName;
-        public static string Root_XElement;
+        public static string SchemNamespace = "http://www.stats.gov.cn/XBRLCheckRules";
+        public static string Check_NSLocalName = "CKRule";
+        public static string Root_XElement = "CheckRules";
 
         private List<Existence> thisExistences;
         public List<Existence> Existences

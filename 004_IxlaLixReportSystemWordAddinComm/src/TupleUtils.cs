@@ -567,7 +567,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                 // The package is flushed and the DOM saved before dupTable is written back into
                 // Word.
-                multi.Package.Flush();
+                multi.Save();
                 multi.MainDocumentPart.Document.Save();
 
                 // ApplyTableOpenXml deletes and reinserts the Word table, so the table is fetched
@@ -675,12 +675,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     //替换数据
                     tableInMulti.InnerXml = tableOpenXml.InnerXml;
 
-                    multi.Package.Flush();
+                    multi.Save();
                     //把最新的元素加到DOM树中
                     multi.MainDocumentPart.Document.Save();
 
                     //用生成的FlatXml替换Table
-                    var xmlString = OpcHelper.OpcToFlatOpc(multi.Package).ToString();
+                    var xmlString = OpcHelper.OpcToFlatOpc(multi).ToString();
                     table.Delete();
                     if (cc != null)
                         cc.Range.InsertXML(xmlString);

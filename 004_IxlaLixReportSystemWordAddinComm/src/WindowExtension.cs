@@ -7,7 +7,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 {
     public static class WindowExtension
     {
-        public static void SetOwner(this Window win, Application app)
+        public static void SetOwner(this System.Windows.Window win, NetOffice.WordApi.Application app)
         {
 
 

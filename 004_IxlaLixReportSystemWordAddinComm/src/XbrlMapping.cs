@@ -224,7 +224,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     }
                 }
                 //context
-                XElement contexts = root.Element(SchemNamespace + "xbrlContexts");
+                XElement contexts = root.Element(XName.Get("xbrlContexts", SchemNamespace));
                 if (contexts != null)
                 {
                     using (var xmlReader = contexts.CreateReader())
@@ -237,7 +237,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     }
                 }
                 //unit
-                XElement units = root.Element(SchemNamespace + "xbrlUnits");
+                XElement units = root.Element(XName.Get("xbrlUnits", SchemNamespace));
                 if (units != null)
                 {
                     using (var xmlReader = units.CreateReader())
@@ -811,7 +811,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             // With no mappings maxId stays 0, so the first added entry is numbered 1.
             foreach (Mapping map in Mappings)
             {
-                int iId = System.Convert.ToInt32(map.Id);
+                // Ids are "Mapping" and a number (AddItemMapping, AddTupleMapping).
+                int iId;
+                int.TryParse(map.Id.Replace("Mapping", ""), out iId);
                 if (maxId < iId)
                     maxId = iId;
             }

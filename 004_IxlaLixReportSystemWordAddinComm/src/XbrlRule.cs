@@ -10,7 +10,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
     /// <summary>
     /// A unit reference, stored as a single cc attribute on a unit element in SchemNamespace.
     /// </summary>
-    public class RulerUnit
+    public partial class RulerUnit
     {
         private string thisCC;
         public string CC
@@ -35,14 +35,14 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         public override string ToString()
         {
-            XElement eleUnit = new XElement(XbrlRule.SchemNamespace + XbrlRule.unit_XElement);
+            XElement eleUnit = new XElement((XNamespace)XbrlRule.SchemNamespace + XbrlRule.unit_XElement);
             eleUnit.SetAttributeValue(XbrlRule.cc_Attribute, thisCC);
             return eleUnit.ToString();
         }
 
         public XElement ToXElement()
         {
-            XElement eleUnit = new XElement(XbrlRule.SchemNamespace + XbrlRule.unit_XElement);
+            XElement eleUnit = new XElement((XNamespace)XbrlRule.SchemNamespace + XbrlRule.unit_XElement);
             eleUnit.SetAttributeValue(XbrlRule.cc_Attribute, thisCC);
             return eleUnit;
         }
@@ -51,7 +51,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
     /// <summary>
     /// A part: four attributes plus a list of item names kept in child elements.
     /// </summary>
-    public class RulerPart
+    public partial class RulerPart
     {
         private string thisLabel;
         public string Label
@@ -208,7 +208,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         }
         public XElement ToXElement()
         {
-            XElement eleLink = new XElement(XbrlRule.SchemNamespace + XbrlRule.link_XElement);
+            XElement eleLink = new XElement((XNamespace)XbrlRule.SchemNamespace + XbrlRule.link_XElement);
             eleLink.SetAttributeValue(XbrlRule.fromCC_Attribute, this.thisFrom);
             eleLink.SetAttributeValue(XbrlRule.toCC_Attribute, this.thisTo);
             eleLink.SetAttributeValue(XbrlRule.value_Attribute, this.thisValue);
@@ -278,7 +278,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         }
         public XElement ToXElement()
         {
-            XElement eleSuit = new XElement(XbrlRule.SchemNamespace + XbrlRule.suit_XElement);
+            XElement eleSuit = new XElement((XNamespace)XbrlRule.SchemNamespace + XbrlRule.suit_XElement);
             eleSuit.SetAttributeValue(XbrlRule.cc_Attribute, this.thisCC);
             // The int is written as its decimal text, so the attribute is always present and
             // parses back to the same number.
@@ -353,7 +353,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         }
         public XElement ToXElement()
         {
-            XElement eleSelect = new XElement(XbrlRule.SchemNamespace + XbrlRule.select_XElement);
+            XElement eleSelect = new XElement((XNamespace)XbrlRule.SchemNamespace + XbrlRule.select_XElement);
             eleSelect.SetAttributeValue(XbrlRule.cc_Attribute, this.thisCC);
             // Always written, -1 included, so a round trip keeps the "no serial" state as the text
             // "-1".

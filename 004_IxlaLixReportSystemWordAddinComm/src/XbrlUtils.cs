@@ -23,7 +23,7 @@ using System.Diagnostics.Contracts;
 using NetOffice;
 using DocumentFormat.OpenXml.Validation;
 using Log4cb;
-using XBRLKernel.Enums;
+using static XBRLKernel.Enums;
 
 namespace IxlaLix.ReportSystem.WordAddinCommon
 {
@@ -210,7 +210,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                                             wordProcessingDoc.MainDocumentPart.Document.Save();
 
-                                            string wordprocessingDocmentFlatOpc = OpcHelper.OpcToFlatOpc(wordProcessingDoc.Package).ToString();
+                                            string wordprocessingDocmentFlatOpc = OpcHelper.OpcToFlatOpc(wordProcessingDoc).ToString();
 
                                             // InsertXML cannot replace a locked control, so the
                                             // lock is lifted only for the insert and then put back
@@ -2249,7 +2249,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             XbrlInfo info = new XbrlInfo(wordDoc);
             if ((object)docContext.ReportConfig != null && docContext.ReportConfig.Conditions != null)
             {
-                Condition conditions = docContext.ReportConfig.Conditions.FirstOrDefault(c => c.Name == "1220409");
+                IxlaLix.ReportSystem.Common.Condition conditions = docContext.ReportConfig.Conditions.FirstOrDefault(c => c.Name == "1220409");
                 if ((object)conditions != null && conditions.Items != null)
                 {
                     // Nothing is written unless the document's statement choice matches one of the

@@ -13,7 +13,11 @@ namespace IxlaLix.ReportSystem.Common
         MingXi = 5,
         YongTu = 6,
         定期报告 = Regular,
-        临时报告 = Temp
+        临时报告 = Temp,
+        // Kinds of an XBRL report (XbrlInfo.ReportType): XBRL by default, annual or interim.
+        XbrlReport = 7,
+        ANNUAL = 8,
+        INTERIM = 9
     }
 
     /// <summary>

@@ -25,6 +25,15 @@ namespace IxlaLix.ReportSystem.Common
 		public const string REPORTCODE_ANNUALREPORT = "GB0101";       // 报告类型代码，年度报告
 		public const string REPORTCODE_SEMIANNUALREPORT= "GB0301";    // 报告类型代码，半年报告
 
+		/// <summary>
+		/// Products and services of the account service (ids it knows them by): the VIP edition,
+		/// the report-notice subscriptions, and the Market Value Express basic package.
+		/// </summary>
+		public static readonly System.Guid PRODUCTID_创新版 = new System.Guid("20e09399-8c4f-4383-adfc-fbad230c5b79");
+		public static readonly System.Guid PRODUCTID_NOTICE1MONTH = new System.Guid("600536d3-e6c5-4a3e-a9aa-2bb60097e9cd");
+		public static readonly System.Guid PRODUCTID_NOTICE1YEAR = new System.Guid("83d6c066-31b9-475f-a358-3e52c9c5897c");
+		public static readonly System.Guid SERVICEID_市值直通车基础套餐 = new System.Guid("a6ea8959-2a07-4e5b-83f1-f068f9c72470");
+
 		public class Path
 		{
 			public const string DIR_DATA_WORDINSTANCE = "Data";

@@ -1,6 +1,7 @@
 // Part of the local stand-in server: the account service (ServiceStack-style {prefix}/json/reply/{Dto},
-// Basic auth). Sign-in is a plain stand-in: accounts live in state.json, passwords are compared as the
-// client sends them (already hashed and encrypted by the client), SMS PIN codes are written to
+// Basic auth). Sign-in is a plain stand-in: accounts live in state.json; the client sends each password
+// hashed and AES-encrypted with a key text (the lower-case user name; the phone number for a reset),
+// the server keeps the decrypted hash and compares hashes. SMS PIN codes are written to
 // DIR/sms/{phone}.txt instead of being sent. Payment never completes: services stay unpaid; only the
 // test-only route /test/setUserService changes them. No ads.
 // Data files the server reads when present: DIR/products.json (list of products), DIR/brokers.json
@@ -41,10 +42,11 @@ namespace LocalServer
                 case "LogInREQ": return LogIn(Str(dto, "UserName"), Str(dto, "Password"));
                 case "ChangePasswordREQ":
                     {
-                        var account = Find(Str(dto, "UserName"));
-                        if (account.Password != Str(dto, "CurrentPassword"))
+                        string userName = Str(dto, "UserName");
+                        var account = Find(userName);
+                        if (account.Password != Hash(Str(dto, "CurrentPassword"), userName))
                             throw new ServiceError(400, "InvalidPassword", "当前密码错误");
-                        account.Password = Str(dto, "NewPassword");
+                        account.Password = Hash(Str(dto, "NewPassword"), userName);
                         return new { };
                     }
                 case "ResetPasswordREQ":
@@ -53,7 +55,7 @@ namespace LocalServer
                         var account = state.Accounts.Values.FirstOrDefault(a => Str(a.UserInfo, "PhoneNumber") == phone)
                             ?? throw new ServiceError(404, "UserNotFound", "该手机号未注册");
                         UsePin(phone, Str(dto, "PinCode"));
-                        account.Password = Str(dto, "Password");
+                        account.Password = Hash(Str(dto, "Password"), phone);
                         return new { };
                     }
                 case "ModifyUserInfoREQ":
@@ -125,18 +127,45 @@ namespace LocalServer
             if (state.Accounts.ContainsKey(userName))
                 throw new ServiceError(400, "UserNameExists", "用户名已存在");
             UsePin(Str(user, "PhoneNumber"), Str(dto, "PINCode"));
-            state.Accounts[userName] = new Account { Password = Str(dto, "Password"), UserInfo = user };
+            state.Accounts[userName] = new Account { Password = Hash(Str(dto, "Password"), userName), UserInfo = user };
             return new { };
         }
 
         object LogIn(string userName, string password)
         {
-            if (userName == null || !state.Accounts.TryGetValue(userName, out var account) || account.Password != password)
+            if (userName == null || !state.Accounts.TryGetValue(userName, out var account) || account.Password != Hash(password, userName))
                 throw new ServiceError(401, "InvalidCredentials", "用户名或密码错误");
             var info = (JObject)account.UserInfo.DeepClone();
             info["VipType"] = account.VipType;
             info["ExpireDate"] = account.ExpireDate;
             return new { UserInfo = info, Token = Guid.NewGuid() };
+        }
+
+        /// <summary>The password hash inside the client's encrypted form: AES-256-CBC with the key
+        /// SHA-256(keyText) and the IV MD5(keyText) (keyText lower-cased), Base64; null when it is not
+        /// such a form.</summary>
+        static string Hash(string encrypted, string keyText)
+        {
+            if (string.IsNullOrEmpty(encrypted) || keyText == null)
+                return null;
+            try
+            {
+                byte[] key = Encoding.UTF8.GetBytes(keyText.ToLowerInvariant());
+                using (var aes = System.Security.Cryptography.Aes.Create())
+                using (var sha = System.Security.Cryptography.SHA256.Create())
+                using (var md5 = System.Security.Cryptography.MD5.Create())
+                {
+                    aes.Key = sha.ComputeHash(key);
+                    aes.IV = md5.ComputeHash(key);
+                    byte[] input = Convert.FromBase64String(encrypted);
+                    using (var decryptor = aes.CreateDecryptor())
+                        return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(input, 0, input.Length));
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         /// <summary>Records an order that stays unpaid; the pay page says payment is not available.</summary>

@@ -22,7 +22,7 @@ namespace GarteLix
             try
             {
                 string configPath = Path.Combine(ApplicationHelper.GetProgramLocation(), exeFileName);
-                Configuration cfa = System.Configuration.ConfigurationManager.OpenExeConfiguration(configPath);
+                System.Configuration.Configuration cfa = System.Configuration.ConfigurationManager.OpenExeConfiguration(configPath);
                 string serverUrl = cfa.AppSettings.Settings["ServerUrl"].Value;
                 ServerUrls = serverUrl.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                 WebUrl = cfa.AppSettings.Settings["WebUrl"].Value;

@@ -137,7 +137,7 @@ namespace NetOffice.WordApi
                         text.Write(item.XML);
                     var props = part.AddNewPart<CustomXmlPropertiesPart>();
                     Feed(props, new XDocument(new XElement(Ds + "datastoreItem", new XAttribute(Ds + "itemID", item.Id),
-                        new XAttribute(XNamespace.Xmlns + "ds", Ds.NamespaceName), new XElement(Ds + "schemaRefs"))));
+                        new XAttribute(XNamespace.Xmlns + "ds", Ds.NamespaceName), new XElement(Ds + "schemaRefs", SchemaRefs(item.XML)))));
                 }
 
                 var settingsPart = main.AddNewPart<DocumentSettingsPart>();
@@ -249,6 +249,15 @@ namespace NetOffice.WordApi
                 return body == null ? new Fragment() : new FragmentReader(null).Read(body);
             }
             return FragmentFromText(text);
+        }
+
+        /// <summary>As Word does: the part's root namespace is listed in its properties' schemaRefs.</summary>
+        private static IEnumerable<XElement> SchemaRefs(string xml)
+        {
+            string ns;
+            try { ns = XDocument.Parse(xml).Root.Name.NamespaceName; }
+            catch (global::System.Xml.XmlException) { ns = string.Empty; }
+            return ns.Length == 0 ? Enumerable.Empty<XElement>() : new[] { new XElement(Ds + "schemaRef", new XAttribute(Ds + "uri", ns)) };
         }
 
         public static string ToFlatOpc(Fragment fragment, Document document)

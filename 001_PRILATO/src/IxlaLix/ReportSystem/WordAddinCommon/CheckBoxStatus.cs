@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PRILATO.Common.WordAddin;
-using IxlaLix.ReportSystem.WordAddin.Models;
 using System.Xml.Linq;
-using PRILATO.Common.Utils;
 
 namespace IxlaLix.ReportSystem.WordAddinCommon
 {

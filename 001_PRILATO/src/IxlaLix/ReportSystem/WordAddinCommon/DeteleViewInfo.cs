@@ -1,7 +1,7 @@
-using PRILATO.Common.Utils;
+using IxlaLix.ReportSystem.Common;
 using System;
 using NetOffice.WordApi;
-using PRILATO.Common.Utils.Logger;
+using static IxlaLix.ReportSystem.WordAddinCommon.LogHelperLocator;
 using System.Xml.Linq;
 using System.Collections.Generic;
 

@@ -6,15 +6,14 @@ using NetOffice.WordApi;
 namespace IxlaLix.ReportSystem.WordAddinCommon
 {
     //每一条rule代表一个业务规则，这条规则可能对应着一条或多条元数据
-    public class RulerUnit
+    public partial class RulerUnit
     {
         /// <summary>
-        /// One unit holds three strings, Value, Type and CC, and is written as a unit element
-        /// carrying all three attributes.
+        /// Value and Type, which only this file has; CC, reading and writing are in the built
+        /// XbrlRule.cs, which stores CC alone.
         /// </summary>
         private string thisValue;
         private string thisType;
-        private string thisCC;   // 用于验证元数据在一组元数据中的顺序
 
         public string Value
         {
@@ -26,153 +25,26 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             get { return thisType; }
             set { thisType = value; }
         }
-        public string CC
-        {
-            get { return thisCC; }
-            set { thisCC = value; }
-        }
         public RulerUnit(string value = "", string type = "", string cc = "")
         {
             thisValue = value;
             thisType = type;
             thisCC = cc;
         }
-
-        public RulerUnit(XElement ele)
-        {
-            XNamespace ns = XbrlRule.SchemNamespace;
-            // Every attribute is optional here. Each missing one becomes "", so none of the three
-            // fields is null after reading.
-            if (ele.Attribute(XbrlRule.value_Attribute) == null)
-                thisValue = "";
-            else
-                thisValue = ele.Attribute(XbrlRule.value_Attribute).Value;
-            if (ele.Attribute(XbrlRule.type_Attribute) == null)
-                thisType = "";
-            else
-                thisType = ele.Attribute(XbrlRule.type_Attribute).Value;
-            if (ele.Attribute(XbrlRule.cc_Attribute) == null)
-                thisCC = "";
-            else
-                thisCC = ele.Attribute(XbrlRule.cc_Attribute).Value;
-        }
-        public override string ToString()
-        {
-            return ToXElement().ToString();
-        }
-
-
-        public XElement ToXElement()
-        {
-            XNamespace ns = XbrlRule.SchemNamespace;
-            XElement root = new XElement(ns + XbrlRule.unit_XElement);
-            // SetAttributeValue leaves out an attribute whose value is null, and the reading
-            // constructor turns a missing attribute into "". So a null Value, Type or CC comes
-            // back as an empty string after a round trip.
-            root.SetAttributeValue(XbrlRule.value_Attribute, thisValue);
-            root.SetAttributeValue(XbrlRule.type_Attribute, thisType);
-            root.SetAttributeValue(XbrlRule.cc_Attribute, thisCC);
-            return root;
-        }
-    }
-
-
-    //suit:不同的套装，如：报名存本币合并资产负债表，报名存本币个别资产负债表，报名存外币合并资产负债表等
-    //这种套装是互斥的，在XBRL2PDF程序中，这种套装被放在Option中
-    public class RulerSuit
-    {
-        /// <summary>
-        /// A suit is written as a suit element with CC, Visible and its unit children. Both
-        /// constructors create the unit list, but the setter can replace it with any list.
-        /// </summary>
-        private string thisCC;       //哪一个元数据对应着Suit
-        private int thisVisible;    //删除pdf文件时，是否把相关的数据删除，从2.1.0.186开始，工具箱不再使用这个属性
-
-        private List<RulerUnit> thisUnits = null;
-
-        public string CC
-        {
-            get { return thisCC; }
-            set { thisCC = value; }
-        }
-        public int Visible
-        {
-            get { return thisVisible; }
-            set { thisVisible = value; }
-        }
-        public List<RulerUnit> Units
-        {
-            get { return thisUnits; }
-            set { thisUnits = value; }
-        }
-
-        public RulerSuit(string cc = "")
-        {
-            thisCC = cc;
-            thisVisible = 1;                //暂时没有应用
-            thisUnits = new List<RulerUnit>();
-        }
-
-        public RulerSuit(XElement ele)
-        {
-            XNamespace ns = XbrlRule.SchemNamespace;
-
-            // CC is required. A missing attribute throws NullReferenceException, which Initialize
-            // catches before it stops loading.
-            thisCC = ele.Attribute(XbrlRule.cc_Attribute).Value;
-            if (ele.Attribute(XbrlRule.visible_Attribute) == null)
-                thisVisible = 1;
-            else
-                thisVisible = int.Parse(ele.Attribute(XbrlRule.visible_Attribute).Value);
-
-            thisUnits = new List<RulerUnit>();
-            var items = ele.Elements(ns + XbrlRule.unit_XElement);
-            foreach (var prt in items)
-            {
-                RulerUnit unit = new RulerUnit(prt);
-                thisUnits.Add(unit);
-            }
-        }
-
-        public override string ToString()
-        {
-            return ToXElement().ToString();
-        }
-
-        public XElement ToXElement()
-        {
-            XNamespace ns = XbrlRule.SchemNamespace;
-            XElement root = new XElement(ns + XbrlRule.suit_XElement);
-
-            root.SetAttributeValue(XbrlRule.cc_Attribute, thisCC);
-            root.SetAttributeValue(XbrlRule.visible_Attribute, thisVisible);
-
-            foreach (RulerUnit unit in thisUnits)
-            {
-                root.Add(unit.ToXElement());
-            }
-            return root;
-        }
     }
 
 
     //select:适用于审计报告
     //一套审计报告可能有内资审计报告和外资审计报告，内资审计和外资审计报告中所对应的数据根本就不同，需要根据parent cc来选择
-    public class RulerPart
+    public partial class RulerPart
     {
         /// <summary>
-        /// A part is written as a part element with CC, Visible and unit children, and it is only
-        /// read from inside a select.
+        /// Visible and Units, which only this file has; the rest of the part is in the built
+        /// XbrlRule.cs.
         /// </summary>
-        private string thisCC;       //哪一个元数据对应着RulerSelect
         private int thisVisible;
         private List<RulerUnit> thisUnits;
 
-        public string CC
-        {
-            get { return thisCC; }
-            set { thisCC = value; }
-        }
         public int Visible
         {
             get { return thisVisible; }
@@ -197,133 +69,6 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 thisUnits = new List<RulerUnit>();
 
         }
-
-        public RulerPart(XElement ele)
-        {
-            XNamespace ns = XbrlRule.SchemNamespace;
-
-            thisCC = ele.Attribute(XbrlRule.cc_Attribute).Value;
-            // A part read from XML without a Visible attribute gets 0. The constructor above and
-            // the other rule kinds default to 1 instead.
-            if (ele.Attribute(XbrlRule.visible_Attribute) == null)
-                thisVisible = 0;
-            else
-                thisVisible = int.Parse(ele.Attribute(XbrlRule.visible_Attribute).Value);
-
-            thisUnits = new List<RulerUnit>();
-            var items = ele.Elements(ns + XbrlRule.unit_XElement);
-            foreach (var prt in items)
-            {
-                RulerUnit unit = new RulerUnit(prt);
-                thisUnits.Add(unit);
-            }
-        }
-
-        public override string ToString()
-        {
-            return ToXElement().ToString();
-        }
-
-        public XElement ToXElement()
-        {
-            XNamespace ns = XbrlRule.SchemNamespace;
-            XElement root = new XElement(ns + XbrlRule.part_XElement);
-
-            root.SetAttributeValue(XbrlRule.cc_Attribute, thisCC);
-            root.SetAttributeValue(XbrlRule.visible_Attribute, thisVisible);
-
-            foreach (RulerUnit unit in thisUnits)
-            {
-                root.Add(unit.ToXElement());
-            }
-            return root;
-        }
-    }
-
-    /// <summary>
-    /// select：定本制审计报告某些元数据有选择
-    /// </summary>
-    public class RulerSelect
-    {
-        /// <summary>
-        /// A select holds parts instead of units, and is written as a select element with CC and
-        /// Serial.
-        /// </summary>
-        private string thisCC;       //部分本制审计报告的数据，从制造商采集系统来源，其中有几个核心指标需要验证原币和本币是否平衡
-        //这种情况就必须对多个（一般是2个）元数据选择，在这种情况下，保存外币的元数据为RulerSelect，保存人民币的元数据为RulerSelectElse
-        private int thisSelectSerial;
-        private List<RulerPart> thisParts;
-
-        public string CC
-        {
-            get { return thisCC; }
-            set { thisCC = value; }
-        }
-        public int SelectSerial
-        {
-            get { return thisSelectSerial; }
-            set { thisSelectSerial = value; }
-        }
-        public List<RulerPart> Parts
-        {
-            get { return thisParts; }
-            set { thisParts = value; }
-        }
-
-        public RulerSelect(string cc = "")
-        {
-            thisCC = cc;
-            thisSelectSerial = -1;
-            thisParts = new List<RulerPart>();
-        }
-
-        public RulerSelect(XElement ele)
-        {
-            XNamespace ns = XbrlRule.SchemNamespace;
-
-            thisCC = ele.Attribute(XbrlRule.cc_Attribute).Value;
-            // A missing Serial reads as -1, the same value the other constructor uses, and it is
-            // always written back.
-            if (ele.Attribute(XbrlRule.serial_Attribute) == null)
-                thisSelectSerial = -1;
-            else
-                thisSelectSerial = int.Parse(ele.Attribute(XbrlRule.serial_Attribute).Value);
-
-            thisParts = new List<RulerPart>();
-            // Only part children in the schema namespace are read. Elements with other names or
-            // namespaces are ignored, and the same holds for unit children in the other rule
-            // kinds.
-            var items = ele.Elements(ns + XbrlRule.part_XElement);
-            foreach (var prt in items)
-            {
-                RulerPart unit = new RulerPart(prt);
-                thisParts.Add(unit);
-            }
-        }
-
-        public override string ToString()
-        {
-            return ToXElement().ToString();
-        }
-
-        public XElement ToXElement()
-        {
-            XNamespace ns = XbrlRule.SchemNamespace;
-            XElement root = new XElement(ns + XbrlRule.select_XElement);
-
-            root.SetAttributeValue(XbrlRule.cc_Attribute, thisCC);
-            root.SetAttributeValue(XbrlRule.serial_Attribute, thisSelectSerial);
-
-            foreach (RulerPart unit in thisParts)
-            {
-                root.Add(unit.ToXElement());
-            }
-
-            return root;
-        }
-
-
-
     }
 
     /// <summary>

@@ -1,8 +1,7 @@
 using System;
 using System.Text;
-using PRILATO.Common;
-using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Logger;
+using IxlaLix.ReportSystem.Common;
+using static IxlaLix.ReportSystem.WordAddinCommon.LogHelperLocator;
 using System.IO;
 
 namespace IxlaLix.ReportSystem.WordAddinCommon

@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using NetOffice.WordApi;
+using NetOffice.WordApi.Enums;
+using Xunit;
+
+namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
+{
+    /// <summary>
+    /// The document work of CombineReportFunc, GenerateSummaryFunc and ParseCleanDocFunc; their
+    /// entry points end in message boxes, so their steps are called as the entry points call them.
+    /// </summary>
+    public class CombineSummaryParseTests
+    {
+        private static object Call(System.Type type, string method, params object[] args)
+        {
+            return type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+        }
+
+        [Fact]
+        public void Combine_FillsTheEmptyControlsFromTheSubReport()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder);
+                var sub = Report.Create(
+                    Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
+                    Report.Item("Revenue", Report.Duration, "CNY", "50"));
+                string subFile = Path.Combine(folder, "sub.docx");
+                sub.Doc.SaveAs(subFile);
+                sub.Doc.Close();
+                var main = Report.Create(
+                    Report.Item("Assets", Report.Instant, "CNY", null),
+                    Report.Item("Revenue", Report.Duration, "CNY", "60"));
+                var subDoc = main.App.Documents.Open(subFile);
+                var combined = new List<ContentControl[]>();
+                typeof(CombineReportFunc).GetField("CombinedCC", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, combined);
+
+                Call(typeof(CombineReportFunc), "AutoCombine", main.Doc, subDoc);
+
+                Assert.Equal("1,300.00", main.Controls["Assets"].Range.Text);
+                Assert.Equal("60", main.Controls["Revenue"].Range.Text);
+                Assert.Equal(main.Controls["Assets"].ID, Assert.Single(combined)[0].ID);
+            });
+        }
+
+        [Fact]
+        public void Summary_TakesTheReportsValuesAndTheNextAnnouncementNumber()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder);
+                var report = Report.Create(Report.Item("Assets", Report.Instant, "CNY", "1,300.00"));
+                var summary = Report.Create(Report.Item("Assets", Report.Instant, "CNY", null));
+                var info = new XbrlInfo(summary.Doc) { GongGaoBianHao = "2020-009" };
+                info.SaveToWord(summary.Doc);
+                string data = Path.Combine(folder, "summary.xbrl");
+
+                XbrlUtils.ExportXbrlInstanceFile(report.Doc, data, true);
+                ImportXbrlFunc.ImportXbrlSummary(summary.Doc, data);
+                Call(typeof(GenerateSummaryFunc), "ResetReportSN", summary.Doc);
+
+                Assert.Equal("1,300", summary.Controls["Assets"].Range.Text);
+                Assert.Equal("2021-010", new XbrlInfo(summary.Doc).GongGaoBianHao);
+            });
+        }
+
+        [Fact]
+        public void ParseCleanDoc_CutsTheDocumentIntoTitledFragments()
+        {
+            Sandbox.Run(folder =>
+            {
+                var doc = new Application().Documents.Add();
+                foreach (var text in new[] { "一、公司基本情况", "公司于2000年成立。", "二、1.2 财务报表", "见附表。" })
+                {
+                    doc.Content.InsertAfter(text + "\r");
+                }
+                foreach (Paragraph para in doc.Paragraphs)
+                {
+                    if (para.Range.Text.StartsWith("一、") || para.Range.Text.StartsWith("二、"))
+                        para.Format.OutlineLevel = WdOutlineLevel.wdOutlineLevel1;
+                }
+
+                var fragments = ParseCleanDocFunc.GetDocFragments(doc);
+
+                Assert.Equal(new[] { "公司基本情况", "财务报表" }, fragments.Select(f => f.Title.TrimEnd('\r')));
+                Assert.Contains("2000年成立", fragments[0].ContentRange.Text);
+                Assert.DoesNotContain("财务报表", fragments[0].ContentRange.Text);
+                Assert.Equal("公司基本情况", fragments[0].FirstLevelTitle.TrimEnd('\r'));
+            });
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using XBRLKernel;
+using Xunit;
+
+namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
+{
+    public class CompareDocTests
+    {
+        /// <summary>CompareDocFunc.Compare's work after its file dialog: both reports' XBRL, compared, as panel rows.</summary>
+        [Fact]
+        public void Compare_FindsTheChangedValueBetweenTwoReports()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder);
+                var earlier = Report.Create(
+                    Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
+                    Report.Item("Revenue", Report.Duration, "CNY", "50"));
+                string earlierFile = Path.Combine(folder, "earlier.docx");
+                earlier.Doc.SaveAs(earlierFile);
+                earlier.Doc.Close();
+                var current = Report.Create(
+                    Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
+                    Report.Item("Revenue", Report.Duration, "CNY", "60"));
+
+                var source = (XbrlInstance)typeof(CompareDocFunc).GetMethod("ExportTargetXbrl", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { earlierFile, Report.Code });
+                var target = XbrlUtils.ExportXbrlInstance(current.Doc, true, null);
+                var diffs = XbrlComparer.Compare(target, source);
+
+                var changed = Assert.Single(diffs.ItemDiffs);
+                var row = new DiffModel(changed);
+                Assert.Equal("修改", row.DiffType);
+                // The current report is the old side, the chosen file the new one.
+                Assert.Equal("50.00", row.Value);
+                Assert.Equal("60.00", ((Item)row.OldValue).Value);
+                Assert.Empty(diffs.TupleDiffs);
+            });
+        }
+    }
+}
