@@ -29,5 +29,21 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         /// 不规则的XML
         /// </summary>
         IrregularXML,
+        /// <summary>
+        /// 不是格式正确的XML
+        /// </summary>
+        Invalid,
+        /// <summary>
+        /// 版本低于程序的模板版本
+        /// </summary>
+        LowVersion,
+        /// <summary>
+        /// 版本高于程序的模板版本
+        /// </summary>
+        HighVersion,
+        /// <summary>
+        /// 无版本信息，需写入默认版本
+        /// </summary>
+        NeedSetVersion,
     }
 }

@@ -445,5 +445,45 @@ namespace IxlaLix.ReportSystem.WordAddinCommon {
                 }
             }
         }
+
+        /// <summary>
+        /// Checks the template version an XBRL file carries (the "template version: X" comment that
+        /// XbrlUtils.AddCommentsToXbrlInstance writes) against the program's template version.
+        /// Where isVersionOk is set, the file's type needs no version check.
+        /// </summary>
+        public static VersionValidationResult CheckVersion(string xbrlFile, bool isVersionOk) {
+            var doc = new System.Xml.XmlDocument();
+            try {
+                doc.Load(xbrlFile);
+            }
+            catch (System.Xml.XmlException) {
+                return VersionValidationResult.Invalid;
+            }
+            if (isVersionOk) {
+                return VersionValidationResult.Newest;
+            }
+            var comment = doc.ChildNodes.OfType<System.Xml.XmlComment>().FirstOrDefault(c => c.Value.Trim().StartsWith(TemplateVersionPrefix));
+            if (comment == null) {
+                return VersionValidationResult.NeedSetVersion;
+            }
+            string fileVersion = comment.Value.Trim().Substring(TemplateVersionPrefix.Length).Trim();
+            string programVersion = IxlaLix.ReportSystem.Common.Configuration.GetTemplateVersion();
+            Version a, b;
+            int order = Version.TryParse(fileVersion, out a) && Version.TryParse(programVersion, out b) ? a.CompareTo(b) : string.CompareOrdinal(fileVersion, programVersion);
+            return order < 0 ? VersionValidationResult.LowVersion : order > 0 ? VersionValidationResult.HighVersion : VersionValidationResult.Newest;
+        }
+
+        /// <summary>
+        /// Writes the program's template version into an XBRL file that carries none.
+        /// </summary>
+        public static void SetVersion(string xbrlFile) {
+            var doc = new System.Xml.XmlDocument();
+            doc.PreserveWhitespace = true;
+            doc.Load(xbrlFile);
+            doc.InsertBefore(doc.CreateComment(TemplateVersionPrefix + " " + IxlaLix.ReportSystem.Common.Configuration.GetTemplateVersion()), doc.DocumentElement);
+            doc.Save(xbrlFile);
+        }
+
+        private const string TemplateVersionPrefix = "template version:";
     }
 }

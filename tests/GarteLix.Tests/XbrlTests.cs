@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using IxlaLix.ReportSystem.WordAddinCommon;
 using XBRLKernel;
 using Xunit;
 
@@ -64,6 +65,30 @@ namespace GarteLix.Tests
                 Assert.Equal("ZCFZB", fromPdf.Config.Code);
                 Assert.Equal(fromFile.FileContent, fromPdf.FileContent);
                 Assert.Equal(2020, fromPdf.ReportYear);
+            });
+        }
+
+        /// <summary>Job 6: the XBRL page's version gate, then the checks it runs on the instance.</summary>
+        [Fact]
+        public void ValidateXbrl_AsksForATemplateVersion_ThenFindsTheWrongSum()
+        {
+            Sandbox.Run((folder, root) =>
+            {
+                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
+                string xbrl = Instance(folder, 2020, "999.00");
+                Assert.Equal(VersionValidationResult.Newest, XbrlValidationFunc.CheckVersion(xbrl, true));
+                Assert.Equal(VersionValidationResult.NeedSetVersion, XbrlValidationFunc.CheckVersion(xbrl, false));
+                XbrlValidationFunc.SetVersion(xbrl);
+                Assert.Equal(VersionValidationResult.Newest, XbrlValidationFunc.CheckVersion(xbrl, false));
+                File.WriteAllText(xbrl, File.ReadAllText(xbrl).Replace("template version: 1.0", "template version: 0.9"));
+                Assert.Equal(VersionValidationResult.LowVersion, XbrlValidationFunc.CheckVersion(xbrl, false));
+                string broken = Path.Combine(folder, "broken.xbrl");
+                File.WriteAllText(broken, "<xbrl");
+                Assert.Equal(VersionValidationResult.Invalid, XbrlValidationFunc.CheckVersion(broken, true));
+
+                var instance = new XbrlInstance(xbrl);
+                Assert.NotEmpty(instance.VerifyWithCalculationLinkbase());
+                Assert.Empty(instance.VerifyContextLegal());
             });
         }
     }
