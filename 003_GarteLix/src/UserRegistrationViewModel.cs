@@ -148,6 +148,19 @@ namespace GarteLix
             }
         }
 
+        /// <summary>The two radio buttons of the form pick the user type: 董秘 (DM) or 券商 (Broker).</summary>
+        public bool RbtnDMChecked
+        {
+            get { return UserType == UserType.DM; }
+            set { if (value) UserType = UserType.DM; }
+        }
+
+        public bool RbtnQSChecked
+        {
+            get { return UserType == UserType.Broker; }
+            set { if (value) UserType = UserType.Broker; }
+        }
+
         string userName;
         public string UserName
         {
