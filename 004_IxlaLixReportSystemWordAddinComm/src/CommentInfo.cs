@@ -20,7 +20,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         /// <summary>
         /// 检查是否是批注信息XmlPart的标签名
         /// </summary>
-        public static string Check_NSLocalName = "xmlns:shanghai_computing";
+        public static string Check_NSLocalName = "shanghai_computing";
 
         public static string Root_XElement = "root";
 

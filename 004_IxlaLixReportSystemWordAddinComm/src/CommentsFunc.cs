@@ -101,7 +101,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             dynamic control = pane.ContentControl;
             try
             {
-                control.Invoke();
+                control.AddNewComment();
             }
             catch { }
         }
@@ -176,7 +176,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 dynamic control = currPane.ContentControl;
                 try
                 {
-                    control.Invoke(wordDoc);
+                    control.ShowComments(wordDoc);
                 }
                 catch { }
             }

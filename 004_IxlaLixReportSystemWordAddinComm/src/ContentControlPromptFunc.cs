@@ -412,9 +412,9 @@ using NetOffice.OfficeApi.Enums;
                 ctpDynamic.Placeholder = placeholder;
                 ctpDynamic.Prompt = prompt;
                 ctpDynamic.XbrlInfo = new XbrlInfo(wordDoc);
-                ctpDynamic.Attributes = attribute;
-                ctpDynamic.CCID = ccId;
-                ctpDynamic.WordDoc = wordDoc;
+                ctpDynamic.Attribute = attribute;
+                ctpDynamic.ContentControlID = ccId;
+                ctpDynamic.HostingWordDoc = wordDoc;
             }
             catch { }
         } 

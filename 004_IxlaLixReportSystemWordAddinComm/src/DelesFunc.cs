@@ -147,12 +147,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             taskPane.Visible = visible;
             if (visible)
             {
-                // Late-bound call on the taskpaneType control. A control without SetDeleteViewInfo
+                // Late-bound call on the taskpaneType control. A control without ShowDeles
                 // fails silently in the catch.
                 dynamic tv = taskPane.ContentControl;
                 try
                 {
-                    tv.SetDeleteViewInfo(DeteleViewInfo.GetCommentInfo(wordDoc), wordDoc);
+                    tv.ShowDeles(DeteleViewInfo.GetCommentInfo(wordDoc), wordDoc);
                 }
                 catch
                 {
@@ -169,7 +169,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 dynamic tv = GetTaskPane(wordDoc).ContentControl;
                 try
                 {
-                    tv.SetDeleteViewInfo(DeteleViewInfo.GetCommentInfo(wordDoc), wordDoc);
+                    tv.ShowDeles(DeteleViewInfo.GetCommentInfo(wordDoc), wordDoc);
                 }
                 catch
                 {

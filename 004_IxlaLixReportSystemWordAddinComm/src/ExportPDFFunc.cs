@@ -605,7 +605,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             // property at all.
                             if (!string.IsNullOrEmpty(item.Value))
                             {
-                                pdfDoc.CustomValues["_" + item.Key] = new PdfCustomValue(Encoding.UTF8.GetBytes(item.Value));
+                                pdfDoc.CustomValues["/_" + item.Key] = new PdfCustomValue(Encoding.UTF8.GetBytes(item.Value));
                             }
                         }
 

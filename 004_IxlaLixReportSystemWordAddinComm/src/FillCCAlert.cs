@@ -94,25 +94,25 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         private void btn_Fill_Click(object sender, EventArgs e)
         {
-            Operation = "Slip";
+            Operation = "确认";
             this.Close();
         }
 
         private void btn_FillAll_Click(object sender, EventArgs e)
         {
-            Operation = "Stream";
+            Operation = "全部填充";
             this.Close();
         }
 
         private void btn_Skip_Click(object sender, EventArgs e)
         {
-            Operation = "SkipOne";
+            Operation = "不填充";
             this.Close();
         }
 
         private void btn_Stop_Click(object sender, EventArgs e)
         {
-            Operation = "SkipAll";
+            Operation = "取消全部";
             this.Close();
         }
     }

@@ -87,7 +87,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     // Build custom evidence
                     System.Security.Policy.Evidence evidence = new System.Security.Policy.Evidence();
-                    evidence.AddHostEvidence<System.Security.Policy.Zone>(new System.Security.Policy.Zone(System.Security.SecurityZone.MyComputer));
+                    // AddHost, the older form of AddHostEvidence, as Mono (where the tests run) has only it.
+                    evidence.AddHost(new System.Security.Policy.Zone(System.Security.SecurityZone.MyComputer));
                     // Set new evidence to call domain
                     AppDomain currentDomain = System.Threading.Thread.GetDomain();
                     // The private field is set by reflection; if it is absent, the exception is

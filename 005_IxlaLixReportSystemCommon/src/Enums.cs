@@ -17,7 +17,9 @@ namespace IxlaLix.ReportSystem.Common
         // Kinds of an XBRL report (XbrlInfo.ReportType): XBRL by default, annual or interim.
         XbrlReport = 7,
         ANNUAL = 8,
-        INTERIM = 9
+        INTERIM = 9,
+        // A merged (consolidated) report; ZalleLor's financial indicator button is for these.
+        Merged = 10
     }
 
     /// <summary>

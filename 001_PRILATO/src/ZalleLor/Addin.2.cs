@@ -10,7 +10,7 @@ using OfficeApi = NetOffice.OfficeApi;
 
 namespace ZalleLor
 {
-    public class Addin : WordAddinBase
+    public partial class Addin : WordAddinBase
     {
         public static Addin Instance { get; private set; }
 
@@ -18,38 +18,10 @@ namespace ZalleLor
         public Addin()
         {
             OnConnection += Addin_OnConnection;
+            OnDisconnection += Addin_OnDisconnection;
             Instance = this;
             CheckVersionTimer chker = new CheckVersionTimer(this.Application);
             chker.StartTimer();
-        }
-
-        private void Addin_OnConnection(object Application, NetOffice.Tools.ext_ConnectMode ConnectMode, object AddInInst, ref Array custom)
-        {
-            ApplicationHelper.SetDllPath();
-            SetTaxonomyDirectory();
-            GarteLix.AppConfig.Init("GarteLix.exe");
-
-            // 注册批注差异处理功能
-            CommentsFunc.Register(this, CommentsPanelType);
-
-            // 注册对比功能
-            CompareDocFunc.Register(this, ComparesPanelType);
-
-            // 处理插件加载时已经打开的Word文档
-            Word.Document doc = WordHelper.TryGetActiveWordDocument(this.Application);
-            if (doc != null)
-            {
-                try
-                {
-                    UpdateRibbon(doc);
-                }
-                finally
-                {
-                    doc.Dispose(false);
-                }
-            }
-
-            AttachAppEvents();
         }
 
         private void AttachAppEvents()
@@ -311,7 +283,9 @@ namespace ZalleLor
             }
         }
 
-        protected virtual Type CommentsPanelType { get { return null; } }
-        protected virtual Type ComparesPanelType { get { return null; } }
+        protected virtual Type CommentsPanelType { get { return typeof(CommentsPanelHolder); } }
+        protected virtual Type ComparesPanelType { get { return typeof(ComparePanelHolder); } }
+        /// <summary>The pane of the deletions view (Btn_ShowDeleteView); this library has none, a shell supplies it.</summary>
+        protected virtual Type DelesPanelType { get { return null; } }
     }
 }

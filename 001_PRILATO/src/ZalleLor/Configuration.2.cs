@@ -7,7 +7,7 @@ using IxlaLix.ReportSystem.Common;
 
 namespace ZalleLor
 {
-    public class Configuration
+    public partial class Configuration
     {
         public static List<Broker> Brokers;
 
@@ -92,19 +92,9 @@ namespace ZalleLor
         }
 
 
-        private static Broker Parse(XmlElement xe)
-        {
-            return new Broker()
-            {
-                ID = xe.GetAttribute("ID"),
-                Url = xe.GetAttribute("Url"),
-            };
-        }
-
-
     }
 
-    public class Broker
+    public partial class Broker
     {
         /// <summary>
         /// 券商ID

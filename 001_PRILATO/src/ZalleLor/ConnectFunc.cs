@@ -8,7 +8,7 @@ using System.Web.Script.Serialization;
 
 namespace ZalleLor
 {
-    public static class ConnectFunc
+    public static partial class ConnectFunc
     {
         /// <summary>
         ///     设置本地用户信息
@@ -66,7 +66,7 @@ namespace ZalleLor
             var url = BServerUrl + @"/EssayBookOtherUser/LoginWithDuan";
             var GetData = "";
             var res = userinfo;
-            GetData += @"?duuid=" + userinfo.duuid;
+            GetData += @"duuid=" + userinfo.duuid;
             GetData += @"&dupwd=" + userinfo.dupwd;
             var request = (HttpWebRequest)WebRequest.Create(url + @"?" + GetData);
             request.Method = @"POST";

@@ -3,7 +3,7 @@ namespace ZalleLor
     /// <summary>
     /// 服务器返回的联系服务器信息类
     /// </summary>
-    public class ContactResponse
+    public partial class ContactResponse
     {
         /// <summary>
         /// 联系服务器是否成功
@@ -18,7 +18,7 @@ namespace ZalleLor
     /// <summary>
     /// 服务器返回的用户信息类
     /// </summary>
-    public class UserInfoResponse
+    public partial class UserInfoResponse
     {
         /// <summary>
         /// 用户Id

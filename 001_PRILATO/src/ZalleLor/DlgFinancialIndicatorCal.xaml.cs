@@ -1,6 +1,5 @@
 using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Logger;
-using PRILATO.Common.Utils.WPF;
+using static PRILATO.Common.Utils.Logger;
 using IxlaLix.ReportSystem.WordAddinCommon;
 using Microsoft.Win32;
 using System;
@@ -72,7 +71,7 @@ namespace ZalleLor
                 // Report documents are exported directly. Other documents are exported through
                 // their DocumentInfo mapping.
                 if (docContext.IsReport)
-                    currentYearXbrl = XbrlUtils0.ExportXbrlInstance(wordDoc, false, null);
+                    currentYearXbrl = XbrlUtils.ExportXbrlInstance(wordDoc, false, null);
                 else
                 {
                     GarteLix.Addin.DocumentInfo docInfo = GarteLix.Addin.DocumentInfo.Get(wordDoc);

@@ -3,7 +3,7 @@ namespace ZalleLor
     /// <summary>
     /// 免登录的用户信息类
     /// </summary>
-    public class DorvaVelUserInfo
+    public partial class DorvaVelUserInfo
     {
         /// <summary>
         /// 用户账号

@@ -116,7 +116,7 @@ namespace ZalleLor
                                         // placeholder.
                                         if (Regex.Match(nv, @"\$_.*?_\$").Success)
                                             nv = string.Empty;
-                                        else if (Regex.Match(nv, @"^=[A-Z]+\(").Success)
+                                        else if (Regex.Match(nv, @"^[A-Z]+\(").Success)
                                             nv = "=" + nv;
                                         c.DataType = CellValues.Number;
                                         if (nv.StartsWith("="))
@@ -139,7 +139,7 @@ namespace ZalleLor
                         }
                     }
                 }
-                tplDoc.Package.Flush();
+                tplDoc.Save();
                 tplDoc.Close();
             }
             return tempFileName;
@@ -192,7 +192,7 @@ namespace ZalleLor
                                             string nv = Regex.Replace(t.Text, @"\$_.*?_\$", fnrVarVal);
                                             if (Regex.Match(nv, @"\$_.*?_\$").Success)
                                                 nv = string.Empty;
-                                            else if (Regex.Match(nv, @"^=[A-Z]+\(").Success)
+                                            else if (Regex.Match(nv, @"^[A-Z]+\(").Success)
                                                 nv = "=" + nv;
                                             //第三步，寻找其他xlsx 中 的对应的指标行, 写置值
                                             Cell c_target = GetMappedCell(targetCells, c);
@@ -229,7 +229,7 @@ namespace ZalleLor
                         }
                        
                     }
-                    existingDoc.Package.Flush();
+                    existingDoc.Save();
                     existingDoc.Close();
                 }
             }
@@ -286,10 +286,9 @@ namespace ZalleLor
         {
             string matchValue = match.Value;
             var ret = matchValue;
-            // Group 1 is everything between "$_" and "_$" and is compared with the fact name as it
-            // stands. Group 2 is the text after "--" up to the ">" run, and is used as the context
-            // name.
-            Match m = Regex.Match(matchValue, @"\$_(.+--(.*)>+##.+)_\$");
+            // A variable is "$_element--context>##label_$": group 1 is the element name, compared
+            // with the fact name, group 2 the context name, up to the ">" run.
+            Match m = Regex.Match(matchValue, @"\$_(.+?)--(.*)>+##.+_\$");
             if (m.Success)
             {
                 string eleName = m.Groups[1].Value;

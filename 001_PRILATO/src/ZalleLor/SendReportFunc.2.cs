@@ -18,7 +18,7 @@ namespace ZalleLor
     /// export, packaging and upload run on a separate thread that reports through a
     /// ShowUpdateProgress window.
     /// </summary>
-    public class SendReportFunc
+    public partial class SendReportFunc
      {
          /// <summary>
          /// Bundles the document and its window into the single object a ParameterizedThreadStart
@@ -165,53 +165,6 @@ namespace ZalleLor
         }
 
         /// <summary>
-        /// 发送到服务器
-        /// </summary>
-        /// <param name="para"></param>
-        private static void SendToServer(object para)
-        {
-            SendingPara sendingPara = para as SendingPara;
-            Document wordDoc = sendingPara.WordDoc;
-            ShowUpdateProgress dlg = sendingPara.Win;
-
-            try
-            {
-                DocumentContext docContext = DocumentContext.GetContext(wordDoc);
-                XbrlInfo xbrlInfo = new XbrlInfo(wordDoc);
-                // The document is treated as XBRL only when it has at least one tag mapping and a
-                // non-blank ReportCode. Failing either check sends it as a plain document.
-                bool isXbrlDoc = true;
-
-                var mapping = new XbrlMapping(wordDoc);
-                if (!(mapping.Mappings.Count > 0))
-                {
-                    isXbrlDoc = false;
-                }
-
-                if (string.IsNullOrWhiteSpace(xbrlInfo.ReportCode))
-                {
-                    isXbrlDoc = false;
-                }
-
-                if (isXbrlDoc)
-                {
-                    // Each path ends in one of two ways. On failure it closes the window through
-                    // Finish. On success it sets its last step (4 or 13), which closes the window
-                    // and opens the result page.
-                    SendToServer_Xbrl(wordDoc, dlg);
-                }
-                else
-                {
-                    SendToServer_NonXbrl(wordDoc, dlg);
-                }
-            }
-            finally
-            {
-                ((NetOffice.WordApi.Application)wordDoc.Application).ScreenUpdating = true;
-            }
-        }
-
-        /// <summary>
         /// XBRL文档发送：exportAndValidate（校验）、创建xml、创建docx、创建pdf、ZIP文件、发送文件
         /// </summary>
         /// <param name="wordDoc"></param>
@@ -239,7 +192,7 @@ namespace ZalleLor
             {
                 // templeInstance and validationResult are read below only if this call returns
                 // without throwing.
-                XbrlValidationFunc.ExportAndValidate(wordDoc, ref templeInstance, ref validationResult);
+                XbrlValidationFunc.ExportAndValidate(wordDoc, out templeInstance, out validationResult);
             }
             catch (Exception ex)
             {

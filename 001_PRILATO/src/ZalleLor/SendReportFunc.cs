@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ZalleLor.Connect;
 using NetOffice.WordApi;
 using System.Windows.Forms;
 using System.Windows;
@@ -11,30 +10,23 @@ using ICSharpCode.SharpZipLib.Zip;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using IxlaLix.ReportSystem.WordAddinCommon;
-using Common.Utils;
 using PRILATO.Common;
-using PRILATO.Common.Utils.DB;
-using System.Data.SQLite;
 using System.Windows.Interop;
 using PRILATO.Common.WordAddin;
-using PRILATO.Schema;
 using NetOffice.WordApi.Enums;
-using IxlaLix.ReportSystem.WebReference;
-using IxlaLix.ReportSystem.WordAddinCommon.Model;
 
-using IxlaLix.ReportSystem.WordAddinCommon.Dialogs;
 
 using GarteLix.Addin;
 
 using System.Windows.Input;
 using Microsoft.Win32;
-using GarteLix.Addin.Dialogs;
-using GarteLix.Addin.RibbonFunctions;
-using GarteLix.Addin.TaskPanes;
-using GarteLix.Addin.TaskPanes.ViewModels;
 using XBRLKernel;
+using XbrlInfo = IxlaLix.ReportSystem.WordAddinCommon.XbrlInfo;
+using WordHelper = IxlaLix.ReportSystem.WordAddinCommon.WordHelper;
+using WindowWrapper = IxlaLix.ReportSystem.WordAddinCommon.WindowWrapper;
+using XbrlUtils = IxlaLix.ReportSystem.WordAddinCommon.XbrlUtils;
 
 // 流程说明
 // Send方法先会做一些检查工作，检查都通过后，弹出一个状态窗口，然后调用
@@ -46,121 +38,8 @@ namespace ZalleLor
     /// <summary>
     /// 发送
     /// </summary>
-    public class SendReportFunc
+    public partial class SendReportFunc
     {
-        private static object syncObj = new object();
-        private static Dictionary<Document, ShowUpdateProgress> DlgCache = new Dictionary<Document, ShowUpdateProgress>();
-
-        [DllImport("user32.dll", SetLastError = true, CharSet = CharSet.Auto)]
-        private extern static bool EnableWindow(IntPtr hwnd, bool enable);
-
-
-        /// <summary>
-        /// 发送文档到服务器
-        /// </summary>
-        /// <param name="wordDoc"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void Send(Document wordDoc)
-        {
-            // Entry point on Word's UI thread. It checks registration, keeps at most one visible
-            // progress window per document, saves the document and starts the upload on a worker
-            // thread so the progress window can keep repainting.
-            var userInfo = ConnectFunc.TryGetUserInfoFromLocalDB();
-            if (userInfo == null || string.IsNullOrEmpty(userInfo.duuid))
-            {
-                System.Windows.MessageBox.Show(Strings.请先进行客户端的连接验证工作);
-                return;
-            }
-
-            ShowUpdateProgress dlg = null;
-            Document dlgDoc = null;
-            lock (syncObj)
-            {
-                // Exceptions from comparing cached document proxies are swallowed, so one bad
-                // entry does not stop the lookup.
-                foreach (KeyValuePair<Document, ShowUpdateProgress> kvp in DlgCache)
-                {
-                    try
-                    {
-                        if (kvp.Key == wordDoc)
-                        {
-                            dlg = kvp.Value;
-                            dlgDoc = kvp.Key;
-                        }
-                    }
-                    catch { }
-                }
-
-                // A send for this document is already in progress, so a second one is not started.
-                if (dlg != null && dlg.IsVisible)
-                    return;
-
-                // A cached window that is no longer visible is replaced by a new window under the
-                // same key.
-                if (dlg != null && !dlg.IsVisible)
-                {
-                    dlg = new ShowUpdateProgress();
-                    DlgCache[dlgDoc] = dlg;
-                }
-                else if (dlg == null)
-                {
-                    // A new entry is keyed by a duplicate of the caller's proxy rather than the
-                    // caller's proxy itself.
-                    Document dlgDoc2 = WordHelper.DuplicateDocProxy(wordDoc);
-                    dlg = new ShowUpdateProgress();
-                    DlgCache.Add(dlgDoc2, dlg);
-                }
-
-                // A document with no rooted path is saved only if the user answers Yes. Any other
-                // answer cancels the send before a thread starts.
-                if (string.IsNullOrEmpty(wordDoc.FullName) || !Path.IsPathRooted(wordDoc.FullName))
-                {
-                    var ret = System.Windows.MessageBox.Show(
-                        Strings.当前报告没有明确的保存路径请先点击保存报告功能指定保存文件位置,
-                        Strings.警告, System.Windows.MessageBoxButton.YesNo);
-                    if (ret != System.Windows.MessageBoxResult.Yes)
-                        return;
-                    wordDoc.Save();
-                }
-
-                // Pending edits are saved before the worker thread takes over the document.
-                wordDoc.Save();
-                // Screen updating stays off during the exports. The worker's finally block turns
-                // it back on however the send path ends.
-                wordDoc.Application.ScreenUpdating = false;
-                ParameterizedThreadStart ts = new ParameterizedThreadStart(SendToServer);
-                Thread sendThread = new Thread(ts);
-                // The worker gets its own proxy because SendToServer disposes it with a using
-                // block.
-                sendThread.Start(new SendingPara { WordDoc = WordHelper.DuplicateDocProxy(wordDoc), Win = dlg });
-                Thread.Sleep(0);
-
-                {
-                    // The progress window is owned by Word's active window so it stays with Word.
-                    // The handle is also kept in Tag.
-                    var hWord = WordHelper.GetActiveWordHwnd(wordDoc.Application);
-                    if (hWord != IntPtr.Zero)
-                    {
-                        WindowInteropHelper wih = new WindowInteropHelper(dlg);
-                        wih.Owner = hWord;
-
-                        LogHelper.LogInfoMsg("发送函数设置dlgWin的Owner为{0}", hWord);
-                        dlg.Tag = hWord;
-                    }
-                }
-
-
-                // Show is not modal, so Send returns while the worker is still running.
-                dlg.Show();
-            }
-        }
-
-        public class SendingPara
-        {
-            public Document WordDoc { get; set; }
-            public ShowUpdateProgress Win { get; set; }
-        }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void SendToServer(object para)
         {
@@ -392,11 +271,11 @@ namespace ZalleLor
             }
 
             // This runs before ToXml, so the serialized instance already contains its changes.
-            XbrlUtils0.ProcessContextAndRef(xbrl, wordDoc);
+            XbrlUtils.ProcessContextAndRef(xbrl, wordDoc);
 
             var xbrlFileName = Path.GetTempFileName();
             var xmlDoc = xbrl.ToXml();
-            XbrlUtils0.AddCommentsToXbrlInstance(xmlDoc, wordDoc);
+            XbrlUtils.AddCommentsToXbrlInstance(xmlDoc, wordDoc);
             // The work folder is the reserved temp file name minus its ".tmp" extension. For
             // example, C:\Temp\tmpA1B2.tmp gives the folder C:\Temp\tmpA1B2.
             var xbrlFolder = xbrlFileName.Remove(xbrlFileName.Length - 4);
@@ -406,7 +285,7 @@ namespace ZalleLor
             string fileTitle = string.Format("{0}_{1}_{2}",
                 xbrlInfo.ZhengQuanDaiMa,
                 xbrlInfo.ReportCode,
-                XbrlUtils0.GetReportDate(wordDoc));
+                XbrlUtils.GetReportDate(wordDoc));
 
             // The XML must be written before the PDF export, which is passed this XML path.
             xmlDoc.Save(Path.Combine(xbrlFolder, fileTitle + ".xml"));
@@ -424,7 +303,7 @@ namespace ZalleLor
             try
             {
                 // A PDF failure stops the upload. Nothing is sent without all the exports.
-                ExportPDFFunc.Export(wordDoc, WordAddinBase.Instance, ".pdf", false, null, Path.Combine(xbrlFolder, fileTitle + ".xml"), Path.Combine(xbrlFolder, fileTitle + ".pdf"));
+                ExportPDFFunc.Export(wordDoc, Addin.Instance, ".pdf", false, null, Path.Combine(xbrlFolder, fileTitle + ".xml"), Path.Combine(xbrlFolder, fileTitle + ".pdf"));
             }
             catch (Exception)
             {
@@ -575,7 +454,7 @@ namespace ZalleLor
                 // The PDF name drops the last extension, so Report.docx gives Report.pdf. A name
                 // without a dot makes Remove throw, which is caught here as a PDF failure. An
                 // empty XML path is passed because there is no XBRL.
-                ExportPDFFunc.Export(wordDoc, WordAddinBase.Instance,
+                ExportPDFFunc.Export(wordDoc, Addin.Instance,
                     ".pdf", false, null, "", Path.Combine(xbrlFolder,
                     wordDoc.Name.Remove(wordDoc.Name.LastIndexOf(".")) + ".pdf"));
             }
@@ -1024,126 +903,6 @@ namespace ZalleLor
 
 
 
-
-        #region 服务器连接工具方法
-
-        /// <summary>
-        /// 尝试连接服务器检查文档发送条件，并在状态窗口提供状态消息
-        /// </summary>
-        /// <param name="dlg"></param>
-        /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        static DorvaVelUserInfo TryConnect(ShowUpdateProgress dlg)
-        {
-            // Runs on the worker thread. Every failure sets Finish, shows its own message and
-            // returns null, so callers only need to return.
-            DorvaVelUserInfo userInfo = ConnectFunc.TryGetUserInfoFromLocalDB();
-            if (userInfo == null)
-            {
-                Invoke(dlg.Dispatcher, () =>
-                {
-                    dlg.Finish = true;
-                    System.Windows.MessageBox.Show(Strings.发送失败用户信息未在服务器上注册请先进行用户连接操作与服务器进行注册);
-                });
-                return null;
-            }
-
-            // The duuid is checked again here because the local record is read afresh on this
-            // thread.
-            if (string.IsNullOrEmpty(userInfo.duuid))
-            {
-                Invoke(dlg.Dispatcher, () =>
-                {
-                    dlg.Finish = true;
-                    System.Windows.MessageBox.Show(Strings.发送失败用户信息未在服务器上注册请先进行用户连接操作与服务器进行注册);
-                });
-                return null;
-            }
-
-
-            try
-            {
-                // The server reply replaces the local user info. Any exception is reported as a
-                // connection failure.
-                userInfo = ConnectFunc.ContactWithServer(userInfo);
-            }
-            catch
-            {
-                Invoke(dlg.Dispatcher, () =>
-                {
-                    dlg.Finish = true;
-                    System.Windows.MessageBox.Show(Strings.连接服务器失败发送失败);
-                });
-                return null;
-            }
-
-            // A reply with no token counts as a failed validation.
-            if (userInfo == null || string.IsNullOrEmpty(userInfo.token))
-            {
-                Invoke(dlg.Dispatcher, () =>
-                {
-                    dlg.Finish = true;
-                    System.Windows.MessageBox.Show(Strings.验证失败发送失败);
-                });
-                return null;
-            }
-
-            return userInfo;
-        }
-
-
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        static void Invoke(Dispatcher dispatcher, Action action)
-        {
-            // Dispatcher.Invoke is synchronous. The worker waits for the UI action, so values
-            // assigned inside it can be read once this returns.
-            dispatcher.Invoke(action);
-        }
-
-        /// <summary>
-        /// 创建ZIP文件
-        /// </summary>
-        /// <param name="filesPath"></param>
-        /// <param name="zipFilePath"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        static void CreateZipFile(string filesPath, string zipFilePath)
-        {
-            // Packs the top-level files of filesPath into one flat archive. Files are listed
-            // before the zip file is created, so the archive does not contain itself even when it
-            // is written into filesPath.
-            string[] filenames = Directory.GetFiles(filesPath);
-
-            using (ZipOutputStream s = new ZipOutputStream(File.Create(Path.Combine(zipFilePath))))
-            {
-                // Level 9 is SharpZipLib's highest compression level.
-                s.SetLevel(9);
-                byte[] buffer = new byte[4096];
-
-                foreach (string file in filenames)
-                {
-                    // Combining with an empty string leaves just the file name, so entries carry
-                    // no folder part.
-                    ZipEntry entry = new ZipEntry(Path.Combine("", Path.GetFileName(file))); //读取文件流并添加进压缩包中
-                    entry.DateTime = DateTime.Now;
-                    s.PutNextEntry(entry);
-
-                    using (FileStream fs = File.OpenRead(file))
-                    {
-                        int sourceBytes;
-                        do
-                        {
-                            sourceBytes = fs.Read(buffer, 0, buffer.Length);
-                            // The last pass writes zero bytes, which adds nothing to the entry.
-                            s.Write(buffer, 0, sourceBytes);
-                        } while (sourceBytes > 0);
-                    }
-                }
-                s.Finish();
-                s.Close();
-            }
-        }
-        #endregion
 
         /// <summary>
         /// The order matches the 0 to 4 codes noted where docType is declared.

@@ -3,7 +3,7 @@ namespace ZalleLor
     /// <summary>
     /// 传递文件信息类
     /// </summary>
-    public class UpdateFile
+    public partial class UpdateFile
     {
         /// <summary>
         /// 用户ID

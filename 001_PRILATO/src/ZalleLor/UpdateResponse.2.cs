@@ -3,7 +3,7 @@ namespace ZalleLor
     /// <summary>
     /// 服务器返回的提交更新信息类
     /// </summary>
-    public class UpdateResponse
+    public partial class UpdateResponse
     {
         /// <summary>
         /// 提交更新是否成功

@@ -1,9 +1,7 @@
 namespace ZalleLor
 {
-    public class UpdateResponse
+    public partial class UpdateResponse
     {
-        public string success { get; set; }
-        public string message { get; set; }
     }
 
     public class UpdateFileResponse

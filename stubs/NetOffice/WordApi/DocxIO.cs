@@ -171,6 +171,10 @@ namespace NetOffice.WordApi
                     new XAttribute(XNamespace.Xmlns + "dc", dc.NamespaceName),
                     new XElement(dc + "title", Convert.ToString(document.BuiltInProperties["Title"].Value)),
                     new XElement(dc + "creator", Convert.ToString(document.BuiltInProperties["Author"].Value)))));
+                // docProps/app.xml, which Word always writes: the attached template's name.
+                XNamespace ep = "http://schemas.openxmlformats.org/officeDocument/2006/extended-properties";
+                Feed(package.AddExtendedFilePropertiesPart(), new XDocument(new XElement(ep + "Properties",
+                    new XElement(ep + "Template", Path.GetFileName(document.TemplatePath ?? "Normal.dotm")), new XElement(ep + "Application", "Microsoft Office Word"))));
             }
             if (File.Exists(path))
                 File.Delete(path);

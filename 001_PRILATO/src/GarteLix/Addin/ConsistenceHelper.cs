@@ -1,5 +1,4 @@
 using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Utils;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
 using NetOffice.WordApi;

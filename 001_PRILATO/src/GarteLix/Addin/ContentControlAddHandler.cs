@@ -1,4 +1,4 @@
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using PRILATO.Common.WordAddin;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using PRILATO.Common;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
 using NetOffice.WordApi.Enums;

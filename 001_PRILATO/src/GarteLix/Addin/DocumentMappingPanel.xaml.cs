@@ -1,4 +1,4 @@
-using PRILATO.Common.WordAddin.DocumentMap;
+using static PRILATO.Common.WordAddin.DocumentMap;
 using NetOffice.OfficeApi.Enums;
 using System;
 using System.Windows;

@@ -3,7 +3,6 @@
 using PRILATO.Common;
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;
-using PRILATO.Common.WordAddin.Forms;
 using PRILATO.Common.XbrlMapping;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -19,6 +18,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using WinForms = System.Windows.Forms;
+using Section = PRILATO.Common.XbrlMapping.Section;
 
 #endregion usings
 

@@ -6,12 +6,11 @@ using NetOffice.WordApi.Enums;
 using PRILATO.Common;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using PRILATO.Common.Utils;
 using NetOffice.OfficeApi.Enums;
 using System.Runtime.CompilerServices;
 using System.IO;
-using PRILATO.Common.WordAddin.Open;
 
 namespace GarteLix.Addin
 {
@@ -172,7 +171,7 @@ namespace GarteLix.Addin
             // The block comes from the add-in's Template folder named by the report config, not
             // from the document's attached template.
             string docPath = Path.Combine(DllPathHelper.GetDllLocation(), "Template", config.WordTemplateFileName);
-            return wordDoc.GetBuildingBlock(mid, docPath);
+            return WordHelper.GetBuildingBlock(wordDoc, mid, docPath);
         }
 
 
@@ -307,7 +306,7 @@ namespace GarteLix.Addin
         public static void SetSwitcherValue(ContentControl switcher, bool value)
         {
             // bool.ToString gives "True" or "False".
-            switcher.SetContentControlValue(value.ToString());
+            WordHelper.SetContentControlValue(switcher, value.ToString());
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using PRILATO.Common.WordAddin.DocumentMap;
+using static PRILATO.Common.WordAddin.DocumentMap;
 using PRILATO.Common.XbrlMapping;
 using System;
 using System.Linq;

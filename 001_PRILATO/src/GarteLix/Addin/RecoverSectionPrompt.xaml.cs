@@ -1,5 +1,5 @@
 using PRILATO.Common.DBRepositories;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using PRILATO.Common.WordAddin;
 using NetOffice.WordApi;
 using System;

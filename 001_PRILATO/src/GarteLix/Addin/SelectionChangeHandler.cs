@@ -1,6 +1,6 @@
 using PRILATO.Common;
 using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
 using GalaSoft.MvvmLight.Messaging;
@@ -10,10 +10,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using XBRLKernel;
-using GarteLix.Addin.FileSummary;
 using GarteLix.Addin.Messaging;
 using Tuple = PRILATO.Common.XbrlMapping.Tuple;
 using Section = PRILATO.Common.XbrlMapping.Section;
+using Item = PRILATO.Common.XbrlMapping.Item;
+using GlobalHelperModules = NetOffice.WordApi.GlobalHelperModules;
 
 namespace GarteLix.Addin {
 	internal class SelectionChangeHandler {
@@ -80,7 +81,7 @@ namespace GarteLix.Addin {
 					OnSelectionChanged(sel); // 由外到内
 				}
 
-				using (new ProcessTimer(typeof(LogHelper), "Application_WindowSelectionChangeEvent")) {
+				using (new ProcessTimer(LogHelper, "Application_WindowSelectionChangeEvent")) {
 					if (PreSelection != null) {
 						bool outOfRange = false;
 						int newStart = sel.Start;
@@ -118,7 +119,7 @@ namespace GarteLix.Addin {
 							FormatAndSync(PreSelection);
 					}
 
-					using (new ProcessTimer(typeof(LogHelper), "ResetSelection")) {
+					using (new ProcessTimer(LogHelper, "ResetSelection")) {
 						ResetSelection(sel);
 					}
 
@@ -291,7 +292,7 @@ namespace GarteLix.Addin {
 							UnuniformedTableCache.TableCache tableCache = utCache.GetTableCache(table);
 							adjColIdx = tableCache.GetAdjColIndex(rowIdx, colIdx);
 						}
-						using (new ProcessTimer(typeof(LogHelper), "InnerTimer-GetItemInCell")) {
+						using (new ProcessTimer(LogHelper, "InnerTimer-GetItemInCell")) {
 							// Expanded to the whole row so that controls in the other cells of the
 							// row are scanned, not just the clicked cell.
 							Range rowRange = cell.Range;

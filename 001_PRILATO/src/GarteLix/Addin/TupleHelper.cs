@@ -1,5 +1,4 @@
 using PRILATO.Common;
-using PRILATO.Common.Schema;
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;

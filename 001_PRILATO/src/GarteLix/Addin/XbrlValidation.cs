@@ -1,5 +1,4 @@
-using PRILATO.Common.ErrorHandling;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using PRILATO.Common.XbrlMapping;
 using NetOffice.ExcelApi;
 using System;
@@ -9,6 +8,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using XBRLKernel;
+using Item = XBRLKernel.Item;
 
 namespace GarteLix.Addin
 {

@@ -74,7 +74,8 @@ namespace NetOffice.WordApi.Tools
                 return;
             Array custom = new object[0];
             OnDisconnection?.Invoke(removeMode, ref custom);
-            Application.COMAddIns.Items.FirstOrDefault(a => a.Object == this)?.SetConnected(false);
+            // Found by ProgId: the add-in may have set its entry's Object to what it exposes to other add-ins.
+            Application.COMAddIns.Items.FirstOrDefault(a => a.ProgId == ProgIdOf(GetType()))?.SetConnected(false);
         }
 
         /// <summary>The ribbon XML: the embedded resource named by the class's CustomUI attribute.</summary>

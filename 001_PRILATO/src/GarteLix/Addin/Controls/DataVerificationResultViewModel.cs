@@ -9,11 +9,12 @@ using XBRLKernel;
 using System.Windows.Media;
 using NetOffice.WordApi;
 using PRILATO.Common.XbrlMapping;
-using GarteLix.Addin.RibbonHandlers.ExportReport;
-using GarteLix.Addin.RibbonHandlers.XbrlValidation;
+using static GarteLix.Addin.RibbonHandlers.ExportReport;
+using static GarteLix.Addin.RibbonHandlers.XbrlValidation;
 using System.Text.RegularExpressions;
 using NetOffice.WordApi.Enums;
 using Window = NetOffice.WordApi.Window;
+using Item = XBRLKernel.Item;
 namespace GarteLix.Addin.Controls
 {
     /// <summary>

@@ -4,12 +4,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using NetOffice.WordApi;
-using GarteLix.Addin.RibbonHandlers.ExportReport;
-using GarteLix.Addin.RibbonHandlers.XbrlValidation;
+using static GarteLix.Addin.RibbonHandlers.ExportReport;
+using static GarteLix.Addin.RibbonHandlers.XbrlValidation;
 using XBRLKernel;
 using GalaSoft.MvvmLight.Threading;
 using System.Windows.Threading;
-using SelectionChangeHandler;
+using static GarteLix.Addin.SelectionChangeHandler;
+using ValidationResult = GarteLix.Addin.RibbonHandlers.XbrlValidation.ValidationResult;
 
 namespace GarteLix.Addin.Controls
 {

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using NetOffice.WordApi;
-using SelectionChangeHandler;
+using static GarteLix.Addin.SelectionChangeHandler;
 
 namespace GarteLix.Addin.Messaging
 {

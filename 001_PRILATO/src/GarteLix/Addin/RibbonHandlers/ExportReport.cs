@@ -2,7 +2,10 @@ using PRILATO.Common;
 using PRILATO.Common.Utils;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
-using IxlaLix.ReportSystem.WordAddinCommon;
+using XbrlMapping = PRILATO.Common.XbrlMapping;
+using DocumentContext = IxlaLix.ReportSystem.WordAddinCommon.DocumentContext;
+using ExportPDFAndXbrl = IxlaLix.ReportSystem.WordAddinCommon.ExportPDFAndXbrl;
+using ExportPDFFunc = IxlaLix.ReportSystem.WordAddinCommon.ExportPDFFunc;
 using NetOffice;
 using NetOffice.OfficeApi;
 using NetOffice.WordApi;
@@ -17,7 +20,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
 using XBRLKernel;
-using XBRLKernel.Enums;
+using static XBRLKernel.Enums;
 using PdfSharp.Pdf.IO;
 using PdfSharp.Pdf;
 using System.Text;
@@ -29,7 +32,7 @@ namespace GarteLix.Addin.RibbonHandlers
         private static string[] pdfKeys = new string[] { "XbrlMD5", "ExportTime", "ReportTypeCode",
                 "ReportDate", "CompanyCode", "AnnounceDate" };
 
-        private const string PdfKeysPrefix = "Report";
+        private const string PdfKeysPrefix = "/Report";
         private const string CheckboxTag = "CheckboxGroup";
         private const string ElementPrefix = "ElementPrefix";
         private const string FallbackElementPrefix = "FallbackElementPrefix";
@@ -81,7 +84,7 @@ namespace GarteLix.Addin.RibbonHandlers
             {
                 DocumentContext docContext = DocumentContext.GetContext(doc);
                 if (docContext.ReportConfig.IsXBRL)
-                    ExportPDFAndXbrl.Export(doc, "导出PDF和XBRL");
+                    ExportPDFAndXbrl.Export(doc, null, "导出PDF和XBRL");
                 else
                     ExportPDFFunc.Export(doc, "导出PDF");
             }
@@ -102,8 +105,7 @@ namespace GarteLix.Addin.RibbonHandlers
             // 如果没安装补丁， 就提示安装
             if (!PdfHotfixCheck.CheckPdfHotfix(wordDoc))
             {
-                PdfHotfixPrompt hotfixPrompt = new PdfHotfixPrompt();
-                hotfixPrompt.ShowDialog();
+                ShowPdfHotfixPrompt();
                 try { wordDoc.Dispose(); } catch { }
                 return;
             }
@@ -342,6 +344,16 @@ namespace GarteLix.Addin.RibbonHandlers
                 }
             }
 
+        }
+
+        /// <summary>
+        /// The WPF prompt sits in a method of its own, so the export compiles where WPF is missing
+        /// (Mono compiles a whole method at once).
+        /// </summary>
+        private static void ShowPdfHotfixPrompt()
+        {
+            PdfHotfixPrompt hotfixPrompt = new PdfHotfixPrompt();
+            hotfixPrompt.ShowDialog();
         }
 
         /// <summary>
@@ -1875,7 +1887,7 @@ namespace GarteLix.Addin.RibbonHandlers
                     reportDate = xbrlInfo.GongGaoRiQi;
             }
 
-            fileName = string.Format("{0}-{1}-{2}-模板生成{3}.xbrl", xbrlInfo.ZhengQuanDaiMa, xbrlInfo.ReportCode, reportDate, ".xbrl");
+            fileName = string.Format("{0}-{1}-{2:yyyyMMdd}-模板生成{3}", xbrlInfo.ZhengQuanDaiMa, xbrlInfo.ReportCode, reportDate, ".xbrl");
 
             // An empty Path means the document was never saved. ValidateDoc runs first and saves
             // it.

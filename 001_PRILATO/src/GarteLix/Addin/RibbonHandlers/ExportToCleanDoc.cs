@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using PRILATO.Common.WordAddin;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -15,6 +15,7 @@ using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
 using ExportWordFunc = IxlaLix.ReportSystem.WordAddinCommon.ExportWordFunc;
 using DocumentContext = IxlaLix.ReportSystem.WordAddinCommon.DocumentContext;
+using Document = NetOffice.WordApi.Document;
 
 namespace GarteLix.Addin.RibbonHandlers
 {
@@ -188,7 +189,7 @@ namespace GarteLix.Addin.RibbonHandlers
                         DeleteCustomXmls(doc);
                         DeleteContentControls(doc, out allCCDeleted);
 
-                        doc.Package.Flush();
+                        doc.Save();
                         doc.MainDocumentPart.Document.Save();
                         doc.Close();
                     }

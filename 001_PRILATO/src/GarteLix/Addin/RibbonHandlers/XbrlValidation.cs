@@ -1,10 +1,11 @@
 using PRILATO.Common.Utils;
-using PRILATO.Common.Utils.Logger;
+using static PRILATO.Common.Utils.Logger;
 using PRILATO.Common.WordAddin;
 using PRILATO.Common.XbrlMapping;
-using IxlaLix.ReportSystem.Common;
-using IxlaLix.ReportSystem.WordAddinCommon;
-using ExportReport;
+using GarteLix.Addin.Controls;
+using DocumentContext = IxlaLix.ReportSystem.WordAddinCommon.DocumentContext;
+using XbrlValidationFunc = IxlaLix.ReportSystem.WordAddinCommon.XbrlValidationFunc;
+using static GarteLix.Addin.RibbonHandlers.ExportReport;
 using Newtonsoft.Json;
 using NetOffice.OfficeApi;
 using NetOffice.WordApi;
@@ -14,6 +15,7 @@ using System.Drawing;
 using System.Linq;
 using XBRLKernel;
 using Item = XBRLKernel.Item;
+using Section = PRILATO.Common.XbrlMapping.Section;
 
 namespace GarteLix.Addin.RibbonHandlers
 {
@@ -71,7 +73,7 @@ namespace GarteLix.Addin.RibbonHandlers
                     XbrlInstance xbrlIns;
                     IxlaLix.ReportSystem.WordAddinCommon.ValidationResult result;
                     XbrlValidationFunc.ExportAndValidate(activeDoc, out xbrlIns, out result);
-                    XbrlValidationFunc.ShowValidationResult(activeDoc, xbrlIns, result, true);
+                    XbrlValidationFunc.ShowValidationResult(activeDoc, xbrlIns, result, null, WordHelper.GetActiveWordHwnd(activeDoc.Application), true);
                 }
             }
         }
