@@ -502,9 +502,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ResetContextAndRef_TempReport(XmlDocument xmlDoc, DocumentContext docContext)
         {
-            // GetElementsByTagName matches the qualified name, so only contexts written with the
-            // "xbrli" prefix are renamed.
-            var allcontexts = xmlDoc.GetElementsByTagName("xbrli:context");
+            // Contexts are matched by namespace, with or without the "xbrli" prefix (the add-in's
+            // own exports write the instance namespace as the default one).
+            var allcontexts = xmlDoc.GetElementsByTagName("context", "http://www.xbrl.org/2003/instance");
             foreach (XmlElement item in allcontexts)
             {
                 if (!item.HasAttribute("id"))
@@ -534,7 +534,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ResetContextAndRef_RegularReport(XmlDocument xmlDoc, DocumentContext docContext, int reportYear)
         {
-            var allcontexts = xmlDoc.GetElementsByTagName("xbrli:context");
+            var allcontexts = xmlDoc.GetElementsByTagName("context", "http://www.xbrl.org/2003/instance");
             XbrlInfo xbrlInfo = new XbrlInfo(docContext.Doc);
             foreach (XmlElement item in allcontexts)
             {

@@ -17,7 +17,7 @@ namespace SupervisionAssistant
 	/// <summary>
 	/// App.xaml 的交互逻辑
 	/// </summary>
-	public partial class App : System.Windows.Application
+	public partial class App
 	{
 		/// <summary>
 		/// These flags are set before each Shutdown requested during start-up. NeedToRestart stops
@@ -78,7 +78,7 @@ namespace SupervisionAssistant
 				InitializeComponent();
 				Init();
 				MainWindow win = new MainWindow();
-				base.Run(win);
+				Run(win);
 			}
 		}
 
@@ -200,7 +200,7 @@ namespace SupervisionAssistant
 				}
 				catch (Exception ex)
 				{
-					MessageBox.Show(ex.Message);
+					ShowMessage(ex.Message);
 				}
 			}
 			return "0";
@@ -550,7 +550,7 @@ namespace SupervisionAssistant
 		private void Init()
 		{
 			// From here on, closing the main window ends the application.
-			base.ShutdownMode = ShutdownMode.OnMainWindowClose;
+			ShutdownMode = ShutdownMode.OnMainWindowClose;
 			// Both steps run before Run. Either may set NeedToRestart and request Shutdown.
 			this.TryRegisterProtocol();
 			this.TryRegisterAndEnableAddin();

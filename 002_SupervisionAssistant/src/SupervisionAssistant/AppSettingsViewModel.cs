@@ -8,6 +8,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using System.Windows.Threading;
+using System.Runtime.CompilerServices;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -22,9 +24,9 @@ namespace SupervisionAssistant
         /// <summary>
         /// Owner window for the message boxes shown while saving the address.
         /// </summary>
-        private Window view;
+        private DispatcherObject view;
 
-        public AppSettingsViewModel(Window view)
+        public AppSettingsViewModel(DispatcherObject view)
         {
             this.view = view;
             GetCurrentVersion();
@@ -155,7 +157,7 @@ namespace SupervisionAssistant
             if (string.IsNullOrEmpty(url) ||
                 !Uri.IsWellFormedUriString(url, UriKind.Absolute))
             {
-                MessageBox.Show(view, "请输入正确的地址");
+                ShowMessage("请输入正确的地址");
                 return;
             }
             string cfgFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Constants.UpgradeConfigFileName);
@@ -183,7 +185,7 @@ namespace SupervisionAssistant
                 catch (Exception ex)
                 {
                     App.LogHelper.LogErrMsg(ex);
-                    MessageBox.Show(view, "保存地址失败");
+                    ShowMessage("保存地址失败");
                 }
             }
         }
@@ -191,6 +193,16 @@ namespace SupervisionAssistant
         private void CancelEditingUpgradeUrl()
         {
             this.IsEditing = false;
+        }
+
+        /// <summary>
+        /// The message box is opened in a method of its own, so that the code that calls it also runs
+        /// where WPF is absent.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ShowMessage(string message)
+        {
+            MessageBox.Show((Window)view, message);
         }
 
         private void ReadCurrentUpgradeUrl()

@@ -12,6 +12,8 @@ using System.Web;
 
 using System.Windows.Interop;
 using System.Windows;
+using System.Windows.Threading;
+using System.Runtime.CompilerServices;
 
 
 
@@ -37,7 +39,10 @@ namespace SupervisionAssistant
 {
     public class TaskMgtViewModel : ViewModelBase
     {
-        private TaskMgt view;
+        /// <summary>
+        /// The view (TaskMgt); only its dispatcher is used, to ask on the UI thread.
+        /// </summary>
+        private DispatcherObject view;
 
         private FileSystemWatcher fsWatcher;
         private Dictionary<string, int> watchingFiles;
@@ -147,7 +152,7 @@ namespace SupervisionAssistant
             }
         }
 
-        public TaskMgtViewModel(TaskMgt view)
+        public TaskMgtViewModel(DispatcherObject view)
         {
             watchingFiles = new Dictionary<string, int>();
             threadDic = new Dictionary<string, Thread>();
@@ -494,7 +499,7 @@ namespace SupervisionAssistant
 
             if (message != null)
             {
-                MessageBox.Show(Application.Current.MainWindow, message);
+                ShowMessage(message);
                 return;
             }
 
@@ -655,7 +660,7 @@ namespace SupervisionAssistant
 
             if (message != null)
             {
-                MessageBox.Show(Application.Current.MainWindow, message);
+                ShowMessage(message);
             }
 
         }
@@ -813,6 +818,16 @@ namespace SupervisionAssistant
                 Directory.CreateDirectory(downloadFolder);
             }
             return downloadFolder;
+        }
+
+        /// <summary>
+        /// The message box is opened in a method of its own, so that the task code that calls it also
+        /// runs where WPF is absent.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ShowMessage(string message)
+        {
+            MessageBox.Show(Application.Current.MainWindow, message);
         }
 
 

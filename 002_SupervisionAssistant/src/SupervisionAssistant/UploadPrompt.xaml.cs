@@ -48,7 +48,7 @@ namespace SupervisionAssistant
 				try
 				{
 					KeyValueRepository keyValueRepository = new KeyValueRepository();
-					keyValueRepository.SetValue("AllowUploadData", "0");
+					keyValueRepository.SetValue(KeyValueKeys.AUTO_UPLOAD, "true");
 				}
 				catch
 				{
