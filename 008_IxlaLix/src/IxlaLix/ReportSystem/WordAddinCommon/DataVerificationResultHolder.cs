@@ -43,21 +43,16 @@ namespace IxlaLix.ReportSystem.WordAddinCommon {
         /// 向控件添加显示所需要的数据。
         /// </summary>
         /// <param name="instance"></param>
-        /// <param name="sumItems"></param>
-        /// <param name="unassignedItems"></param>
+        /// <param name="validationResult"></param>
+        /// <param name="wordDoc"></param>
         public void SetData(XBRLKernel.XbrlInstance instance,
-            List<XBRLKernel.SummationItems> sumItems,
-            List<UnassignedItem> unassignedItems,
-            List<String> repeatItems,
-            List<Equation> equationErrorResult,
-            List<string[]> illegalItems,
+            ValidationResult validationResult,
             NetOffice.WordApi.Document wordDoc) {
             // 将数据绑定到WPF上.
             if (ctrl != null) {
                 // UpdateLayout forces an immediate WPF layout pass, so new results appear without
                 // waiting for the next render.
-                ctrl.SetData(instance, sumItems, unassignedItems, repeatItems, equationErrorResult,
-                    illegalItems, wordDoc);
+                ctrl.SetData(instance, validationResult, wordDoc);
                 ctrl.UpdateLayout();
             }
         }

@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using IxlaLix.ReportSystem.WordAddinCommon;
+using IxlaLix.ReportSystem.WordAddinCommon.Tests;
+using NetOffice.WordApi;
+using XBRLKernel;
+using Xunit;
+
+// The tests drive Windows Forms dialogs (Mono's, on one X display): one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GarteLix_AddIn_x64.Tests
+{
+    /// <summary>
+    /// Word's part in the tests: the add-in connected to the report's application. Its task panes
+    /// are WPF controls, which Mono lacks, so the panes here are plain objects with the members the
+    /// functions call on them; each records what it was given.
+    /// </summary>
+    internal static class Host
+    {
+        public static TestAddin Connect(NetOffice.WordApi.Application app)
+        {
+            var addin = new TestAddin();
+            addin.Connect(app);
+            Assert.Null(addin.ConnectionError);
+            return addin;
+        }
+
+        /// <summary>The program folder: the report's configuration (with more attributes if given) and the taxonomy cache, Caches, which the add-in reads.</summary>
+        public static void Prepare(string folder, string reportAttributes = "")
+        {
+            Report.PrepareProgramFolder(folder);
+            string config = Path.Combine(folder, "ReportInitConfig.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("isXBRL='true'", "isXBRL='true' " + reportAttributes));
+            Directory.Move(Path.Combine(folder, "Data"), Path.Combine(folder, "Caches"));
+        }
+
+        /// <summary>A report in the program folder, with the add-in connected.</summary>
+        public static TestAddin Start(string folder, out Report report, params string[][] items)
+        {
+            Prepare(folder);
+            report = Report.Create(items);
+            return Connect(report.App);
+        }
+    }
+
+    public class TestAddin : GarteLix_AddIn_x64.Addin
+    {
+        protected override Type GetTaskPaneType_DataVerification() => typeof(ResultPane);
+
+        protected override Type GetTaskPaneType_CCPrompt() => typeof(PromptPane);
+
+        protected override Type DelesPanelType() => typeof(DelesPane);
+
+        protected override Type CommentsPanelType() => typeof(CommentsPane);
+
+        protected override Type ComparesPanelType() => typeof(ComparePane);
+    }
+
+    public class ResultPane : IDataVerificationResultTaskPane
+    {
+        public static ValidationResult Result;
+
+        public void SetData(XbrlInstance instance, ValidationResult validationResult, Document wordDoc) => Result = validationResult;
+
+        public void Release()
+        {
+        }
+    }
+
+    public class PromptPane
+    {
+        public static PromptPane Last;
+
+        public PromptPane() => Last = this;
+
+        public string Placeholder { get; set; }
+        public string Prompt { get; set; }
+        public XbrlInfo XbrlInfo { get; set; }
+        public string Attribute { get; set; }
+        public string ContentControlID { get; set; }
+        public Document HostingWordDoc { get; set; }
+    }
+
+    public class DelesPane
+    {
+        public static DeteleViewInfo Shown;
+
+        public void ShowDeles(DeteleViewInfo info, Document wordDoc) => Shown = info;
+    }
+
+    public class CommentsPane
+    {
+        public static List<string> Calls = new List<string>();
+
+        public void ShowComments(Document wordDoc) => Calls.Add("ShowComments");
+
+        public void AddNewComment() => Calls.Add("AddNewComment");
+    }
+
+    public class ComparePane
+    {
+        public static XbrlComparer.XbrlDifferences Diffs;
+
+        public void ShowDiffs(XbrlComparer.XbrlDifferences diffs, Document wordDoc, List<CCFactMapping> mappings) => Diffs = diffs;
+    }
+
+    /// <summary>
+    /// The user at the dialogs (Windows Forms under Mono, on the test's thread): each modal dialog that
+    /// opens takes the next answer. A message box takes a DialogResult (null: its first button) and
+    /// records its text; a file dialog takes the path to choose (null: cancel) and records its type;
+    /// any other dialog takes the name of the button to click and records its name. An answer is
+    /// given from the tick after the dialog shows, and again on each tick until it has closed.
+    /// </summary>
+    internal sealed class Dialogs : IDisposable
+    {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        private readonly Queue<object> answers;
+        private readonly Dictionary<Form, object> answered = new Dictionary<Form, object>();
+        private readonly Timer timer = new Timer { Interval = 20 };
+
+        public Dialogs(params object[] answers)
+        {
+            this.answers = new Queue<object>(answers);
+            // Mono's file dialogs open in the folder last used (kept in ~/.mono/mwf_config), and
+            // hang when it is gone, as an earlier test's sandbox is.
+            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue")
+                .Invoke(null, new object[] { "FileDialog", "LastFolder", AppDomain.CurrentDomain.BaseDirectory });
+            timer.Tick += (s, e) => Answer();
+            timer.Start();
+        }
+
+        public List<string> Shown { get; } = new List<string>();
+
+        private void Answer()
+        {
+            var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+            if (form == null)
+                return;
+            if (!answered.TryGetValue(form, out var answer))
+            {
+                answered[form] = answers.Count > 0 ? answers.Dequeue() : null;
+                Shown.Add(form.GetType().Name == "MessageBoxForm" ? (string)Field(form, "msgbox_text")
+                    : form.GetType().Name == "DialogForm" ? Field(form, "owner").GetType().Name : form.Name);
+                return;
+            }
+            switch (form.GetType().Name)
+            {
+                case "MessageBoxForm":
+                    if (answer is DialogResult result)
+                        form.DialogResult = result;
+                    else
+                        ((Button[])Field(form, "buttons")).First(b => b != null).PerformClick();
+                    break;
+                case "DialogForm":
+                    var dialog = (FileDialog)Field(form, "owner");
+                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Private).GetValue(dialog)).Text = (string)answer;
+                    ((Button)typeof(FileDialog).GetField(answer == null ? "cancelButton" : "openSaveButton", Private).GetValue(dialog)).PerformClick();
+                    break;
+                default:
+                    ((Button)form.Controls.Find((string)answer, true).Single()).PerformClick();
+                    break;
+            }
+        }
+
+        private static object Field(Form form, string name) => form.GetType().GetField(name, Private).GetValue(form);
+
+        public void Dispose() => timer.Dispose();
+    }
+}
