@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Threading;
 using Log4cb;
@@ -12,62 +10,19 @@ using Xunit;
 namespace SupervisionAssistant.Tests
 {
     /// <summary>
-    /// Runs a test body in a new application domain whose base folder is a fresh temporary copy of the
-    /// test output (the program keeps Task.db, the key/value store and its settings beside itself),
-    /// with the update address in Upgrade/UpgradeConfig.config pointing at the local server. The body
-    /// must capture nothing; it gets the folder and the server's address. Before the body, the log is
+    /// The shared sandbox (a temporary copy of the test output in a new application domain) with the
+    /// update address in Upgrade/UpgradeConfig.config pointing at the local server. The body must
+    /// capture nothing; it gets the folder and the server's address. Before the body, the log is
     /// created as App.Start creates it.
     /// </summary>
     internal static class Sandbox
     {
-        public static void Run(Action<string, string> body, LocalServer server)
-        {
-            string source = Path.GetDirectoryName(new Uri(typeof(Sandbox).Assembly.CodeBase).LocalPath);
-            string folder = Path.Combine(Path.GetTempPath(), "SupervisionTests_" + Guid.NewGuid().ToString("N"));
-            Copy(source, folder);
-            string config = Path.Combine(folder, Constants.UpgradeConfigFileName);
-            File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:8765", server.Url));
-
-            AppDomain domain = AppDomain.CreateDomain("sandbox", null, new AppDomainSetup { ApplicationBase = folder });
-            string failure;
-            try
+        public static void Run(Action<string, string> body, LocalServer server) =>
+            TestSupport.Sandbox.Run(body, server.Url, folder =>
             {
-                var runner = (Runner)domain.CreateInstanceFromAndUnwrap(Path.Combine(folder, Path.GetFileName(typeof(Runner).Assembly.Location)), typeof(Runner).FullName);
-                failure = runner.Run(body, folder, server.Url);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                try { Directory.Delete(folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
-            }
-            Assert.True(failure == null, failure);
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
-        public sealed class Runner : MarshalByRefObject
-        {
-            public string Run(Action<string, string> body, string folder, string serverUrl)
-            {
-                try
-                {
-                    App.LogHelper = new Log4cbHelper("PRILATOClient", Path.Combine(folder, "Log"));
-                    body(folder, serverUrl);
-                    return null;
-                }
-                catch (Exception ex)
-                {
-                    return ex.ToString();
-                }
-            }
-        }
+                string config = Path.Combine(folder, Constants.UpgradeConfigFileName);
+                File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:8765", server.Url));
+            }, null, folder => App.LogHelper = new Log4cbHelper("PRILATOClient", Path.Combine(folder, "Log")));
 
         /// <summary>Waits until the condition holds (the jobs finish on other threads).</summary>
         public static void Wait(Func<bool> condition, string what)
@@ -119,48 +74,6 @@ namespace SupervisionAssistant.Tests
         public sealed class View : DispatcherObject { }
     }
 
-    /// <summary>
-    /// The local server (stubs/LocalServer) on a free port of 127.0.0.1 with a temporary data folder;
-    /// stopped when disposed.
-    /// </summary>
-    internal sealed class LocalServer : IDisposable
-    {
-        private readonly Process process;
-
-        public LocalServer()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Root = Path.Combine(Path.GetTempPath(), "SupervisionServer_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Root);
-
-            string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(LocalServer).Assembly.CodeBase).LocalPath), "LocalServer.exe");
-            bool mono = Type.GetType("Mono.Runtime") != null;
-            var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + "--port " + Port + " --root \"" + Root + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                CreateNoWindow = true
-            };
-            process = Process.Start(info);
-            var ready = new ManualResetEventSlim();
-            process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("listening")) ready.Set(); };
-            process.BeginOutputReadLine();
-            if (!ready.Wait(TimeSpan.FromSeconds(30)))
-                throw new TimeoutException("LocalServer did not start");
-        }
-
-        public int Port { get; }
-        public string Root { get; }
-        public string Url => "http://127.0.0.1:" + Port;
-
-        public void Dispose()
-        {
-            try { process.Kill(); } catch (InvalidOperationException) { }
-            process.Dispose();
-            try { Directory.Delete(Root, true); } catch (IOException) { }
-        }
-    }
+    /// <summary>The local server (tests/Shared) the jobs call.</summary>
+    internal sealed class LocalServer : TestSupport.LocalServer { }
 }
