@@ -41,6 +41,21 @@ namespace SupervisionAssistant.Tests
             "PRILATOClient:" + Uri.EscapeDataString("{\"userId\":\"u1\",\"tokenValue\":\"" + token + "\",\"fileId\":\"" + fileId
                 + "\",\"serverName\":\"" + serverUrl + "/\",\"fileName\":\"" + fileName + "\",\"md5\":\"" + md5 + "\",\"editFlag\":\"false\"}");
 
+        /// <summary>
+        /// Places the original on the server, writes the edited copy in a renamed download folder and
+        /// stores the upload task for it; returns the edited file.
+        /// </summary>
+        internal static string PlaceEditedUpload(string folder, string url, string fileId, string token, string baseUrl)
+        {
+            Place(url, fileId, "年报.docx", Encoding.UTF8.GetBytes("原稿"));
+            string file = PathHelper.NormalizePath(Path.Combine(folder, "下载", fileId + ".1.2", "年报.docx"));
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "修改稿");
+            new TaskRepository().Insert(new TASK { FileId = fileId, CreateTime = DateTime.Now.ToString(), TaskType = (int)TaskType.Upload, FileName = "年报.docx",
+                LocalFullPath = file, UserId = "u1", Token = token, BaseUrl = baseUrl, EditFlag = "true" });
+            return file;
+        }
+
         /// <summary>Removes the test's folders from the program's download folder (in Documents).</summary>
         internal static void CleanDownloads(string fileId)
         {
@@ -90,13 +105,8 @@ namespace SupervisionAssistant.Tests
             Sandbox.Run((folder, url) =>
             {
                 string fileId = Guid.NewGuid().ToString("N");
-                Place(url, fileId, "年报.docx", Encoding.UTF8.GetBytes("原稿"));
                 // The upload task made for an edited, closed document (its folder renamed).
-                string file = PathHelper.NormalizePath(Path.Combine(folder, "下载", fileId + ".1.2", "年报.docx"));
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, "修改稿");
-                new TaskRepository().Insert(new TASK { FileId = fileId, CreateTime = DateTime.Now.ToString(), TaskType = (int)TaskType.Upload, FileName = "年报.docx",
-                    LocalFullPath = file, UserId = "u1", Token = "tok", BaseUrl = url + "/", EditFlag = "true" });
+                string file = PlaceEditedUpload(folder, url, fileId, "tok", url + "/");
 
                 using (var ui = new UiContext())
                 {

@@ -53,13 +53,8 @@ namespace SupervisionAssistant.Tests
             Sandbox.Run((folder, url) =>
             {
                 string fileId = Guid.NewGuid().ToString("N");
-                Place(url, fileId, "年报.docx", Encoding.UTF8.GetBytes("原稿"));
-                string file = PathHelper.NormalizePath(Path.Combine(folder, "下载", fileId + ".1.2", "年报.docx"));
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, "修改稿");
                 // The server takes the file but refuses to record it for an expired (empty) token.
-                new TaskRepository().Insert(new TASK { FileId = fileId, CreateTime = DateTime.Now.ToString(), TaskType = (int)TaskType.Upload, FileName = "年报.docx",
-                    LocalFullPath = file, UserId = "u1", Token = "", BaseUrl = url, EditFlag = "true" });
+                string file = PlaceEditedUpload(folder, url, fileId, "", url);
 
                 using (var ui = new UiContext())
                 {
