@@ -12,6 +12,8 @@ namespace TestSupport
     /// </summary>
     internal static class Sandbox
     {
+        static readonly object DomainLock = new object();
+
         /// <param name="prepare">Works on the copy before the domain starts.</param>
         public static void Run(Action<string> body, Action<string> prepare = null) =>
             Run(body, null, prepare, Path.GetFileName(typeof(Sandbox).Assembly.Location) + ".config");
@@ -31,7 +33,10 @@ namespace TestSupport
             var setup = new AppDomainSetup { ApplicationBase = folder };
             if (config != null)
                 setup.ConfigurationFile = Path.Combine(folder, config);
-            AppDomain domain = AppDomain.CreateDomain("sandbox", null, setup);
+            // Mono's domain creation and unloading race when xunit runs tests in parallel: one at a time.
+            AppDomain domain;
+            lock (DomainLock)
+                domain = AppDomain.CreateDomain("sandbox", null, setup);
             string failure;
             try
             {
@@ -40,7 +45,8 @@ namespace TestSupport
             }
             finally
             {
-                AppDomain.Unload(domain);
+                lock (DomainLock)
+                    AppDomain.Unload(domain);
                 try { Directory.Delete(folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
             Assert.True(failure == null, failure);

@@ -82,7 +82,7 @@ namespace SupervisionAssistant.Tests
                         var vm = new TaskMgtViewModel(new UiContext.View());
 
                         TaskModel task = Assert.Single(vm.Tasks);
-                        Sandbox.Wait(() => new TaskRepository().GetById(task.Task.Id.ToString()).ProgressPercentage == 100, "the checked download");
+                        ui.Wait(() => new TaskRepository().GetById(task.Task.Id.ToString()).ProgressPercentage == 100, "the checked download");
                         TASK stored = new TaskRepository().GetById(task.Task.Id.ToString());
                         Assert.Equal((int)TaskType.Download, stored.TaskType);
                         Assert.Equal(content, File.ReadAllBytes(stored.LocalFullPath));
@@ -116,7 +116,7 @@ namespace SupervisionAssistant.Tests
                     Assert.True(upload.CanUpload);
                     vm.ExecuteCommand.Execute(upload);
 
-                    Sandbox.Wait(() => new TaskRepository().GetById(upload.Task.Id.ToString()).ProgressPercentage == 100, "the finished upload");
+                    ui.Wait(() => new TaskRepository().GetById(upload.Task.Id.ToString()).ProgressPercentage == 100, "the finished upload");
                     Assert.Equal("修改稿", Encoding.UTF8.GetString(Fetch(url, fileId)));
                     Assert.True(upload.Completed);
                     Assert.Empty(ui.Errors);

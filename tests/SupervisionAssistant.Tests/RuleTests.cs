@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using PRILATO.Common.Utils;
 using Xunit;
 using static SupervisionAssistant.Tests.JobTests;
@@ -35,8 +39,10 @@ namespace SupervisionAssistant.Tests
                         Program.StartArgs = Program.GetStartArgs(new[] { WebPageArgument(url, fileId, "年报.docx", Md5(new byte[] { 1 })) });
                         var vm = new TaskMgtViewModel(new UiContext.View());
                         TaskModel task = Assert.Single(vm.Tasks);
-                        Sandbox.Wait(() => ui.MessageShown, "the damaged-file message");
-                        Assert.False(task.IsExecuting);
+                        ui.Wait(() => ui.MessageShown, "the damaged-file message");
+                        // The list agrees with the stored row: not complete, and it can be downloaded again.
+                        Assert.False(task.Completed);
+                        Assert.True(task.CanDownload);
                         Assert.Equal(0, new TaskRepository().GetById(task.Task.Id.ToString()).ProgressPercentage);
                     }
                 }
@@ -44,6 +50,36 @@ namespace SupervisionAssistant.Tests
                 {
                     CleanDownloads(fileId);
                 }
+            }, server);
+        }
+
+        [Fact]
+        public void ForwardedStartWithTaskId_WaitsToUploadTheEditedFile()
+        {
+            Sandbox.Run((folder, url) =>
+            {
+                // The finished download of a document opened for editing.
+                string file = PathHelper.NormalizePath(Path.Combine(folder, "下载", "f.1", "年报.docx"));
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, "修改稿");
+                var repository = new TaskRepository();
+                repository.Insert(new TASK { FileId = "f", CreateTime = DateTime.Now.ToString(), TaskType = (int)TaskType.Download, FileName = "年报.docx",
+                    LocalFullPath = file, ProgressPercentage = 100, UserId = "u1", Token = "t", BaseUrl = url, EditFlag = "true" });
+                string id = repository.GetByLocalPath(file).Id.ToString();
+
+                Program.StartArgs = null;
+                var vm = new TaskMgtViewModel(new UiContext.View());
+                // A second start with -id hands its arguments to this one, as Program does.
+                var data = new WinAPI.COPYDATASTRUCT { lpData = Program.GetStartArgs(new[] { "-id", id }).ToJson() };
+                IntPtr lParam = Marshal.AllocHGlobal(Marshal.SizeOf(data));
+                Marshal.StructureToPtr(data, lParam, false);
+                object[] args = { IntPtr.Zero, WinAPI.WM_COPYDATA, IntPtr.Zero, lParam, false };
+                typeof(TaskMgtViewModel).GetMethod("MainWindowProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, args);
+
+                // It waits for the document to close, to upload it (the wait needs WPF's Dispatcher.Invoke(Action), which Mono lacks).
+                var waiting = (Dictionary<string, Thread>)typeof(TaskMgtViewModel).GetField("threadDic", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
+                Assert.True(waiting.ContainsKey(file));
+                Assert.Equal(1, repository.GetTotalCount());
             }, server);
         }
 
@@ -63,7 +99,7 @@ namespace SupervisionAssistant.Tests
                     TaskModel upload = Assert.Single(vm.Tasks);
                     vm.ExecuteCommand.Execute(upload);
 
-                    Sandbox.Wait(() => ui.MessageShown, "the refusal message");
+                    ui.Wait(() => ui.MessageShown, "the refusal message");
                     Assert.Equal(0, upload.ProgressPercentage);
                     Assert.True(upload.CanUpload);
                     Assert.Equal(0, new TaskRepository().GetById(upload.Task.Id.ToString()).ProgressPercentage);

@@ -38,13 +38,15 @@ namespace SupervisionAssistant.Tests
 
     /// <summary>
     /// Plays the part of the program's UI thread for the web clients' answers, which come back to the
-    /// synchronization context they were started on: each runs on a pool thread here, and what escapes
-    /// it is kept. Under Mono that is where a message box, which needs WPF, stops. (Mono's dispatcher
-    /// can't stand in: it lacks Dispatcher.Invoke across threads.)
+    /// synchronization context they were started on: they are queued, and run in order on the test's
+    /// thread while it waits (Wait), as a UI thread runs them between its own work; what escapes one is
+    /// kept. Under Mono that is where a message box, which needs WPF, stops. (Mono's dispatcher can't
+    /// stand in: it lacks Dispatcher.Invoke across threads.)
     /// </summary>
     internal sealed class UiContext : SynchronizationContext, IDisposable
     {
         private readonly SynchronizationContext previous = Current;
+        private readonly Queue<KeyValuePair<SendOrPostCallback, object>> posted = new Queue<KeyValuePair<SendOrPostCallback, object>>();
 
         public UiContext()
         {
@@ -54,17 +56,30 @@ namespace SupervisionAssistant.Tests
         public List<Exception> Errors { get; } = new List<Exception>();
 
         /// <summary>True when a message box was about to open (it needs WPF's PresentationFramework).</summary>
-        public bool MessageShown
+        public bool MessageShown => Errors.Exists(e => e.ToString().Contains("PresentationFramework"));
+
+        public override void Post(SendOrPostCallback d, object state)
         {
-            get { lock (Errors) return Errors.Exists(e => e.ToString().Contains("PresentationFramework")); }
+            lock (posted) posted.Enqueue(new KeyValuePair<SendOrPostCallback, object>(d, state));
         }
 
-        public override void Post(SendOrPostCallback d, object state) =>
-            ThreadPool.QueueUserWorkItem(_ =>
+        /// <summary>Runs the queued answers until the condition holds.</summary>
+        public void Wait(Func<bool> condition, string what) => Sandbox.Wait(() =>
+        {
+            while (true)
             {
-                try { d(state); }
-                catch (Exception ex) { lock (Errors) Errors.Add(ex); }
-            });
+                KeyValuePair<SendOrPostCallback, object> next;
+                lock (posted)
+                {
+                    if (posted.Count == 0)
+                        break;
+                    next = posted.Dequeue();
+                }
+                try { next.Key(next.Value); }
+                catch (Exception ex) { Errors.Add(ex); }
+            }
+            return condition();
+        }, what);
 
         public override SynchronizationContext CreateCopy() => this;
 

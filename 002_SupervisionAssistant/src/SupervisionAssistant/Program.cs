@@ -70,7 +70,7 @@ namespace SupervisionAssistant
 
         /// <summary>
         /// Brings the running instance forward and hands it this launch's start arguments, which its
-        /// task list turns into a download task.
+        /// task list turns into a download task, or with -id into an upload task.
         /// </summary>
         private static void ActivateRunningInstance()
         {

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -499,6 +499,7 @@ namespace SupervisionAssistant
 
             if (message != null)
             {
+                task.ProgressPercentage = task.Task.ProgressPercentage;
                 ShowMessage(message);
                 return;
             }
@@ -708,12 +709,16 @@ namespace SupervisionAssistant
                 try
                 {
                     StartArgs args = StartArgs.TryParseFromJson(cdata.lpData);
-                    if (args != null)
+                    if (args != null && string.IsNullOrEmpty(args.downloadTaskId))
                     {
                         CreateDownloadTask(args);
                     }
+                    else if (args != null)
+                    {
+                        CreateUploadTask(args.downloadTaskId);
+                    }
                 }
-                catch (Exception ex) { App.LogHelper.LogDebugMsg(ex, "在创建下载任务时发生异常"); }
+                catch (Exception ex) { App.LogHelper.LogDebugMsg(ex, "在创建任务时发生异常"); }
 
                 handled = true;
             }
