@@ -33,10 +33,7 @@ namespace GarteLix
         {
             ApplicationHelper.RegisterAppDomainExceptionHandler(LogHelper);
             AppConfig.Init("GarteLix.exe");
-            // The XBRL jobs read the taxonomies from the Taxonomy folder beside the program.
-            string taxonomyDir = Path.Combine(ApplicationHelper.GetProgramLocation(), "Taxonomy");
-            Directory.CreateDirectory(taxonomyDir);
-            XBRLKernel.XbrlUtilities.SetTaxonomyDirectory(taxonomyDir);
+            SetTaxonomyDirectory();
 
             var splash = new SplashScreen(Path.Combine(ApplicationHelper.GetProgramLocation(), "Splash.png"));
             splash.Open();
@@ -48,6 +45,12 @@ namespace GarteLix
             var mainWindow = new MainWindow();
             mainWindow.Loaded += (s, e) => splash.Close();
             application.Run(mainWindow);
+        }
+
+        /// <summary>The XBRL jobs read the taxonomies from the Taxonomy folder shipped beside the program.</summary>
+        public static void SetTaxonomyDirectory()
+        {
+            XBRLKernel.XbrlUtilities.SetTaxonomyDirectory(Path.Combine(ApplicationHelper.GetProgramLocation(), "Taxonomy"));
         }
 
         /// <summary>

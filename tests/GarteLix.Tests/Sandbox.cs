@@ -7,7 +7,8 @@ namespace GarteLix.Tests
 {
     /// <summary>
     /// The shared sandbox (a temporary copy of the test output in a new application domain) with
-    /// GarteLix.exe.config pointing at the given server port, the program's settings read from it.
+    /// GarteLix.exe.config pointing at the given server port, the program's settings read from it and
+    /// its taxonomy set, as App.Start does.
     /// </summary>
     internal static class Sandbox
     {
@@ -27,7 +28,11 @@ namespace GarteLix.Tests
                 + "<add key=\"URLMarketValueExpress\" value=\"http://" + host + "/pay/mve?\"/>"
                 + "<add key=\"QiniuUploadHost\" value=\"http://" + host + "/qiniu/upload\"/>"
                 + "</appSettings></configuration>"),
-                "GarteLix.exe.config", folder => AppConfig.Init("GarteLix.exe"));
+                "GarteLix.exe.config", folder =>
+                {
+                    AppConfig.Init("GarteLix.exe");
+                    App.SetTaxonomyDirectory();
+                });
         }
     }
 

@@ -29,7 +29,6 @@ namespace GarteLix.Tests
         {
             Sandbox.Run((folder, root) =>
             {
-                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
                 var lastYear = new CompareXbrlWindowViewModel.XbrlInfo(Instance(folder, 2019, "280.00"));
                 var thisYear = new CompareXbrlWindowViewModel.XbrlInfo(Instance(folder, 2020, "300.00"));
                 // what Compare checks before comparing: same symbol, one year apart, an audit statement
@@ -54,7 +53,6 @@ namespace GarteLix.Tests
         {
             Sandbox.Run((folder, root) =>
             {
-                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
                 string xbrl = Instance(folder, 2020, "300.00");
                 // the PDF's embedded instance is written to a file without the naming convention,
                 // and read with the code stored beside it
@@ -74,7 +72,6 @@ namespace GarteLix.Tests
         {
             Sandbox.Run((folder, root) =>
             {
-                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
                 string xbrl = Instance(folder, 2020, "999.00");
                 Assert.Equal(VersionValidationResult.Newest, XbrlValidationFunc.CheckVersion(xbrl, true));
                 Assert.Equal(VersionValidationResult.NeedSetVersion, XbrlValidationFunc.CheckVersion(xbrl, false));
@@ -89,6 +86,9 @@ namespace GarteLix.Tests
                 var instance = new XbrlInstance(xbrl);
                 Assert.NotEmpty(instance.VerifyWithCalculationLinkbase());
                 Assert.Empty(instance.VerifyContextLegal());
+                // The page takes the statements of the current form (616-A-1, 616-A-2) as newest: their reports are configured.
+                foreach (string type in new[] { "ZCFZB", "616-A-1", "616-A-2" })
+                    Assert.NotNull(IxlaLix.ReportSystem.Common.Configuration.GetConfig(type, instance.Taxonomy.RootSchemas.First().Location.Location));
             });
         }
     }

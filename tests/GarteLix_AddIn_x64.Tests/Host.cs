@@ -36,7 +36,6 @@ namespace GarteLix_AddIn_x64.Tests
             Report.PrepareProgramFolder(folder);
             string config = Path.Combine(folder, "ReportInitConfig.xml");
             File.WriteAllText(config, File.ReadAllText(config).Replace("isXBRL='true'", "isXBRL='true' " + reportAttributes));
-            Directory.Move(Path.Combine(folder, "Data"), Path.Combine(folder, "Caches"));
         }
 
         /// <summary>A report in the program folder, with the add-in connected.</summary>

@@ -36,7 +36,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
         {
             Sandbox.Run(folder =>
             {
-                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
+                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Caches"));
                 var thisYear = new XbrlInstance(Path.Combine(folder, "Data", "instance.xml"));
                 string sheet = WriteSheet(folder,
                     "$_Assets--I2020_$",

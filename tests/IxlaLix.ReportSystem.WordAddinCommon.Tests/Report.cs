@@ -33,7 +33,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
         /// <summary>The content control mapped to each element.</summary>
         public Dictionary<string, ContentControl> Controls { get; } = new Dictionary<string, ContentControl>();
 
-        /// <summary>Writes the report configuration, the instance template and points XBRLKernel at the test taxonomy.</summary>
+        /// <summary>Writes the report configuration, the instance template and points XBRLKernel at the shipped taxonomy (Caches).</summary>
         public static void PrepareProgramFolder(string folder)
         {
             File.WriteAllText(Path.Combine(folder, "ReportInitConfig.xml"),
@@ -49,7 +49,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
                 "  <link:schemaRef xlink:type=\"simple\" xlink:href=\"http://example.com/xbrl/test.xsd\"/>\n" +
                 "  <link:roleRef roleURI=\"http://example.com/xbrl/test/role/BalanceSheet\" xlink:type=\"simple\" xlink:href=\"http://example.com/xbrl/test.xsd\"/>\n" +
                 "</xbrli:xbrl>");
-            XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
+            XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Caches"));
         }
 
         /// <summary>The report template's extension folder (ReportConfig.GetExtDir), for its rule files.</summary>

@@ -41,7 +41,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
         {
             Sandbox.Run(folder =>
             {
-                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
+                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Caches"));
                 var taxonomy = XbrlTaxonomy.GetXbrlTaxonomy("http://example.com/xbrl/test.xsd");
 
                 Assert.Equal("1234.50", InputValidationAndOptionalParaUpdateFunc.FormateValue("Assets", "1,234.5", taxonomy, 4));

@@ -75,7 +75,7 @@ namespace ZalleLor.Tests
         {
             Sandbox.Run((folder, root) =>
             {
-                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
+                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Caches"));
                 var thisYear = new XbrlInstance(WriteInstance(folder, "this.xml", "<t:Assets contextRef='CurrentYearInstant' unitRef='CNY' decimals='2'>300.00</t:Assets>"
                     + "<t:CurrentAssets contextRef='CurrentYearInstant' unitRef='CNY' decimals='2'>120.00</t:CurrentAssets>"));
                 var lastYear = new XbrlInstance(WriteInstance(folder, "last.xml", "<t:Assets contextRef='CurrentYearInstant' unitRef='CNY' decimals='2'>250.00</t:Assets>"
@@ -142,7 +142,7 @@ namespace ZalleLor.Tests
                 var addin = new AddinWithPanes();
                 addin.Connect(current.App);
                 Assert.Null(addin.ConnectionError);
-                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
+                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Caches"));
 
                 var source = (XbrlInstance)typeof(CompareDocFunc).GetMethod("ExportTargetXbrl", Private).Invoke(null, new object[] { chosen, Report.Code });
                 var mappings = new System.Collections.Generic.List<CCFactMapping>();

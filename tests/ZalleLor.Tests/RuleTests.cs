@@ -52,7 +52,7 @@ namespace ZalleLor.Tests
         {
             Sandbox.Run((folder, root) =>
             {
-                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
+                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Caches"));
                 string instance = Path.Combine(folder, "this.xml");
                 File.WriteAllText(instance, File.ReadAllText(Path.Combine(folder, "Data", "instance.xml")).Replace("\"I2020\"", "\"CurrentYearInstant\""));
                 var thisYear = new XbrlInstance(instance);

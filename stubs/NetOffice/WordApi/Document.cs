@@ -777,12 +777,9 @@ namespace NetOffice.WordApi
 
     public class Window : COMObject
     {
-        private static int s_lastHwnd = 0x10000;
-
         internal Window(Document document) : base(document)
         {
             Document = document;
-            Hwnd = global::System.Threading.Interlocked.Add(ref s_lastHwnd, 2);
             View = new View(this);
         }
 
@@ -790,7 +787,8 @@ namespace NetOffice.WordApi
 
         public string Caption => Document.Name;
 
-        public int Hwnd { get; }
+        /// <summary>No window stands behind the stand-in's windows: no handle, so a dialog has no owner.</summary>
+        public int Hwnd => 0;
 
         public View View { get; }
 
@@ -817,7 +815,9 @@ namespace NetOffice.WordApi
 
         public int Count => _application.DocumentList.Count;
 
-        public IEnumerator<Window> GetEnumerator() => _application.DocumentList.Select(d => d.Window).ToList().GetEnumerator();
+        /// <summary>As in Word, the active window comes first.</summary>
+        public IEnumerator<Window> GetEnumerator() =>
+            _application.DocumentList.OrderBy(d => d != _application.ActiveDocument).Select(d => d.Window).ToList().GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
