@@ -14,18 +14,21 @@ internal static class Program
 {
     private const string Usage =
         "WordHost <addin.dll> <Namespace.Class> <document.docx> [<callback> <controlId> [true|false]]\n" +
-        "         [--version <Word version, e.g. 15.0>] [--event selection|save|close]...\n" +
+        "         [--version <Word version, e.g. 15.0>] [--event selection|save|close]... [--answer ok|yes|no|cancel|<file>]...\n" +
         "  A missing document is created. The document is saved at the end unless an event closed it.";
 
     private static int Main(string[] args)
     {
         var positional = new List<string>();
         var events = new List<string>();
+        var answers = new List<object>();
         string version = null;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--version" && i + 1 < args.Length) version = args[++i];
             else if (args[i] == "--event" && i + 1 < args.Length) events.Add(args[++i]);
+            else if (args[i] == "--answer" && i + 1 < args.Length)
+                answers.Add(Enum.TryParse(args[++i], true, out System.Windows.Forms.DialogResult result) ? (object)result : args[i]);
             else positional.Add(args[i]);
         }
         if (positional.Count != 3 && positional.Count != 5 && positional.Count != 6)
@@ -51,6 +54,8 @@ internal static class Program
         Console.WriteLine("Connected {0}; ConnectionError: {1}", addinType.FullName, addin.ConnectionError?.ToString() ?? "none");
         if (addin.ConnectionError != null) exitCode = 1;
 
+        // With answers given, the user at the add-in's dialogs answers them in turn (needs a display).
+        Dialogs dialogs = answers.Count > 0 ? new Dialogs(answers.ToArray()) : null;
         if (positional.Count >= 5)
         {
             object[] extra = positional.Count == 6 ? new object[] { bool.Parse(positional[5]) } : new object[0];
@@ -64,6 +69,8 @@ internal static class Program
                 Console.WriteLine("{0}({1}) threw: {2}", positional[3], positional[4], e);
                 exitCode = 1;
             }
+            foreach (string shown in dialogs?.Shown ?? new List<string>())
+                Console.WriteLine("Dialog: {0}", shown);
         }
 
         foreach (string name in events)
