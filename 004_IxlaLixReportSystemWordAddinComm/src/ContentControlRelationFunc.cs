@@ -200,11 +200,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     // The key, with «« and »» removed, must be built the same way here and in the
                     // select below, or the lookup misses the node.
-                    consistencyXNode.AppendChildNode($"{XbrlConsistency.sign_XElement}(0)=\"{ccList.Key.Replace("««", "").Replace("»»", "")}\"");
+                    consistencyXNode.AppendChildNode($"{XbrlConsistency.sign_XElement}_{ccList.Key.Replace("««", "").Replace("»»", "")}");
                 }
                 catch { }
 
-                var consistencyXmlNode = consistencyXNode.SelectSingleNode($"{XbrlConsistency.sign_XElement}(0)=\"{ccList.Key.Replace("««", "").Replace("»»", "")}\"");
+                var consistencyXmlNode = consistencyXNode.SelectSingleNode($"{XbrlConsistency.sign_XElement}_{ccList.Key.Replace("««", "").Replace("»»", "")}");
                 //为该列表添加subtitle
                 var ccItemWithSubtitle = ccList.Value.FirstOrDefault(cc => !cc.ShowingPlaceholderText);
                 if (ccItemWithSubtitle != null)
@@ -371,7 +371,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                 foreach (var repeatMap in repeatMappings)
                 {
-                    string idxName = XbrlConsistency.sign_XElement + $"(0)=\"{repeatMap.Key.Replace("««", "").Replace("»»", "")}\"";
+                    string idxName = XbrlConsistency.sign_XElement + $"_{repeatMap.Key.Replace("««", "").Replace("»»", "")}";
 
                     var consistencyXmlNode = consistencyXNode.SelectSingleNode(idxName);
                     

@@ -200,10 +200,14 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             //保存xbrlInstance到本地临时文件
             var tempFolder = System.IO.Path.GetTempPath();
             // The name uses the XbrlInfo read from thisDoc before the template values are copied
-            // in below, plus the current time.
-            var fileName = string.Format("{0}_{1}_{2}_{3}.xml.paste", xbrlInfo.ZhengQuanDaiMa, xbrlInfo.ReportCode, xbrlInfo.GongGaoRiQi, DateTime.Now);
+            // in below, plus the current time. Its date part (yyyyMMdd, as GetInfoFromInstanceFileName
+            // reads it) carries the year ProcessContextAndRef resolves the contexts with, since
+            // ImportXbrl turns them back into placeholders with that year.
+            var reportYear = xbrlInfo.ReportYear < 2000 ? (xbrlInfo.GongGaoRiQi == default(DateTime) ? DateTime.Now.Year : xbrlInfo.GongGaoRiQi.Year) - 1 : xbrlInfo.ReportYear;
+            var fileName = string.Format("{0}_{1}_{2}1231_{3:yyyyMMddHHmmss}.xml.paste", xbrlInfo.ZhengQuanDaiMa, xbrlInfo.ReportCode, reportYear, DateTime.Now);
 
             var xbrlFile = Path.Combine(tempFolder, fileName);
+            XbrlUtils.ProcessContextAndRef(xbrlInstance, thisDoc);
             var xbrlFileContent = xbrlInstance.ToXml();
             // The facts are written to a temp file and imported from that path, and the file is
             // deleted afterwards.

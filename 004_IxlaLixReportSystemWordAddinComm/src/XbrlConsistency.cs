@@ -33,9 +33,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         }
 
         /// <summary>
-        /// Drops the first sign_XElement.Length + 1 characters of the local name, which is 9 + 1 =
-        /// 10 for "cons:sign". The sign is whatever follows that prefix text and one separator
-        /// character. A local name shorter than 10 throws ArgumentOutOfRangeException.
+        /// Drops the first sign_XElement.Length + 1 characters of the local name, which is 4 + 1 =
+        /// 5 for "sign". The sign is whatever follows that prefix text and one separator
+        /// character. A local name shorter than 5 throws ArgumentOutOfRangeException.
         /// </summary>
         public ConsistencyCCXml(XElement ele)
         {
@@ -111,7 +111,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         public static string root_XElement = @"root";
         public static string consistency_XElement = @"consistency";
-        public static string sign_XElement = @"cons:sign";
+        public static string sign_XElement = @"sign";
 
         private Consistency thisConsistency;
         public Consistency Consistency

@@ -1,5 +1,8 @@
+using System.Linq;
 using System.Windows.Forms;
+using IxlaLix.ReportSystem.WordAddinCommon;
 using IxlaLix.ReportSystem.WordAddinCommon.Tests;
+using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
 using Xunit;
 
@@ -49,6 +52,27 @@ namespace GarteLix_AddIn_x64.Tests
                     Assert.Equal(new[] { "该内容控件是只读的，确认解锁吗？" }, dialogs.Shown);
                 }
                 Assert.False(revenue.LockContentControl);
+            });
+        }
+
+        /// <summary>X14: the relation view records two controls of one fact as one group of the relation part and links them.</summary>
+        [Fact]
+        public void RelationView_GroupsAndLinksTheControlsOfOneFact()
+        {
+            Sandbox.Run(folder =>
+            {
+                var addin = Host.Start(folder, out var report,
+                    Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
+                    Report.Item("Assets", Report.Instant, "CNY", null));
+                var controls = report.Doc.ContentControls.Cast<ContentControl>().ToList();
+
+                addin.InvokeRibbonCallback("OnContentControlRelation", "btnContentControlRelation", true);
+
+                var group = Assert.Single(new XbrlConsistency(report.Doc).Consistency.CCs);
+                Assert.Equal("Assets" + Report.Instant, group.Sign);
+                Assert.Equal("1,300.00", group.Value);
+                controls[0].Range.Text = "2,000";
+                Assert.Equal("2,000", controls[1].Range.Text);
             });
         }
 

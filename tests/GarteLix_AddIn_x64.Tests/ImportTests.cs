@@ -5,6 +5,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using IxlaLix.ReportSystem.WordAddinCommon;
 using IxlaLix.ReportSystem.WordAddinCommon.Tests;
+using NetOffice.WordApi.Enums;
 using Xunit;
 
 namespace GarteLix_AddIn_x64.Tests
@@ -89,6 +90,49 @@ namespace GarteLix_AddIn_x64.Tests
                 Assert.Equal("1300", report.Controls["Assets"].Range.Text);
                 Assert.Equal("51", report.Controls["Revenue"].Range.Text);
             });
+        }
+
+        /// <summary>
+        /// X9: a working paper whose table stands under the report table's title fills the report's
+        /// control. (The ribbon's 导入电子底稿 first asks for the template in a WPF dialog, which Mono
+        /// lacks; the import it then runs is called here, with the working paper open in Word.)
+        /// </summary>
+        [Fact]
+        public void ParseCleanDoc_FillsTheReportsControlFromTheWorkingPapersTable()
+        {
+            Sandbox.Run(folder =>
+            {
+                Host.Prepare(folder);
+                var report = Report.Create();
+                int cell = TitledTable(report.Doc, null).Cell(1, 2).Range.Start;
+                var assets = report.Doc.ContentControls.Add(WdContentControlType.wdContentControlText, report.Doc.Range(cell, cell));
+                report.Mapping.AddItemMapping(assets.ID, "Assets", Report.Instant, "", "CNY", 2);
+                report.Mapping.SaveToWord(report.Doc);
+                Host.Connect(report.App);
+                var paper = report.App.Documents.Add();
+                TitledTable(paper, "1,300.00");
+                string file = Path.Combine(folder, "paper.docx");
+                paper.SaveAs(file);
+
+                using (var dialogs = new Dialogs())
+                {
+                    ParseCleanDocFunc.Import(report.Doc, file);
+                    Assert.Equal(new[] { "导入电子底稿成功！" }, dialogs.Shown);
+                }
+                Assert.Equal("1,300", assets.Range.Text);
+            });
+        }
+
+        /// <summary>A heading "一、资产情况", a line, and the table row "资产总计 | value".</summary>
+        private static NetOffice.WordApi.Table TitledTable(NetOffice.WordApi.Document doc, string value)
+        {
+            doc.Content.InsertAfter("一、资产情况\r单位：元\r");
+            doc.Paragraphs[2].Format.OutlineLevel = WdOutlineLevel.wdOutlineLevel1;
+            int end = doc.Content.End - 1;
+            var table = doc.Tables.Add(doc.Range(end, end), 1, 2);
+            table.Cell(1, 1).Range.Text = "资产总计";
+            table.Cell(1, 2).Range.Text = value ?? "";
+            return table;
         }
 
         /// <summary>A workbook whose cells B1, B2, ... are mapped to /root/{element}/@Current (XML maps).</summary>
