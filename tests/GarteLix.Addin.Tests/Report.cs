@@ -9,8 +9,8 @@ using Xunit;
 namespace GarteLix.Addin.Tests
 {
     /// <summary>
-    /// A report as the add-in sees it: the program folder's config.xml and the template's mapping
-    /// (InfoBaseDir/Annual/Annual.Mapping.1.0.xml, on the XBRLKernel.Tests taxonomy), and a Word
+    /// A report as the add-in sees it: the program folder's config.xml (as shipped) and the template's mapping
+    /// (InfoBaseDir/Annual/Annual.Mapping.1.0.xml, on the shipped taxonomy), and a Word
     /// document of the stand-in whose content controls carry the mapping ids as tags and whose XbrlInfo
     /// part names the report. Word is played as the host example does: a new Application, the add-in
     /// connected to it.
@@ -50,14 +50,9 @@ namespace GarteLix.Addin.Tests
         public GarteLixAddin Addin { get; private set; }
         public Document Doc { get; private set; }
 
-        /// <summary>Writes config.xml and the template's mapping into the program folder.</summary>
+        /// <summary>Writes the template's mapping into the program folder (beside the config.xml the add-in ships).</summary>
         public static void PrepareProgramFolder(string folder, string mapping = Mapping)
         {
-            File.WriteAllText(Path.Combine(folder, "config.xml"),
-                "<Configuration><TaxonomyVersion value='2017-12-31 1.0' GB0101='2018-06-30 1.0' GB0301='2019-06-30 1.0'/>" +
-                "<BuildBy>CI</BuildBy><Tample value='3.1'/><Regular>" +
-                "<Report Name='年度报告' Code='03' WordTemplateFileName='Annual.dotx' IsXBRL='True' SchemaRef='test'/>" +
-                "</Regular></Configuration>");
             string ext = Directory.CreateDirectory(Path.Combine(folder, "InfoBaseDir", "Annual")).FullName;
             File.WriteAllText(Path.Combine(ext, "Annual.Mapping.1.0.xml"), mapping);
         }
