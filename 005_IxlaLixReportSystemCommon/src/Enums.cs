@@ -18,8 +18,9 @@ namespace IxlaLix.ReportSystem.Common
         XbrlReport = 7,
         ANNUAL = 8,
         INTERIM = 9,
-        // A merged (consolidated) report; ZalleLor's financial indicator button is for these.
-        Merged = 10
+        // What ZalleLor's financial indicator button asks of the annual report (GB0101): a periodic
+        // report, of the configuration's <report> section, which the loader marks Regular.
+        Merged = Regular
     }
 
     /// <summary>

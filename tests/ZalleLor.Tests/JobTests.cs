@@ -69,27 +69,37 @@ namespace ZalleLor.Tests
                 }, server);
         }
 
-        /// <summary>Job 3: the indicators of this year's XBRL (and last year's, for what this year lacks) filled into the template.</summary>
+        /// <summary>
+        /// Job 3: on a GB0101 annual report the button is enabled, and the indicators of the add-in's export of
+        /// the report and of last year's exported XBRL file fill the template's 本年数 and 上年数 (the work of
+        /// BtnStartCal_Click, whose dialog is WPF).
+        /// </summary>
         [Fact]
-        public void FinancialIndicators_FillTheTemplateFromTheReports()
+        public void FinancialIndicators_FillThisAndLastYearFromTheReportsExportAndLastYearsFile()
         {
             Sandbox.Run((folder, root) =>
             {
-                XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
-                var thisYear = new XbrlInstance(WriteInstance(folder, "this.xml", "<t:Assets contextRef='CurrentYearInstant' unitRef='CNY' decimals='2'>300.00</t:Assets>"
-                    + "<t:CurrentAssets contextRef='CurrentYearInstant' unitRef='CNY' decimals='2'>120.00</t:CurrentAssets>"));
-                var lastYear = new XbrlInstance(WriteInstance(folder, "last.xml", "<t:Assets contextRef='CurrentYearInstant' unitRef='CNY' decimals='2'>250.00</t:Assets>"
-                    + "<t:Revenue contextRef='CurrentYearDuration' unitRef='CNY' decimals='2'>80.00</t:Revenue>"));
+                Report.PrepareProgramFolder(folder);
+                string config = Path.Combine(folder, "ReportInitConfig.xml");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("'" + Report.Code + "'", "'GB0101'"));
+                var last = AnnualReport(2019, "1,500.00", "500.00", "1,000.00", "300.00");
+                string lastYearFile = Path.Combine(folder, "last.xbrl");
+                XbrlUtils.ExportXbrlInstanceFile(last.Doc, lastYearFile, false);
+                var report = AnnualReport(2020, "2,000.00", "800.00", "1,200.00", "400.00");
+                var addin = new ZalleLor_x64.Addin();
+                addin.Connect(report.App);
+                Assert.Null(addin.ConnectionError);
+                Assert.True((bool)addin.InvokeRibbonCallback("GetTabButtonEnable", "Btn_FinancialIndicator"));
 
-                string xlsx = new FinancialIndicatorCalculator("GB0101", 2020, thisYear, null, lastYear).Calculate();
+                var info = XbrlInfoHelper.GetXbrlInfo(report.Doc);
+                var thisYear = XbrlUtils.ExportXbrlInstance(report.Doc, false, null);
+                string xlsx = new FinancialIndicatorCalculator(info.ReportCode, info.ReportYear, thisYear, null, new XbrlInstance(lastYearFile)).Calculate();
 
                 Assert.Equal("业务及财务指标表.xlsx", Path.GetFileName(xlsx));
                 var cells = Cells(xlsx);
-                Assert.Equal("300.00", cells["B2"].CellValue.Text);
-                Assert.Equal("120.00", cells["B3"].CellValue.Text);
-                Assert.Equal("", cells["B4"].CellValue.Text);
-                Assert.Equal("80.00", cells["B5"].CellValue.Text);
-                Assert.Equal("=ROUND(120.00/300.00,4)", cells["B6"].CellFormula.Text);
+                Assert.Equal(new[] { "2000.00", "800.00", "1200.00", "400.00" }, new[] { "B2", "B3", "B4", "B5" }.Select(c => cells[c].CellValue.Text));
+                Assert.Equal(new[] { "1500.00", "500.00", "1000.00", "300.00" }, new[] { "C2", "C3", "C4", "C5" }.Select(c => cells[c].CellValue.Text));
+                Assert.Equal(new[] { "=ROUND(800.00/2000.00,4)", "=ROUND(500.00/1500.00,4)" }, new[] { "B6", "C6" }.Select(c => cells[c].CellFormula.Text));
             });
         }
 
@@ -218,21 +228,14 @@ namespace ZalleLor.Tests
             });
         }
 
-        static string WriteInstance(string folder, string name, string facts)
+        /// <summary>The test report as a GB0101 annual report of the year: assets, current and non-current assets, revenue.</summary>
+        static Report AnnualReport(int year, string assets, string current, string nonCurrent, string revenue)
         {
-            string path = Path.Combine(folder, name);
-            File.WriteAllText(path, "<xbrli:xbrl xmlns:xbrli='http://www.xbrl.org/2003/instance' xmlns:link='http://www.xbrl.org/2003/linkbase' "
-                + "xmlns:xlink='http://www.w3.org/1999/xlink' xmlns:iso4217='http://www.xbrl.org/2003/iso4217' xmlns:t='http://example.com/xbrl/test'>"
-                + "<link:schemaRef xlink:type='simple' xlink:href='http://example.com/xbrl/test.xsd'/>"
-                + Context("CurrentYearInstant", "<xbrli:instant>2020-12-31</xbrli:instant>")
-                + Context("CurrentYearDuration", "<xbrli:startDate>2020-01-01</xbrli:startDate><xbrli:endDate>2020-12-31</xbrli:endDate>")
-                + "<xbrli:unit id='CNY'><xbrli:measure>iso4217:CNY</xbrli:measure></xbrli:unit>" + facts + "</xbrli:xbrl>");
-            return path;
+            var report = Report.Create(Report.Item("Assets", Report.Instant, "CNY", assets), Report.Item("CurrentAssets", Report.Instant, "CNY", current),
+                Report.Item("NonCurrentAssets", Report.Instant, "CNY", nonCurrent), Report.Item("Revenue", Report.Duration, "CNY", revenue));
+            new XbrlInfo(report.Doc) { ReportCode = "GB0101", ReportYear = year }.SaveToWord(report.Doc);
+            return report;
         }
-
-        static string Context(string id, string period) =>
-            "<xbrli:context id='" + id + "'><xbrli:entity><xbrli:identifier scheme='http://www.sse.com.cn'>600000</xbrli:identifier></xbrli:entity>"
-            + "<xbrli:period>" + period + "</xbrli:period></xbrli:context>";
 
         /// <summary>The cells of the workbook's first sheet by reference.</summary>
         internal static System.Collections.Generic.Dictionary<string, Cell> Cells(string xlsx)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IxlaLix.ReportSystem.WordAddinCommon;
+using IxlaLix.ReportSystem.WordAddinCommon.DeleteView;
 using NetOffice.WordApi;
 using static XBRLKernel.XbrlComparer;
 
@@ -15,7 +16,8 @@ namespace ZalleLor.Tests
     {
         protected override Type CommentsPanelType => typeof(CommentsPane);
         protected override Type ComparesPanelType => typeof(ComparePane);
-        protected override Type DelesPanelType => typeof(DeletionsPane);
+        /// <summary>The deletions pane stands in for the shell's DeleteViewHolder (WPF, which Mono can't load).</summary>
+        protected override Type DelesPanelType => base.DelesPanelType?.Name == nameof(DeleteViewHolder) ? typeof(DeletionsPane) : null;
 
         /// <summary>The pane of type T in the window of <paramref name="wordDoc"/>.</summary>
         public T Pane<T>(Document wordDoc) =>

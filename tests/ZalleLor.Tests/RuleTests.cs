@@ -54,7 +54,7 @@ namespace ZalleLor.Tests
             {
                 XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Data"));
                 string instance = Path.Combine(folder, "this.xml");
-                File.WriteAllText(instance, File.ReadAllText(Path.Combine(folder, "Data", "instance.xml")).Replace("\"I2020\"", "\"CurrentYearInstant\""));
+                File.WriteAllText(instance, File.ReadAllText(Path.Combine(folder, "Data", "instance.xml")).Replace("\"I2020\"", "\"Year1231term2\""));
                 var thisYear = new XbrlInstance(instance);
 
                 // the user's earlier workbook (the template, filled in and kept): its cells are updated in place
@@ -101,7 +101,7 @@ namespace ZalleLor.Tests
 
                 foreach (var id in new[] { "Btn_AddComment", "Btn_ShowComments", "Btn_Compare" })
                     Assert.True((bool)addin.InvokeRibbonCallback("GetTabButtonEnable", id), id);
-                // the indicators are for merged reports of GB0101; this is a regular GB0301 report
+                // the indicators are for GB0101's annual reports; this is a GB0301 (half-year) report
                 Assert.False((bool)addin.InvokeRibbonCallback("GetTabButtonEnable", "Btn_FinancialIndicator"));
                 Assert.False((bool)addin.InvokeRibbonCallback("GetTabButtonEnable", "Btn_RuleCheck"));
 

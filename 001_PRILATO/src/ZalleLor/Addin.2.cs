@@ -285,7 +285,7 @@ namespace ZalleLor
 
         protected virtual Type CommentsPanelType { get { return typeof(CommentsPanelHolder); } }
         protected virtual Type ComparesPanelType { get { return typeof(ComparePanelHolder); } }
-        /// <summary>The pane of the deletions view (Btn_ShowDeleteView); this library has none, a shell supplies it.</summary>
-        protected virtual Type DelesPanelType { get { return null; } }
+        /// <summary>The pane of the deletions view (Btn_ShowDeleteView).</summary>
+        protected virtual Type DelesPanelType { get { return typeof(IxlaLix.ReportSystem.WordAddinCommon.DeleteView.DeleteViewHolder); } }
     }
 }

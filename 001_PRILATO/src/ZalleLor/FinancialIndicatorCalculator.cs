@@ -326,10 +326,12 @@ namespace ZalleLor
         }
         static string GetContextDatePart(string contextDatePlaceholder, int reportYear)
         {
-            // Each "$...$" token is replaced by reportYear plus an offset parsed from group 1 with
-            // "y_" removed. int.Parse throws FormatException if what remains is not an integer.
-            // Text with no token passes through unchanged.
-            string yearPattern = @"\$(\w+_y_(_?\d+)\w+)\$";
+            // Each year placeholder with an offset, "Year(-1)" as in "Year(-1)1231term2", is
+            // replaced by reportYear plus the offset (group 1): "20191231term2", the context id an
+            // exported XBRL file of last year's report uses. Text without one passes through
+            // unchanged, as "Year1231term2", the context name of the facts of this year's report
+            // that the add-in exports.
+            string yearPattern = @"Year\(([-+]\d+)\)";
 
             if (Regex.IsMatch(contextDatePlaceholder, yearPattern))
             {
