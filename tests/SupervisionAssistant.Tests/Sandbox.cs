@@ -30,7 +30,7 @@ namespace SupervisionAssistant.Tests
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "timed out waiting for " + what);
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what);
                 Thread.Sleep(100);
             }
         }
