@@ -1,4 +1,4 @@
-﻿using System;
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -709,13 +709,12 @@ namespace SupervisionAssistant
                 try
                 {
                     StartArgs args = StartArgs.TryParseFromJson(cdata.lpData);
-                    if (args != null && string.IsNullOrEmpty(args.downloadTaskId))
+                    if (args != null)
                     {
-                        CreateDownloadTask(args);
-                    }
-                    else if (args != null)
-                    {
-                        CreateUploadTask(args.downloadTaskId);
+                        if (string.IsNullOrEmpty(args.downloadTaskId))
+                            CreateDownloadTask(args);
+                        else
+                            CreateUploadTask(args.downloadTaskId);
                     }
                 }
                 catch (Exception ex) { App.LogHelper.LogDebugMsg(ex, "在创建任务时发生异常"); }
