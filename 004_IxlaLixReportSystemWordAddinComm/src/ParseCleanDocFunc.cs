@@ -203,8 +203,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             // in below, plus the current time. Its date part (yyyyMMdd, as GetInfoFromInstanceFileName
             // reads it) carries the year ProcessContextAndRef resolves the contexts with, since
             // ImportXbrl turns them back into placeholders with that year.
-            var reportYear = xbrlInfo.ReportYear < 2000 ? (xbrlInfo.GongGaoRiQi == default(DateTime) ? DateTime.Now.Year : xbrlInfo.GongGaoRiQi.Year) - 1 : xbrlInfo.ReportYear;
-            var fileName = string.Format("{0}_{1}_{2}1231_{3:yyyyMMddHHmmss}.xml.paste", xbrlInfo.ZhengQuanDaiMa, xbrlInfo.ReportCode, reportYear, DateTime.Now);
+            var fileName = string.Format("{0}_{1}_{2}1231_{3:yyyyMMddHHmmss}.xml.paste", xbrlInfo.ZhengQuanDaiMa, xbrlInfo.ReportCode, XbrlUtils.GetReportYear(xbrlInfo), DateTime.Now);
 
             var xbrlFile = Path.Combine(tempFolder, fileName);
             XbrlUtils.ProcessContextAndRef(xbrlInstance, thisDoc);

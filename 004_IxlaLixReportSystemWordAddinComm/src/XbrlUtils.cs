@@ -1824,18 +1824,27 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             }
         }
 
+        /// <summary>
+        /// The year a regular report's contexts are resolved with. A report year below 2000 is treated
+        /// as unset: it falls back to the year before the announcement year, or before the current year
+        /// when no announcement date is stored.
+        /// </summary>
+        internal static int GetReportYear(XbrlInfo info)
+        {
+            int year = info.ReportYear;
+            if (year < 2000)
+            {
+                year = (info.GongGaoRiQi == default(DateTime) ? DateTime.Now.Year : info.GongGaoRiQi.Year) - 1;
+            }
+            return year;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ProcessContextAndRef_RegularReport(XbrlInstance xbrlInstance, NetOffice.WordApi.Document wordDoc)
         {
             DocumentContext docContext = DocumentContext.GetContext(wordDoc);
             XbrlInfo info = new XbrlInfo(wordDoc);
-            int year = info.ReportYear;
-            // A report year below 2000 is treated as unset. It falls back to the year before the
-            // announcement year, or before the current year when no announcement date is stored.
-            if (year < 2000)
-            {
-                year = (info.GongGaoRiQi == default(DateTime) ? DateTime.Now.Year : info.GongGaoRiQi.Year) - 1;
-            }
+            int year = GetReportYear(info);
             foreach (var context in xbrlInstance.Contexts)
             {
                 DateTime start;
