@@ -10,9 +10,6 @@ using NetOffice.WordApi;
 using XBRLKernel;
 using Xunit;
 
-// The tests drive Windows Forms dialogs (Mono's, on one X display): one test at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace GarteLix_AddIn_x64.Tests
 {
     /// <summary>

@@ -2,6 +2,11 @@ using System;
 using System.IO;
 using Xunit;
 
+// Mono's application domains are not safe to create, run and unload side by side (a parallel run
+// crashed the test host now and then), and some tests drive Windows Forms dialogs on one X display:
+// the tests of each assembly run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TestSupport
 {
     /// <summary>
@@ -12,8 +17,6 @@ namespace TestSupport
     /// </summary>
     internal static class Sandbox
     {
-        static readonly object DomainLock = new object();
-
         /// <param name="prepare">Works on the copy before the domain starts.</param>
         public static void Run(Action<string> body, Action<string> prepare = null) =>
             Run(body, null, prepare, Path.GetFileName(typeof(Sandbox).Assembly.Location) + ".config");
@@ -33,10 +36,7 @@ namespace TestSupport
             var setup = new AppDomainSetup { ApplicationBase = folder };
             if (config != null)
                 setup.ConfigurationFile = Path.Combine(folder, config);
-            // Mono's domain creation and unloading race when xunit runs tests in parallel: one at a time.
-            AppDomain domain;
-            lock (DomainLock)
-                domain = AppDomain.CreateDomain("sandbox", null, setup);
+            AppDomain domain = AppDomain.CreateDomain("sandbox", null, setup);
             string failure;
             try
             {
@@ -45,8 +45,7 @@ namespace TestSupport
             }
             finally
             {
-                lock (DomainLock)
-                    AppDomain.Unload(domain);
+                AppDomain.Unload(domain);
                 try { Directory.Delete(folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
             Assert.True(failure == null, failure);
