@@ -1,8 +1,5 @@
 using System.IO;
 using System.Windows.Forms;
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Spreadsheet;
 using IxlaLix.ReportSystem.WordAddinCommon;
 using IxlaLix.ReportSystem.WordAddinCommon.Tests;
 using NetOffice.WordApi.Enums;
@@ -72,7 +69,7 @@ namespace GarteLix_AddIn_x64.Tests
             Sandbox.Run(folder =>
             {
                 Host.Prepare(folder, "xlsx-template='data.xlsx'");
-                WriteWorkbook(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "Customization")).FullName, "data.xlsx"),
+                MappedWorkbook.Write(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "Customization")).FullName, "data.xlsx"),
                     new[] { "Assets", "1300" }, new[] { "Revenue", "50.5" });
                 var report = Report.Create(
                     Report.Item("Assets", "C-0-Current", "CNY", null),
@@ -133,30 +130,6 @@ namespace GarteLix_AddIn_x64.Tests
             table.Cell(1, 1).Range.Text = "资产总计";
             table.Cell(1, 2).Range.Text = value ?? "";
             return table;
-        }
-
-        /// <summary>A workbook whose cells B1, B2, ... are mapped to /root/{element}/@Current (XML maps).</summary>
-        private static void WriteWorkbook(string path, params string[][] mappedCells)
-        {
-            using (var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
-            {
-                var workbook = doc.AddWorkbookPart();
-                workbook.Workbook = new Workbook();
-                var sheetPart = workbook.AddNewPart<WorksheetPart>();
-                var rows = new SheetData();
-                var cells = new SingleXmlCells();
-                for (uint id = 1; id <= mappedCells.Length; id++)
-                {
-                    string reference = "B" + id;
-                    rows.AppendChild(new Row(new Cell { CellReference = reference, CellValue = new CellValue(mappedCells[id - 1][1]), DataType = CellValues.Number }) { RowIndex = id });
-                    cells.AppendChild(new SingleXmlCell(
-                        new XmlCellProperties(new XmlProperties { MapId = 1, XPath = "/root/" + mappedCells[id - 1][0] + "/@Current", XmlDataType = XmlDataValues.Decimal }) { Id = 1, UniqueName = "Current" })
-                    { Id = id, CellReference = reference, ConnectionId = 1 });
-                }
-                sheetPart.Worksheet = new Worksheet(rows);
-                sheetPart.AddNewPart<SingleCellTablePart>().SingleXmlCells = cells;
-                workbook.Workbook.AppendChild(new Sheets(new Sheet { Id = workbook.GetIdOfPart(sheetPart), SheetId = 1, Name = "Sheet1" }));
-            }
         }
     }
 }
