@@ -62,7 +62,8 @@ namespace GarteLix.Addin.Tests
                 report.Quit();
             });
         }
-            /// <summary>
+
+        /// <summary>
         /// G4: the document's XBRL fails the taxonomy's value assertion (assets above 1000), and the
         /// failing fact is traced back to its content control for the result pane (WPF, not run here).
         /// </summary>
