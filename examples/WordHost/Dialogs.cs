@@ -11,7 +11,9 @@ using System.Windows.Forms;
 /// opens takes the next answer. A message box takes a DialogResult (null: its first button) and
 /// records its text; a file dialog takes the path to choose (null: cancel) and records its type;
 /// any other dialog takes the name of the button to click and records its name. An answer is
-/// given from the tick after the dialog shows, and again on each tick until it has closed.
+/// given once the tick after the dialog shows has returned (so that a box it opens, such as Mono's
+/// "overwrite?" of a file dialog, takes the next answer), and again after each later tick until it
+/// has closed.
 /// </summary>
 internal sealed class Dialogs : IDisposable
 {
@@ -19,6 +21,7 @@ internal sealed class Dialogs : IDisposable
     private readonly Queue<object> answers;
     private readonly Dictionary<Form, object> answered = new Dictionary<Form, object>();
     private readonly Timer timer = new Timer { Interval = 20 };
+    private Form posted;
 
     public Dialogs(params object[] answers)
     {
@@ -45,6 +48,19 @@ internal sealed class Dialogs : IDisposable
                 : form.GetType().Name == "DialogForm" ? Field(form, "owner").GetType().Name : form.Name);
             return;
         }
+        if (posted == form) // its answer is posted and not given yet
+            return;
+        posted = form;
+        form.BeginInvoke((Action)(() =>
+        {
+            posted = null;
+            if (!form.IsDisposed && form.Visible)
+                Give(form, answer);
+        }));
+    }
+
+    private static void Give(Form form, object answer)
+    {
         switch (form.GetType().Name)
         {
             case "MessageBoxForm":
