@@ -1,7 +1,8 @@
 // Stand-in for Word's object model (NetOffice): reading and writing documents. A document is kept
 // as a .docx (through DocumentFormat.OpenXml for the package): paragraphs, tables, content
 // controls (w:sdt), bookmarks, custom XML parts, document properties, variables, the attached
-// template and style names. Only what the in-memory model holds is written; formatting is not.
+// template and style names. Only what the in-memory model holds is written; of the formatting,
+// only the paragraphs' outline levels.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -528,6 +529,9 @@ namespace NetOffice.WordApi
                 switch (element.Name.LocalName)
                 {
                     case "p":
+                        var outline = (int?)element.Element(W + "pPr")?.Element(W + "outlineLvl")?.Attribute(W + "val");
+                        if (outline < 9)
+                            _fragment.OutlineLevels[_text.Length] = (WdOutlineLevel)(outline + 1);
                         VisitChildren(element);
                         _text.Append('\r');
                         break;
@@ -760,15 +764,16 @@ namespace NetOffice.WordApi
                         var nextTable = _fragment.Tables.Select(StartOfTable).Where(s => s > pos && s < stop).DefaultIfEmpty(-1).Min();
                         if (nextTable > 0)
                             stop = nextTable;
-                        blocks.Add(new XElement(W + "p", WriteInline(pos, stop)));
+                        blocks.Add(new XElement(W + "p", _fragment.OutlineLevels.TryGetValue(pos, out var level)
+                            ? new XElement(W + "pPr", new XElement(W + "outlineLvl", new XAttribute(W + "val", (int)level - 1))) : null, WriteInline(pos, stop)));
                         pos = stop < b && _text[stop] == '\r' ? stop + 1 : stop;
                         endsWithParagraph = true;
                     }
                 }
                 if (cell && (!endsWithParagraph || a == b || _text[b - 1] == '\r' && blocks.LastOrDefault()?.Name != W + "sdt"))
-                    blocks.Add(new XElement(W + "p"));
+                    blocks.Add(new XElement(W + "p", WriteInline(b, b)));
                 else if (blocks.Count == 0 && a == b && !cell)
-                    blocks.Add(new XElement(W + "p"));
+                    blocks.Add(new XElement(W + "p", WriteInline(b, b)));
                 return blocks;
             }
 

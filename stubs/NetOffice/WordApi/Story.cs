@@ -35,6 +35,8 @@ namespace NetOffice.WordApi
         // table -> rows -> cell content spans
         public readonly List<List<List<KeyValuePair<int, int>>>> Tables = new List<List<List<KeyValuePair<int, int>>>>();
         public readonly List<KeyValuePair<string, KeyValuePair<int, int>>> Bookmarks = new List<KeyValuePair<string, KeyValuePair<int, int>>>();
+        // paragraph start -> outline level, for the paragraphs that are not body text
+        public readonly Dictionary<int, WdOutlineLevel> OutlineLevels = new Dictionary<int, WdOutlineLevel>();
     }
 
     internal sealed class Story
@@ -87,6 +89,16 @@ namespace NetOffice.WordApi
 
         // Word's content control IDs are large numbers kept as strings.
         public static string NextControlId() => global::System.Threading.Interlocked.Increment(ref s_lastControlId).ToString();
+
+        // An id kept from a file is not handed out again.
+        private static void KeepControlId(string id)
+        {
+            long last;
+            while (long.TryParse(id, out var kept) && kept > (last = global::System.Threading.Interlocked.Read(ref s_lastControlId))
+                && global::System.Threading.Interlocked.CompareExchange(ref s_lastControlId, kept, last) != last)
+            {
+            }
+        }
 
         /// <summary>True when the item spanning [a, b) is hit by the range [s, e) (a collapsed range hits what holds it).</summary>
         public static bool Hits(int a, int b, int s, int e) => s == e ? (a <= s && s < b) || (a == b && a == s) : a < e && s < b;
@@ -245,6 +257,12 @@ namespace NetOffice.WordApi
             foreach (var bookmark in Bookmarks.Where(b => b.Anchor.Start >= start && b.Anchor.End <= end))
                 fragment.Bookmarks.Add(new KeyValuePair<string, KeyValuePair<int, int>>(bookmark.Name,
                     new KeyValuePair<int, int>(bookmark.Anchor.Start - start, bookmark.Anchor.End - start)));
+            foreach (var paragraph in ParagraphSpans().Where(p => p.Key >= start && p.Value <= end))
+            {
+                var level = (WdOutlineLevel)GetFormat(paragraph.Key, paragraph.Value, "OutlineLevel", WdOutlineLevel.wdOutlineLevelBodyText);
+                if (level != WdOutlineLevel.wdOutlineLevelBodyText)
+                    fragment.OutlineLevels[paragraph.Key - start] = level;
+            }
             return fragment;
         }
 
@@ -287,6 +305,7 @@ namespace NetOffice.WordApi
                 var props = item.Key.Clone();
                 if (!keepIds || string.IsNullOrEmpty(props.Id) || Document?.FindControl(props.Id) != null)
                     props.Id = NextControlId();
+                KeepControlId(props.Id);
                 var control = new ContentControl(this, NewAnchor(position + item.Value.Key, position + item.Value.Value, true), props);
                 Controls.Add(control);
                 Document?.RaiseContentControlAfterAddEvent(control, false);
@@ -296,6 +315,8 @@ namespace NetOffice.WordApi
                 Bookmarks.RemoveAll(b => b.Name == item.Key);
                 Bookmarks.Add(new Bookmark(this, item.Key, NewAnchor(position + item.Value.Key, position + item.Value.Value, false)));
             }
+            foreach (var paragraph in ParagraphSpans().Where(p => fragment.OutlineLevels.ContainsKey(p.Key - position)))
+                SetFormat(paragraph.Key, paragraph.Value, "OutlineLevel", fragment.OutlineLevels[paragraph.Key - position]);
         }
 
         // ---- formatting ----
