@@ -16,7 +16,8 @@ namespace GarteLix_AddIn_x64.Tests
         {
             Sandbox.Run(folder =>
             {
-                var addin = Host.Start(folder, out var report,
+                Report.PrepareProgramFolder(folder);
+                var addin = Host.Start(out var report,
                     Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
                     Report.Item("Revenue", Report.Duration, "CNY", null),
                     Report.Item("CurrentAssets", Report.Instant, "CNY", null));
@@ -61,7 +62,8 @@ namespace GarteLix_AddIn_x64.Tests
         {
             Sandbox.Run(folder =>
             {
-                var addin = Host.Start(folder, out var report,
+                Report.PrepareProgramFolder(folder);
+                var addin = Host.Start(out var report,
                     Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
                     Report.Item("Assets", Report.Instant, "CNY", null));
                 var controls = report.Doc.ContentControls.Cast<ContentControl>().ToList();
@@ -82,7 +84,8 @@ namespace GarteLix_AddIn_x64.Tests
         {
             Sandbox.Run(folder =>
             {
-                var addin = Host.Start(folder, out var report, Report.Item("Assets", Report.Instant, "CNY", "1,300.00"));
+                Report.PrepareProgramFolder(folder);
+                var addin = Host.Start(out var report, Report.Item("Assets", Report.Instant, "CNY", "1,300.00"));
                 var assets = report.Controls["Assets"];
 
                 addin.InvokeRibbonCallback("OnShowPrompt", "btnShowPrompt", true);

@@ -16,7 +16,7 @@ namespace GarteLix_AddIn_x64.Tests
         {
             Sandbox.Run(folder =>
             {
-                Host.Prepare(folder);
+                Report.PrepareProgramFolder(folder);
                 var report = Report.Create(Report.Item("Assets", Report.Instant, "CNY", "1"));
                 report.Doc.ActiveWindow.View.ShowHiddenText = true;
                 var addin = Host.Connect(report.App);

@@ -1,10 +1,14 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
+using IxlaLix.ReportSystem.ReportEditor;
+using IxlaLix.ReportSystem.WordAddinCommon;
 using IxlaLix.ReportSystem.WordAddinCommon.Tests;
+using NetOffice.WordApi;
 using XBRLKernel;
 using Xunit;
 
@@ -15,18 +19,20 @@ namespace GarteLix_AddIn_x64.Tests
         private static readonly XNamespace T = "http://example.com/xbrl/test";
 
         /// <summary>
-        /// X19 and X1: the calculation check fails (1300 ≠ 600 + 600) and the result goes to the
-        /// verification pane; export asks whether to go on, then saves where the user says.
+        /// X19 and X1: the calculation check fails (1300 ≠ 600 + 600), the company name is missing (the
+        /// assertion's message says so), and the result goes to the verification pane; export asks
+        /// whether to go on, then saves where the user says.
         /// </summary>
         [Fact]
         public void ValidateShowsTheFailedCheck_AndExportXbrlWritesTheInstanceWhenTheUserGoesOn()
         {
             Sandbox.Run(folder =>
             {
-                var addin = Host.Start(folder, out var report,
-                    Report.Item("Assets", Report.C1, "CNY", "1300"),
-                    Report.Item("CurrentAssets", Report.C1, "CNY", "600"),
-                    Report.Item("NonCurrentAssets", Report.C1, "CNY", "600"));
+                Report.PrepareProgramFolder(folder);
+                var addin = Host.Start(out var report,
+                    Report.Item("Assets", Report.Instant, "CNY", "1300"),
+                    Report.Item("CurrentAssets", Report.Instant, "CNY", "600"),
+                    Report.Item("NonCurrentAssets", Report.Instant, "CNY", "600"));
 
                 using (var dialogs = new Dialogs())
                 {
@@ -34,6 +40,7 @@ namespace GarteLix_AddIn_x64.Tests
                     Assert.Empty(dialogs.Shown);
                 }
                 Assert.Equal("Assets", Assert.Single(ResultPane.Result.AllErrors.OfType<SummationError>()).SumConcept.Name);
+                Assert.Equal("未填写公司名称", ResultPane.Result.AllAssertionResults.Single(r => !r.Satisfied).Message);
 
                 string path = Path.Combine(folder, "report.xbrl");
                 using (var dialogs = new Dialogs(null, path, null))
@@ -55,7 +62,8 @@ namespace GarteLix_AddIn_x64.Tests
         {
             Sandbox.Run(folder =>
             {
-                var addin = Host.Start(folder, out var report,
+                Report.PrepareProgramFolder(folder);
+                var addin = Host.Start(out var report,
                     Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
                     Report.Item("Revenue", Report.Duration, "CNY", null));
                 report.Doc.SaveAs(Path.Combine(folder, "report.docx"));
@@ -77,13 +85,42 @@ namespace GarteLix_AddIn_x64.Tests
             });
         }
 
+        /// <summary>
+        /// X11's work after its checks (its entry shows WPF message boxes): for the shipped report the
+        /// button is enabled, and its summary template, filled from the report's export, takes the
+        /// report's values; its announcement number becomes the next one.
+        /// </summary>
+        [Fact]
+        public void GenerateSummary_FillsTheShippedSummaryTemplateFromTheReport()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder);
+                var report = Report.FromTemplate(folder, "CompanyName=测试股份有限公司", "Assets=1,300.00", "Revenue=650.00");
+                var addin = Host.Connect(report.App);
+                Assert.True((bool)addin.InvokeRibbonCallback("GetEnabled", "btnGenerateSummary"));
+                string data = Path.Combine(folder, "summary.xbrl");
+
+                XbrlUtils.ExportXbrlInstanceFile(report.Doc, data, true);
+                var summary = report.App.Documents.Add(Path.Combine(folder, ReportTemplateData.GetTemplatePath(TemplateType.Summary),
+                    DocumentContext.GetContext(report.Doc).ReportConfig.SummaryTemplateFileName));
+                new XbrlInfo(summary) { GongGaoBianHao = "2020-009" }.SaveToWord(summary);
+                ImportXbrlFunc.ImportXbrlSummary(summary, data);
+                typeof(GenerateSummaryFunc).GetMethod("ResetReportSN", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { summary });
+
+                Assert.Equal("测试股份有限公司|1,300|650", string.Join("|", summary.ContentControls.Cast<ContentControl>().Select(c => c.Range.Text)));
+                Assert.Equal("2021-010", new XbrlInfo(summary).GongGaoBianHao);
+            });
+        }
+
         /// <summary>X4: a copy of the saved report without its controls and mapping parts.</summary>
         [Fact]
         public void ExportWord_WritesACopyWithoutControls()
         {
             Sandbox.Run(folder =>
             {
-                var addin = Host.Start(folder, out var report, Report.Item("Assets", Report.Instant, "CNY", "1,300.00"));
+                Report.PrepareProgramFolder(folder);
+                var addin = Host.Start(out var report, Report.Item("Assets", Report.Instant, "CNY", "1,300.00"));
                 report.Doc.SaveAs(Path.Combine(folder, "report.docx"));
                 string clean = Path.Combine(folder, "clean.docx");
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -27,18 +26,9 @@ namespace GarteLix_AddIn_x64.Tests
             return addin;
         }
 
-        /// <summary>The program folder: the report's configuration (with more attributes if given) and the taxonomy cache, Caches, which the add-in reads.</summary>
-        public static void Prepare(string folder, string reportAttributes = "")
+        /// <summary>A report of the program folder's shipped report (Report.PrepareProgramFolder), with the add-in connected.</summary>
+        public static TestAddin Start(out Report report, params string[][] items)
         {
-            Report.PrepareProgramFolder(folder);
-            string config = Path.Combine(folder, "ReportInitConfig.xml");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("isXBRL='true'", "isXBRL='true' " + reportAttributes));
-        }
-
-        /// <summary>A report in the program folder, with the add-in connected.</summary>
-        public static TestAddin Start(string folder, out Report report, params string[][] items)
-        {
-            Prepare(folder);
             report = Report.Create(items);
             return Connect(report.App);
         }

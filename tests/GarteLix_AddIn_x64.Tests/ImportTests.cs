@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using IxlaLix.ReportSystem.WordAddinCommon;
 using IxlaLix.ReportSystem.WordAddinCommon.Tests;
@@ -9,29 +10,31 @@ namespace GarteLix_AddIn_x64.Tests
 {
     public class ImportTests
     {
-        /// <summary>X5: another report's instance file replaces the values once the user confirms.</summary>
+        /// <summary>
+        /// X1 and X5: a correct report made from the shipped template passes the check and is exported;
+        /// imported back into the report, whose figure was changed since, its figures are in the
+        /// controls again.
+        /// </summary>
         [Fact]
-        public void ImportXbrl_FillsTheReportFromAnInstanceFile()
+        public void ExportXbrl_ThenImportXbrl_PutsTheExportedFiguresBack()
         {
             Sandbox.Run(folder =>
             {
-                var addin = Host.Start(folder, out var report,
-                    Report.Item("Assets", Report.Instant, "CNY", null),
-                    Report.Item("Revenue", Report.Duration, "CNY", "1.00"));
-                var source = Report.Create(
-                    Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
-                    Report.Item("Revenue", Report.Duration, "CNY", "50"));
-                // Named as exported: stock code, report code, date.
-                string file = Path.Combine(folder, Report.Stock + "_" + Report.Code + "_20201231_XbrlInstance.xbrl");
-                XbrlUtils.ExportXbrlInstanceFile(source.Doc, file, false);
+                Report.PrepareProgramFolder(folder);
+                var report = Report.FromTemplate(folder, "CompanyName=测试股份有限公司", "Assets=1,300.00", "CurrentAssets=800.00", "NonCurrentAssets=500.00", "Revenue=650.00");
+                var addin = Host.Connect(report.App);
+                // Named as the import reads names: stock code, report code, date.
+                string file = Path.Combine(folder, Report.Stock + "_" + Report.Code + "_20200630_XbrlInstance.xbrl");
 
-                using (var dialogs = new Dialogs(file, DialogResult.OK, null))
+                using (var dialogs = new Dialogs(file, null, file, DialogResult.OK, null))
                 {
+                    addin.InvokeRibbonCallback("OnExportXbrl", "btnExportXbrl");
+                    report.Controls["Assets"].Range.Text = "2,000.00";
                     addin.InvokeRibbonCallback("OnImportXbrl", "btnImportXbrl");
-                    Assert.Equal(new[] { "OpenFileDialog", "导入将用XBRL文件中的数据替换当前报告中的数据，是否继续？", "导入成功。" }, dialogs.Shown);
+                    Assert.Equal(new[] { "SaveFileDialog", "XBRL 实例文件保存成功!", "OpenFileDialog", "导入将用XBRL文件中的数据替换当前报告中的数据，是否继续？", "导入成功。" }, dialogs.Shown);
                 }
-                Assert.Equal("1,300", report.Controls["Assets"].Range.Text);
-                Assert.Equal("50", report.Controls["Revenue"].Range.Text);
+                Assert.Equal(new[] { "测试股份有限公司", "1,300", "800", "500", "650" },
+                    new[] { "CompanyName", "Assets", "CurrentAssets", "NonCurrentAssets", "Revenue" }.Select(e => report.Controls[e].Range.Text));
             });
         }
 
@@ -44,7 +47,8 @@ namespace GarteLix_AddIn_x64.Tests
         {
             Sandbox.Run(folder =>
             {
-                var addin = Host.Start(folder, out var report,
+                Report.PrepareProgramFolder(folder);
+                var addin = Host.Start(out var report,
                     Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
                     Report.Item("CurrentAssets", Report.Instant, "CNY", "1"));
                 string other = Path.Combine(folder, "600001_" + Report.Code + "_20201231_XbrlInstance.xbrl");
@@ -62,18 +66,14 @@ namespace GarteLix_AddIn_x64.Tests
             });
         }
 
-        /// <summary>X6: the configured workbook template is saved where the user says, and its mapped cells are imported.</summary>
+        /// <summary>X6: the shipped Excel template is saved where the user says, and its mapped cells are imported into a report made from the shipped template.</summary>
         [Fact]
         public void ExportXlsxTemplate_ThenImportXlsx_WritesTheMappedCellsIntoTheReport()
         {
             Sandbox.Run(folder =>
             {
-                Host.Prepare(folder, "xlsx-template='data.xlsx'");
-                MappedWorkbook.Write(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "Customization")).FullName, "data.xlsx"),
-                    new[] { "Assets", "1300" }, new[] { "Revenue", "50.5" });
-                var report = Report.Create(
-                    Report.Item("Assets", "C-0-Current", "CNY", null),
-                    Report.Item("Revenue", "C-0-Current", "CNY", "1"));
+                Report.PrepareProgramFolder(folder);
+                var report = Report.FromTemplate(folder, "Assets=1");
                 var addin = Host.Connect(report.App);
                 Assert.True((bool)addin.InvokeRibbonCallback("GetEnabled", "btnImportXlsx"));
                 string workbook = Path.Combine(folder, "filled.xlsx");
@@ -84,52 +84,48 @@ namespace GarteLix_AddIn_x64.Tests
                     addin.InvokeRibbonCallback("OnImportXlsx", "btnImportXlsx");
                     Assert.Equal(new[] { "SaveFileDialog", "OpenFileDialog", "数据导入成功" }, dialogs.Shown);
                 }
-                Assert.Equal("1300", report.Controls["Assets"].Range.Text);
-                Assert.Equal("51", report.Controls["Revenue"].Range.Text);
+                Assert.Equal(new[] { "2000", "1200", "800", "900" },
+                    new[] { "Assets", "CurrentAssets", "NonCurrentAssets", "Revenue" }.Select(e => report.Controls[e].Range.Text));
             });
         }
 
         /// <summary>
-        /// X9: a working paper whose table stands under the report table's title fills the report's
-        /// control. (The ribbon's 导入电子底稿 first asks for the template in a WPF dialog, which Mono
-        /// lacks; the import it then runs is called here, with the working paper open in Word.)
+        /// X9: a working paper whose table stands under the title of a table of a report made from the
+        /// shipped template fills the report's control. (The ribbon's 导入电子底稿 first asks for the
+        /// template in a WPF dialog, which Mono lacks; the import it then runs is called here.)
         /// </summary>
         [Fact]
         public void ParseCleanDoc_FillsTheReportsControlFromTheWorkingPapersTable()
         {
             Sandbox.Run(folder =>
             {
-                Host.Prepare(folder);
-                var report = Report.Create();
-                int cell = TitledTable(report.Doc, null).Cell(1, 2).Range.Start;
-                var assets = report.Doc.ContentControls.Add(WdContentControlType.wdContentControlText, report.Doc.Range(cell, cell));
-                report.Mapping.AddItemMapping(assets.ID, "Assets", Report.Instant, "", "CNY", 2);
-                report.Mapping.SaveToWord(report.Doc);
+                Report.PrepareProgramFolder(folder);
+                var report = Report.FromTemplate(folder);
                 Host.Connect(report.App);
                 var paper = report.App.Documents.Add();
                 TitledTable(paper, "1,300.00");
                 string file = Path.Combine(folder, "paper.docx");
                 paper.SaveAs(file);
+                paper.Close();
 
                 using (var dialogs = new Dialogs())
                 {
                     ParseCleanDocFunc.Import(report.Doc, file);
                     Assert.Equal(new[] { "导入电子底稿成功！" }, dialogs.Shown);
                 }
-                Assert.Equal("1,300", assets.Range.Text);
+                Assert.Equal("1,300", report.Controls["Assets"].Range.Text);
             });
         }
 
         /// <summary>A heading "一、资产情况", a line, and the table row "资产总计 | value".</summary>
-        private static NetOffice.WordApi.Table TitledTable(NetOffice.WordApi.Document doc, string value)
+        private static void TitledTable(NetOffice.WordApi.Document doc, string value)
         {
             doc.Content.InsertAfter("一、资产情况\r单位：元\r");
             doc.Paragraphs[2].Format.OutlineLevel = WdOutlineLevel.wdOutlineLevel1;
             int end = doc.Content.End - 1;
             var table = doc.Tables.Add(doc.Range(end, end), 1, 2);
             table.Cell(1, 1).Range.Text = "资产总计";
-            table.Cell(1, 2).Range.Text = value ?? "";
-            return table;
+            table.Cell(1, 2).Range.Text = value;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace GarteLix_AddIn_x64.Tests
         {
             Sandbox.Run(folder =>
             {
-                Host.Prepare(folder);
+                Report.PrepareProgramFolder(folder);
                 var earlier = Report.Create(
                     Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
                     Report.Item("Revenue", Report.Duration, "CNY", "50"));

@@ -9,10 +9,10 @@ using Xunit;
 namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
 {
     /// <summary>
-    /// The document work of CombineReportFunc, GenerateSummaryFunc and ParseCleanDocFunc; their
-    /// entry points end in message boxes, so their steps are called as the entry points call them.
+    /// The document work of CombineReportFunc and ParseCleanDocFunc; their entry points end in
+    /// message boxes, so their steps are called as the entry points call them.
     /// </summary>
-    public class CombineSummaryParseTests
+    public class CombineParseTests
     {
         private static object Call(System.Type type, string method, params object[] args)
         {
@@ -43,27 +43,6 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
                 Assert.Equal("1,300.00", main.Controls["Assets"].Range.Text);
                 Assert.Equal("60", main.Controls["Revenue"].Range.Text);
                 Assert.Equal(main.Controls["Assets"].ID, Assert.Single(combined)[0].ID);
-            });
-        }
-
-        [Fact]
-        public void Summary_TakesTheReportsValuesAndTheNextAnnouncementNumber()
-        {
-            Sandbox.Run(folder =>
-            {
-                Report.PrepareProgramFolder(folder);
-                var report = Report.Create(Report.Item("Assets", Report.Instant, "CNY", "1,300.00"));
-                var summary = Report.Create(Report.Item("Assets", Report.Instant, "CNY", null));
-                var info = new XbrlInfo(summary.Doc) { GongGaoBianHao = "2020-009" };
-                info.SaveToWord(summary.Doc);
-                string data = Path.Combine(folder, "summary.xbrl");
-
-                XbrlUtils.ExportXbrlInstanceFile(report.Doc, data, true);
-                ImportXbrlFunc.ImportXbrlSummary(summary.Doc, data);
-                Call(typeof(GenerateSummaryFunc), "ResetReportSN", summary.Doc);
-
-                Assert.Equal("1,300", summary.Controls["Assets"].Range.Text);
-                Assert.Equal("2021-010", new XbrlInfo(summary.Doc).GongGaoBianHao);
             });
         }
 

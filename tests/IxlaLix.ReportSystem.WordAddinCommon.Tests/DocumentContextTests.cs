@@ -16,7 +16,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
                 var context = DocumentContext.GetContext(report.Doc);
 
                 Assert.True(context.IsReport);
-                Assert.Equal("Annual.docx", context.ReportConfig.WordTemplateFileName);
+                Assert.Equal(Report.Template, context.ReportConfig.WordTemplateFileName);
                 Assert.NotNull(context.XbrlTaxonomy.GetElement("Assets"));
                 Assert.Contains(report.Doc.Variables, v => v.Name == Strings.DocID);
                 Assert.Same(context, DocumentContext.GetContext(report.Doc));

@@ -41,7 +41,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
                 Assert.Equal("2020-12-31", context.Descendants(Xbrli + "instant").Single().Value);
                 var duration = root.Elements(Xbrli + "context").Single(c => (string)c.Attribute("id") == (string)root.Element(T + "Revenue").Attribute("contextRef"));
                 Assert.Equal("2020-01-01", duration.Descendants(Xbrli + "startDate").Single().Value);
-                Assert.Contains(root.Document.Nodes().OfType<XComment>(), c => c.Value.Contains("template version: 3.1"));
+                Assert.Contains(root.Document.Nodes().OfType<XComment>(), c => c.Value.Contains("template version: 1.0"));
             });
         }
     }

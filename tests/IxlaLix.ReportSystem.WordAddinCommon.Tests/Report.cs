@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
 using XBRLKernel;
@@ -9,23 +10,26 @@ using XBRLKernel;
 namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
 {
     /// <summary>
-    /// A report as the add-in sees it: the program folder's report configuration and XBRL instance
-    /// template (for the test taxonomy of Data), and a Word document (the NetOffice stand-in's) whose
-    /// content controls are mapped to taxonomy elements through the document's XbrlMapping and
-    /// XbrlInfo custom XML parts.
+    /// A report as the add-in sees it: the program folder's shipped report (the first XBRL report of its
+    /// configuration, with its instance template and Word template), and a Word document (the NetOffice
+    /// stand-in's) whose content controls are mapped to taxonomy elements through the document's
+    /// XbrlMapping and XbrlInfo custom XML parts.
     /// </summary>
     internal sealed class Report
     {
-        public const string Code = "GB0301";
         public const string Stock = "600000";
         public const int Year = 2020;
-        /// <summary>Context placeholders of the template: year-end instant and the year.</summary>
-        public const string Instant = "Year1231term2";
-        public const string Duration = "Year0101_Year1231term1";
+        /// <summary>Context placeholders: year-end instant and the year; the shipped template's where the program folder has it.</summary>
+        public static string Instant { get; private set; } = "Year1231term2";
+        public static string Duration { get; private set; } = "Year0101_Year1231term1";
         /// <summary>A context of the check rules' form ("[element];[c1]").</summary>
         public const string C1 = "c1";
 
         private const string XbrliNs = "http://www.xbrl.org/2003/instance";
+
+        /// <summary>The shipped report's code and Word template.</summary>
+        public static string Code { get; private set; }
+        public static string Template { get; private set; }
 
         public Application App { get; private set; }
         public Document Doc { get; private set; }
@@ -33,29 +37,41 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
         /// <summary>The content control mapped to each element.</summary>
         public Dictionary<string, ContentControl> Controls { get; } = new Dictionary<string, ContentControl>();
 
-        /// <summary>Writes the report configuration, the instance template and points XBRLKernel at the shipped taxonomy (Caches).</summary>
+        /// <summary>Reads the shipped report from the program folder's configuration and points XBRLKernel at the shipped taxonomy (Caches).</summary>
         public static void PrepareProgramFolder(string folder)
         {
-            File.WriteAllText(Path.Combine(folder, "ReportInitConfig.xml"),
-                "<config><taxonomyVersions version='2017-12-31 1.0' gb0101version='2018-06-30 1.0'/><buildBy>CI</buildBy>" +
-                "<templateVersions version='3.1'/>" +
-                "<report name='半年度报告' code='" + Code + "' word-template='Annual.docx' isXBRL='true' schemaRef='http://example.com/xbrl/test.xsd'/>" +
-                "</config>");
-            string doc = Directory.CreateDirectory(Path.Combine(folder, "ReportConfig", "Annual", "Doc")).FullName;
-            File.WriteAllText(Path.Combine(doc, "xbrl-instance-template.xml"),
-                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
-                "<xbrli:xbrl xmlns:xbrli=\"" + XbrliNs + "\" xmlns:link=\"http://www.xbrl.org/2003/linkbase\" " +
-                "xmlns:xlink=\"http://www.w3.org/1999/xlink\" xmlns:iso4217=\"http://www.xbrl.org/2003/iso4217\" xmlns:t=\"http://example.com/xbrl/test\">\n" +
-                "  <link:schemaRef xlink:type=\"simple\" xlink:href=\"http://example.com/xbrl/test.xsd\"/>\n" +
-                "  <link:roleRef roleURI=\"http://example.com/xbrl/test/role/BalanceSheet\" xlink:type=\"simple\" xlink:href=\"http://example.com/xbrl/test.xsd\"/>\n" +
-                "</xbrli:xbrl>");
+            var report = XElement.Load(Path.Combine(folder, "ReportInitConfig.xml")).Elements("report").First(r => (bool)r.Attribute("isXBRL"));
+            Code = (string)report.Attribute("code");
+            Template = (string)report.Attribute("word-template");
+            string template = Path.Combine(folder, "Templates", Template);
+            if (File.Exists(template))
+            {
+                // The export takes the contexts from the template, so the reports use its contexts.
+                var ids = XElement.Parse(XbrlUtils.GetXbrlMapping(template).ContextsXML).Elements().Select(c => (string)c.Attribute("id")).ToList();
+                Instant = ids.Single(id => id.EndsWith("term2"));
+                Duration = ids.Single(id => id.EndsWith("term1"));
+            }
             XbrlUtilities.SetTaxonomyDirectory(Path.Combine(folder, "Caches"));
         }
 
         /// <summary>The report template's extension folder (ReportConfig.GetExtDir), for its rule files.</summary>
         public static string ExtDir(string folder)
         {
-            return Path.Combine(folder, "ReportConfig", "Annual");
+            return Path.Combine(folder, "ReportConfig", Path.GetFileNameWithoutExtension(Template));
+        }
+
+        /// <summary>A new report made from the shipped Word template (Templates), with the controls of the given elements filled ("element=text").</summary>
+        public static Report FromTemplate(string folder, params string[] values)
+        {
+            var report = new Report { App = new Application() };
+            report.Doc = report.App.Documents.Add(Path.Combine(folder, "Templates", Template));
+            new XbrlInfo { ReportCode = Code, ZhengQuanDaiMa = Stock, ReportYear = Year, Template = Template }.SaveToWord(report.Doc);
+            report.Mapping = new XbrlMapping(report.Doc);
+            foreach (ContentControl cc in report.Doc.ContentControls)
+                report.Controls[report.Mapping.ItemMappings.Single(m => m.CCid == cc.ID).EleName] = cc;
+            foreach (var value in values.Select(v => v.Split('=')))
+                report.Controls[value[0]].Range.Text = value[1];
+            return report;
         }
 
         /// <summary>
@@ -65,7 +81,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
         {
             var report = new Report { App = new Application() };
             report.Doc = report.App.Documents.Add();
-            new XbrlInfo { ReportCode = Code, ZhengQuanDaiMa = Stock, ReportYear = Year, Template = "Annual.docx" }.SaveToWord(report.Doc);
+            new XbrlInfo { ReportCode = Code, ZhengQuanDaiMa = Stock, ReportYear = Year, Template = Template }.SaveToWord(report.Doc);
 
             var mapping = new XbrlMapping
             {

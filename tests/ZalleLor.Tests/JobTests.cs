@@ -80,8 +80,6 @@ namespace ZalleLor.Tests
             Sandbox.Run((folder, root) =>
             {
                 Report.PrepareProgramFolder(folder);
-                string config = Path.Combine(folder, "ReportInitConfig.xml");
-                File.WriteAllText(config, File.ReadAllText(config).Replace("'" + Report.Code + "'", "'GB0101'"));
                 var last = AnnualReport(2019, "1,500.00", "500.00", "1,000.00", "300.00");
                 string lastYearFile = Path.Combine(folder, "last.xbrl");
                 XbrlUtils.ExportXbrlInstanceFile(last.Doc, lastYearFile, false);

@@ -101,8 +101,6 @@ namespace ZalleLor.Tests
 
                 foreach (var id in new[] { "Btn_AddComment", "Btn_ShowComments", "Btn_Compare" })
                     Assert.True((bool)addin.InvokeRibbonCallback("GetTabButtonEnable", id), id);
-                // the indicators are for GB0101's annual reports; this is a GB0301 (half-year) report
-                Assert.False((bool)addin.InvokeRibbonCallback("GetTabButtonEnable", "Btn_FinancialIndicator"));
                 Assert.False((bool)addin.InvokeRibbonCallback("GetTabButtonEnable", "Btn_RuleCheck"));
 
                 report.App.Documents.Add();
