@@ -40,14 +40,14 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
         /// <summary>Reads the shipped report from the program folder's configuration and points XBRLKernel at the shipped taxonomy (Caches).</summary>
         public static void PrepareProgramFolder(string folder)
         {
-            var report = XElement.Load(Path.Combine(folder, "ReportInitConfig.xml")).Elements("report").First(r => (bool)r.Attribute("isXBRL"));
-            Code = (string)report.Attribute("code");
-            Template = (string)report.Attribute("word-template");
-            string template = Path.Combine(folder, "Templates", Template);
-            if (File.Exists(template))
+            var config = IxlaLix.ReportSystem.Common.Configuration.GetAllRegularReportConfigs().First(c => c.IsXBRL);
+            Code = config.Code;
+            Template = config.WordTemplateFileName;
+            var templateMapping = XbrlUtils.TryGetXbrlMappingFromDocTemplate(config);
+            if (templateMapping != null)
             {
                 // The export takes the contexts from the template, so the reports use its contexts.
-                var ids = XElement.Parse(XbrlUtils.GetXbrlMapping(template).ContextsXML).Elements().Select(c => (string)c.Attribute("id")).ToList();
+                var ids = XElement.Parse(templateMapping.ContextsXML).Elements().Select(c => (string)c.Attribute("id")).ToList();
                 Instant = ids.Single(id => id.EndsWith("term2"));
                 Duration = ids.Single(id => id.EndsWith("term1"));
             }
