@@ -24,7 +24,7 @@ namespace GarteLix.Addin.Tests
             return Report.CreateFile(Path.Combine(folder, "report.docx"), idsAndTexts);
         }
 
-        /// <summary>G2: the clean copy keeps the text and drops the content controls; the report keeps them.</summary>
+        /// <summary>G2: the clean copy keeps the text and drops the content controls and the report's parts (no report to the add-in); the report keeps them.</summary>
         [Fact]
         public void ExportToCleanDoc_WritesACopyWithoutContentControls()
         {
@@ -41,6 +41,7 @@ namespace GarteLix.Addin.Tests
                     Assert.Contains("item.Assets：1,300.00", doc.MainDocumentPart.Document.Body.InnerText);
                 }
                 Assert.Equal(1, report.Doc.ContentControls.Count);
+                Assert.False(DocumentInfo.Get(report.App.Documents.Open(clean)).IsReport);
                 report.Quit();
             });
         }

@@ -91,8 +91,9 @@ namespace GarteLix_AddIn_x64.Tests
 
         /// <summary>
         /// X9: a working paper whose table stands under the title of a table of a report made from the
-        /// shipped template fills the report's control. (The ribbon's 导入电子底稿 first asks for the
-        /// template in a WPF dialog, which Mono lacks; the import it then runs is called here.)
+        /// shipped template, as 导入电子底稿 makes it (Documents.Add of Templates/<template>, nothing
+        /// written on it), fills the report's control. (The ribbon first asks for the template in a WPF
+        /// dialog, which Mono lacks; the import it then runs is called here.)
         /// </summary>
         [Fact]
         public void ParseCleanDoc_FillsTheReportsControlFromTheWorkingPapersTable()
@@ -100,7 +101,7 @@ namespace GarteLix_AddIn_x64.Tests
             Sandbox.Run(folder =>
             {
                 Report.PrepareProgramFolder(folder);
-                var report = Report.FromTemplate(folder);
+                var report = Report.FromTemplate(folder, false);
                 Host.Connect(report.App);
                 var paper = report.App.Documents.Add();
                 TitledTable(paper, "1,300.00");

@@ -63,9 +63,16 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
         /// <summary>A new report made from the shipped Word template (Templates), with the controls of the given elements filled ("element=text").</summary>
         public static Report FromTemplate(string folder, params string[] values)
         {
+            return FromTemplate(folder, true, values);
+        }
+
+        /// <summary>As above; without withInfo the document keeps the XbrlInfo the template gives it, as the add-in's Documents.Add does.</summary>
+        public static Report FromTemplate(string folder, bool withInfo, params string[] values)
+        {
             var report = new Report { App = new Application() };
             report.Doc = report.App.Documents.Add(Path.Combine(folder, "Templates", Template));
-            new XbrlInfo { ReportCode = Code, ZhengQuanDaiMa = Stock, ReportYear = Year, Template = Template }.SaveToWord(report.Doc);
+            if (withInfo)
+                new XbrlInfo { ReportCode = Code, ZhengQuanDaiMa = Stock, ReportYear = Year, Template = Template }.SaveToWord(report.Doc);
             report.Mapping = new XbrlMapping(report.Doc);
             foreach (ContentControl cc in report.Doc.ContentControls)
                 report.Controls[report.Mapping.ItemMappings.Single(m => m.CCid == cc.ID).EleName] = cc;

@@ -25,11 +25,15 @@ namespace GarteLix.Addin.RibbonHandlers
     class ExportToCleanDoc : RibbonHandlerBase
     {
         /// <summary>
-        /// Schema URIs that mark a custom XML part as the product's own.
+        /// Schema URIs that mark a custom XML part as the product's own: the report's XbrlInfo, checkbox
+        /// states and format settings (CustomFormatSettings' part) among them.
         /// </summary>
         private static List<string> namespaces = new List<string> { 
             "http://www.prilato.com.cn/xbrl/data", 
-            "http://www.prilato.com.cn/WordReport/branches" };
+            "http://www.prilato.com.cn/WordReport/branches",
+            PRILATO.Common.XbrlInfo.NAMESPACE,
+            CheckBoxStatus.SchemNamespace,
+            "CustomFormatSettings" };
         public override string[] RibbonIds {
             get {
                 return new[] { "报告编辑-Word" };
