@@ -6,6 +6,7 @@ using System.Xml;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using PRILATO.Common.Utils;
+using GarteLix.Addin.RibbonHandlers;
 using Xunit;
 
 namespace GarteLix.Addin.Tests
@@ -55,6 +56,29 @@ namespace GarteLix.Addin.Tests
                     Assert.Equal(xbrlMd5, document.CustomValues.Elements.GetString("/ReportXbrlMD5"));
                     Assert.Equal("600000", document.CustomValues.Elements.GetString("/ReportCompanyCode"));
                 }
+                report.Quit();
+            });
+        }
+
+        /// <summary>
+        /// A context named by the period placeholder "t-1" (the year before the announcement date's,
+        /// from 1 January to the same day) is exported under its dated id and period.
+        /// </summary>
+        [Fact]
+        public void Export_ResolvesThePeriodPlaceholderOfThePriorYear()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder, Report.Mapping.Replace("'D2020'", "'t-1'"));
+                var report = Report.Open(Report.CreateFile(Path.Combine(folder, "report.docx"), "item.CompanyName", "测试股份有限公司"));
+                DocumentInfo.Get(report.Doc).XbrlInfo.GongGaoRiQi = new System.DateTime(2021, 3, 31);
+
+                var instance = ExportReport.Export(report.Doc, DocumentInfo.Get(report.Doc).Mapping);
+
+                var context = instance.Facts.OfType<XBRLKernel.Item>().Single(f => f.Name == "CompanyName").ContextRef;
+                Assert.Equal("ctTx20200101_20200331", context.Id);
+                Assert.Equal(new System.DateTime(2020, 1, 1), context.Period.StartDate);
+                Assert.Equal(new System.DateTime(2020, 3, 31), context.Period.EndDate);
                 report.Quit();
             });
         }

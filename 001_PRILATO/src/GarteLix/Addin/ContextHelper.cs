@@ -37,13 +37,13 @@ namespace GarteLix.Addin
                 var strs = contextId.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
                 // The first four characters of the third segment are taken as the year.
                 var year = $"{strs[2][0]}{strs[2][1]}{strs[2][2]}{strs[2][3]}";
-                // The offset is the report year minus the segment year. For example, 2023 against
+                // The offset is the segment year minus the report year. For example, 2023 against
                 // a segment year of 2023 gives 0, so that segment becomes "[year]".
-                var number = reportYear - Convert.ToInt32(year);
+                var number = Convert.ToInt32(year) - reportYear;
                 // Replace rewrites every occurrence of the segment text in the id, not only the
                 // third segment.
                 if (number == 0) return contextId.Replace(strs[2], "[year]");
-                else return contextId.Replace(strs[2], $"[year+{number}");
+                else return contextId.Replace(strs[2], number > 0 ? $"[year+{number}]" : $"[year{number}]");
             }
             catch
             {
@@ -111,7 +111,7 @@ namespace GarteLix.Addin
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetContextDatePart(string contextDatePlaceholder, int reportYear)
         {
-            string pattern = @"\[year\+?-?\d?]";
+            string pattern = @"\[year\+?(-?\d)?]";
             if (Regex.IsMatch(contextDatePlaceholder, pattern))
             {
                 MatchEvaluator evaluator = match =>
@@ -160,7 +160,7 @@ namespace GarteLix.Addin
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool TryGetRealContextId_T(string contextPlaceholder, DateTime? reportDate, out DateTime startDate, out DateTime endDate, out string realContextId)
         {
-            string pattern = $@"(t{@"(-[\dA-Z]+)?"}(Q[\d])?(Y)?)({@"(-[\dA-Z]+)?"}(Q[\d])?(Y)?)";
+            string pattern = $@"^(t{@"(-[\dA-Z]+)?"}(Q[\d])?(Y)?)({@"(-[\dA-Z]+)?"}(Q[\d])?(Y)?)$";
             Match m = Regex.Match(contextPlaceholder, pattern);
             if (m.Success)
             {
@@ -168,16 +168,19 @@ namespace GarteLix.Addin
                 // itself.
                 startDate = new DateTime(reportDate.Value.Year, 1, 1);
                 endDate = reportDate.Value;
-                if (m.Groups[2].Success)
+                int y;
+                if (m.Groups[2].Success && int.TryParse(m.Groups[2].Value, out y))
                 {
-                    var y = int.Parse(m.Groups[2].Value);
-                    startDate = new DateTime(reportDate.Value.Year - y, 1, 1);
+                    startDate = new DateTime(reportDate.Value.Year + y, 1, 1);
                     endDate = new DateTime(startDate.Year, reportDate.Value.Month, reportDate.Value.Day);
                 }
-                if (m.Groups[7].Value == "t") realContextId = $"ctTx{startDate}_{endDate}";
-                else if (m.Groups[7].Value == "tQ") realContextId = $"icTQx{endDate}";
-                else if (m.Groups[7].Value == "tY") realContextId = $"ctTYx{startDate}_{endDate}";
-                else realContextId = $"icTYx{endDate}";
+                var kind = "t" + (m.Groups[3].Success ? "Q" : "") + (m.Groups[4].Success ? "Y" : "");
+                var startText = startDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+                var endText = endDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+                if (kind == "t") realContextId = $"ctTx{startText}_{endText}";
+                else if (kind == "tQ") realContextId = $"icTQx{endText}";
+                else if (kind == "tY") realContextId = $"ctTYx{startText}_{endText}";
+                else realContextId = $"icTYx{endText}";
                 return true;
             }
             else
@@ -283,11 +286,11 @@ namespace GarteLix.Addin
                     if (reportYear > 0)
                     {
                         var targetContext = mapping.Contexts.FirstOrDefault(c => c.Id == contextPlaceholder);
-                        if (m.Groups[1].Success)
+                        if (m.Groups[2].Success)
                         {
                             // "-1年" becomes "-1" and int.Parse gives -1, so a typed 2023 resolves
                             // to 2022.
-                            string yearStr = m.Groups[1].Value.Replace("年", "");
+                            string yearStr = m.Groups[2].Value.Replace("年", "");
                             reportYear += int.Parse(yearStr);
                         }
                         // Only the year is replaced; month and day come from the template
@@ -295,7 +298,7 @@ namespace GarteLix.Addin
                         // ArgumentOutOfRangeException.
                         startDate = new DateTime(reportYear, targetContext.Period.StartDate.Month, targetContext.Period.StartDate.Day);
                         endDate = new DateTime(reportYear, targetContext.Period.EndDate.Month, targetContext.Period.EndDate.Day);
-                        realContextId = $"ct{startDate}_{endDate}";
+                        realContextId = "ct" + startDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + "_" + endDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                         return true;
                     }
                 }
@@ -335,14 +338,14 @@ namespace GarteLix.Addin
                     if (reportYear > 0)
                     {
                         var targetContext = mapping.Contexts.FirstOrDefault(c => c.Id == contextPlaceholder);
-                        if (m.Groups[1].Success)
+                        if (m.Groups[2].Success)
                         {
-                            string yearStr = m.Groups[1].Value.Replace("年", "");
+                            string yearStr = m.Groups[2].Value.Replace("年", "");
                             reportYear += int.Parse(yearStr);
                         }
                         startDate = new DateTime(reportYear, targetContext.Period.InstantDate.Month, targetContext.Period.InstantDate.Day);
                         endDate = startDate;
-                        realContextId = $"cx{startDate}";
+                        realContextId = "cx" + startDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                         return true;
                     }
                 }
@@ -386,14 +389,14 @@ namespace GarteLix.Addin
                         {
                             startDate = new DateTime(reportYear, targetContext.Period.StartDate.Month, targetContext.Period.StartDate.Day);
                             endDate = new DateTime(reportYear, targetContext.Period.EndDate.Month, targetContext.Period.EndDate.Day);
-                            realContextId = $"ct{startDate}_{endDate}";
+                            realContextId = "ct" + startDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + "_" + endDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                             return true;
                         }
                         else if (m.Groups[5].Value == "")
                         {
                             startDate = new DateTime(reportYear, targetContext.Period.InstantDate.Month, targetContext.Period.InstantDate.Day);
                             endDate = startDate;
-                            realContextId = $"cx{startDate}";
+                            realContextId = "cx" + startDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                             return true;
                         }
                     }
