@@ -763,7 +763,7 @@ namespace GarteLix.Addin.Controls
                 // Both patterns are compiled once for all instances. The second one requires the
                 // context suffix that the first allows to be missing.
                 regex = new Regex(@"(draft_)?[\w\-]+:[\w\-]+(_(instant_)?c_c\d_fals)?");
-                regexContext = new Regex(@"(draft_)?[\w\-]+:[\w\-]+_(instant_)?c_c\d_fals");
+                regexContext = new Regex(@"_(instant_)?c_c\d_fals$");
             }
         }
         /// <summary>
