@@ -175,7 +175,7 @@ namespace GarteLix.Addin
                                 }
                                 //因为在ancestorTupleCCRange元组中查询，所以如果查询到该元素，那么确定了该元素位置，不需要处理
                                 if (erSection != null)
-                                    return;
+                                    continue;
                                 recoverRange2 = GetRecoverRange(item, sourceControl, ancestorTupleCC);
                             }
 
