@@ -29,7 +29,7 @@ namespace GarteLix.Addin
         {
             wordApp = GlobalModule.Application;
             // For example "14.0" becomes 14. Version 14 and above use SaveAs2.
-            WordVersion = (int)double.Parse(wordApp.Version);
+            WordVersion = (int)double.Parse(wordApp.Version, System.Globalization.CultureInfo.InvariantCulture);
             wordApp.DocumentBeforeSaveEvent += Application_DocumentBeforeSaveEvent;
         }
 
@@ -90,7 +90,7 @@ namespace GarteLix.Addin
                 }
             }
             catch
-            { }
+            { IsSavingDoc = false; }
         }
 
         /// <summary>
