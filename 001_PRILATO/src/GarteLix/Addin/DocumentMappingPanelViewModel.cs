@@ -154,8 +154,8 @@ namespace GarteLix.Addin
             if (this.wordDoc != null)
             {
                 // When the held proxy is passed in again, only its child instances are released
-                // and the registered events stay in place. Otherwise the old proxy is disposed.
-                if (this.wordDoc != wordDoc) this.wordDoc.Dispose(); else this.wordDoc.DisposeChildInstances();
+                // and the events are registered again. Otherwise the old proxy is disposed.
+                if (this.wordDoc != wordDoc) this.wordDoc.Dispose(); else { this.wordDoc.DisposeChildInstances(); RegisterEvents(); }
             }
             if (this.wordDoc != wordDoc)
             {
@@ -470,7 +470,7 @@ namespace GarteLix.Addin
             {
                 strTag = parentCC.Tag;
                 // Only an XbrlSection parent has its suitability re-read, not a tree-node section.
-                if (strTag.StartsWith(XbrlSectionTags.XbrlSection)) // 章节
+                if (!string.IsNullOrEmpty(strTag) && strTag.StartsWith(XbrlSectionTags.XbrlSection)) // 章节
                 {
                     HeaderModel targetModel = null;
                     try
@@ -606,6 +606,7 @@ namespace GarteLix.Addin
                                                     }
                                                 };
                                                 HeaderModel newHeaderModel = new HeaderModel(newHeader, docInfo.Mapping);
+                                                newHeaderModel.Parent = parentHeaderModel;
                                                 if (parentHeaderModel.SubHeaders == null) parentHeaderModel.SubHeaders = new ObservableCollection<HeaderModel>();
                                                 if (parentHeaderModel.SubHeaders.Count == 0) parentHeaderModel.SubHeaders.Add(newHeaderModel);
                                                 else
@@ -683,7 +684,7 @@ namespace GarteLix.Addin
                 if (parentCC != null)
                 {
                     strTag = parentCC.Tag;
-                    if (strTag.StartsWith(XbrlSectionTags.XbrlSection)) // 章节
+                    if (!string.IsNullOrEmpty(strTag) && strTag.StartsWith(XbrlSectionTags.XbrlSection)) // 章节
                     {
                         HeaderModel targetModel = null;
                         try
