@@ -291,7 +291,7 @@ namespace GarteLix.Addin
                     return Visibility.Collapsed;
                 var sec = Header as SectionInfo;
                 // Already deleted sections offer restore instead.
-                if (sec.Deleted)
+                if (sec == null || sec.Deleted)
                     return Visibility.Collapsed;
                 if (SectionType.HasValue && ((SectionType.Value & PRILATO.Common.WordAddin.SectionType.Deletable) > 0))
                 {
