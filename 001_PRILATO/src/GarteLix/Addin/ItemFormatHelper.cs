@@ -241,6 +241,8 @@ namespace GarteLix.Addin
                         else
                             return retVal.ToString(CultureInfo.InvariantCulture);
                     }
+                    else
+                        return null;
                 }
                 else if (xbrlEle.TypeName.Name.IndexOf("dateItemType", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
