@@ -692,6 +692,7 @@ namespace GarteLix.Addin.RibbonHandlers
                 foreach (var im in items)
                 {
                     var schemaEle = xbrlInstance.Taxonomy.GetElement(im.Concept);
+                    if (schemaEle == null) continue;
                     var ctxRef = im.ContextRef;
 
                     string realCtxRef;
@@ -1282,6 +1283,7 @@ namespace GarteLix.Addin.RibbonHandlers
                         cc = matchingCCs[i];
                     }
                     catch (Exception) { }
+                    if (cc == null) break;
 
                     foreach (var m in tupleMapping.Children)
                     {
@@ -1350,10 +1352,16 @@ namespace GarteLix.Addin.RibbonHandlers
                                     TupleIdSeq = 0
                                 };
 
-                                ExportReport.ExportSectionToXbrl(exportingContext, sectionMapping, matchedCCs, matchedTuple.Facts);
+                                var exportedFacts = new List<Fact>();
+                                ExportReport.ExportSectionToXbrl(exportingContext, sectionMapping, matchedCCs, exportedFacts);
 
                                 // Remove empty items,
-                                XbrlInstance.RemoveBlankItems(facts);
+                                XbrlInstance.RemoveBlankItems(exportedFacts);
+
+                                if (exportedFacts.Count > 0)
+                                {
+                                    continue;
+                                }
                             }
 
                             ImportSectionToDoc(importingContext, sectionMapping, matchedCCs, matchedTuple.Facts);
