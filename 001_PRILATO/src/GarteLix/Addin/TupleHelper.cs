@@ -376,7 +376,7 @@ namespace GarteLix.Addin
                             // they are deleted so that exactly count copies remain. Example:
                             // original at row 5 and count 2 gives copies at rows 5 and 6, with the
                             // original expected at row 7.
-                            Range deleteRowRange = GetRowsRange(contentCCParentTable, addedFinalRow + 1, clickCCRow - 1);
+                            Range deleteRowRange = addedFinalRow + 1 <= clickCCRow - 1 ? GetRowsRange(contentCCParentTable, addedFinalRow + 1, clickCCRow - 1) : null;
                             if (deleteRowRange != null) deleteRowRange.Rows.Delete();
 
                             Range shouldBeClearRange = null;
