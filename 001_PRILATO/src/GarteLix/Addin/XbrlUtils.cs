@@ -110,7 +110,7 @@ namespace GarteLix.Addin
         private static int TryGetReportYear(XmlDocument xmlDoc)
         {
             DateTime maxDate = DateTime.MinValue;
-            var contextNodes = xmlDoc.SelectNodes("//*[local-name()='context']");
+            var contextNodes = xmlDoc.SelectNodes("//*[local-name()='fiscalYear' or local-name()='instant' or local-name()='endDate']");
             foreach (XmlNode node in contextNodes)
             {
                 if (node.LocalName == "fiscalYear")
@@ -210,6 +210,8 @@ namespace GarteLix.Addin
                                     newId = "ThisYear" + yearDiff.ToString();
                             }
                         }
+                        if (newId == null)
+                            continue;
 
                         // 将当前节点的id替换为指定为新的id
                         contextNode.SetAttribute("id", newId);
@@ -243,6 +245,8 @@ namespace GarteLix.Addin
                                     newId = "LastYear" + yearDiff.ToString();
                             }
                         }
+                        if (newId == null)
+                            continue;
 
                         // 将当前节点的id替换为指定为新的id
                         contextNode.SetAttribute("id", newId);
