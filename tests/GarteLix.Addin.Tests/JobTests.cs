@@ -187,5 +187,29 @@ namespace GarteLix.Addin.Tests
                 report.Quit();
             });
         }
+
+        /// <summary>
+        /// The report's own equation (assets equal current plus non-current assets, from the
+        /// mapping's xbrlCheck) is checked on the exported facts; an unbalanced report gets its error.
+        /// </summary>
+        [Fact]
+        public void XbrlValidation_ReportsTheUnbalancedEquationOfTheMapping()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder, Report.Mapping.Replace("</cm:mappings>", "</cm:mappings>" +
+                    "<cm:xbrlCheck><cm:Expression>&lt;Assets_I2020&gt;=&lt;CurrentAssets_I2020&gt;+&lt;NonCurrentAssets_I2020&gt;</cm:Expression></cm:xbrlCheck>"));
+                var report = Report.Open(Report.CreateFile(Path.Combine(folder, "report.docx"),
+                    "item.Assets", "1,300.00", "item.CurrentAssets", "1,000.00", "item.NonCurrentAssets", "200.00"));
+                var mapping = DocumentInfo.Get(report.Doc).Mapping;
+
+                // The report's own equations (ExtXbrlValidation) are shown to members only; nobody is signed in here.
+                var errors = ExtXbrlValidation.VerifyAllExt(ExportReport.Export(report.Doc, mapping), mapping.XbrlCheck);
+
+                var error = Assert.Single(errors.OfType<EquationError>());
+                Assert.Equal("<Assets_I2020>=<CurrentAssets_I2020>+<NonCurrentAssets_I2020>", error.Equation.Statement);
+                report.Quit();
+            });
+        }
     }
 }

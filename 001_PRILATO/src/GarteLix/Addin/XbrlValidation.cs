@@ -298,7 +298,7 @@ namespace GarteLix.Addin
             set
             {
                 thisInstance = value;
-                // The dictionary is replaced, not merged. Keys are "Name_ContextRefName", and the
+                // The dictionary is replaced, not merged. Keys are "<Name_ContextRefName>", and the
                 // first item wins on duplicate keys.
                 thisFactValueDic = new Dictionary<string, Item>();
                 List<Fact> facts = XbrlUtilities.CloneFactList(value.Facts);
@@ -309,7 +309,7 @@ namespace GarteLix.Addin
                     if (fact is Item)
                     {
                         Item item = (Item)fact;
-                        string key = string.Format("{0}_{1}", item.Name, item.ContextRefName);
+                        string key = string.Format("<{0}_{1}>", item.Name, item.ContextRefName);
                         if (!thisFactValueDic.ContainsKey(key))
                             thisFactValueDic.Add(key, item);
                     }
@@ -325,7 +325,7 @@ namespace GarteLix.Addin
                                 if (_fact is Item)
                                 {
                                     Item item = (Item)_fact;
-                                    string key = string.Format("{0}_{1}", item.Name, item.ContextRefName);
+                                    string key = string.Format("<{0}_{1}>", item.Name, item.ContextRefName);
                                     if (!thisFactValueDic.ContainsKey(key))
                                         thisFactValueDic.Add(key, item);
                                 }
