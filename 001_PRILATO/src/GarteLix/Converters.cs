@@ -80,9 +80,9 @@ namespace GarteLix
         {
             var enumeration = parameter as string;
             if (enumeration == null) return DependencyProperty.UnsetValue;
-            // value must be a non-null enum, since its runtime type drives both checks. Values
-            // that are not defined members, such as combined flags, give UnsetValue.
-            if (!Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
+            // value's runtime type drives both checks. A null value, and values that are not
+            // defined members, such as combined flags, give UnsetValue.
+            if (value == null || !Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
             // Enum.Parse is case-sensitive and throws when the parameter names no member of the
             // value's enum.
             var parameterValue = Enum.Parse(value.GetType(), enumeration) ?? new object();
@@ -96,7 +96,8 @@ namespace GarteLix
             {
                 return DependencyProperty.UnsetValue;
             }
-            // The parameter's member is returned whatever value comes in.
+            // The parameter's member is returned unless the incoming value is false.
+            if (value is bool && !(bool)value) return Binding.DoNothing;
             return Enum.Parse(targetType, enumeration);
         }
     }
@@ -107,7 +108,7 @@ namespace GarteLix
         {
             var enumeration = parameter as string;
             if (enumeration == null) return DependencyProperty.UnsetValue;
-            if (!Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
+            if (value == null || !Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
             // A parameter holding the separator lists several member names, and any match makes
             // the element visible. Empty entries between separators are dropped.
             if (enumeration.Contains(D.e8Z2cyNK3(5532)))
