@@ -22,6 +22,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             ImportXbrlFunc.IsImportingXbrl = true;
             var activeApplication = wordDoc.Application;
             activeApplication.ScreenUpdating = false;
+            try
+            {
 
             XbrlInfo XbrlInfo = new XbrlInfo(wordDoc);
 
@@ -101,9 +103,13 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 }
             }
 
+            }
+            finally
+            {
             activeApplication.ScreenUpdating = true;
 
             ImportXbrlFunc.IsImportingXbrl = false;
+            }
         }
 
 
@@ -183,8 +189,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             bool isok = true;
             var bookMarkRange = bookMark.Range;
-            // The bookmark stays one character wider while the file is inserted; if an exception
-            // is caught, the narrowing below is skipped.
+            // The bookmark stays one character wider while the file is inserted; it is narrowed
+            // again whether or not an exception is caught.
             bookMark.End = bookMark.End + 1;
 
             try
@@ -204,6 +210,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             catch (Exception e)
             {
                 LogHelper.LogErrMsg(e);
+                bookMark.End = bookMark.End - 1;
                 isok = false;
             }
 
@@ -258,6 +265,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             {
                 TupleMapping temp = item;
                 temp.Id = (Convert.ToInt32(item.Id) + maxid).ToString();
+                if (!string.IsNullOrWhiteSpace(item.TupleId))
+                {
+                    temp.TupleId = (Convert.ToInt32(item.TupleId) + maxid).ToString();
+                }
                 thisMapping.TupleMappings.Add(item);
             }
         }
