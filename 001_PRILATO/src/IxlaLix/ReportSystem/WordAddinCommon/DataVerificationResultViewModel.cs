@@ -260,10 +260,14 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             {
                 this.RepeatItems = validationResult.RepeatItems.Select(i => new RepeatItemsModel(i, xbrlInstance, info)).ToList();
             }
+            else
+                this.RepeatItems = new List<RepeatItemsModel>();
             if (validationResult.AllAssertionResults != null)
             {
                 this.AssertionResults = validationResult.AllAssertionResults.Select(i => new AssertionResultModel(xbrlInstance, i)).ToList();
             }
+            else
+                this.AssertionResults = new List<AssertionResultModel>();
 
             // The lists are assigned only after being filled, so each raises one change
             // notification with complete contents.
@@ -491,17 +495,17 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             context = "ic_duration";
 
                         context = context.Split('_')[2]
-                            .Replace("F", year.ToString())
-                            .Replace("FY", (year - 1).ToString())
                             .Replace("FY-1", (year - 2).ToString())
+                            .Replace("FY", (year - 1).ToString())
+                            .Replace("F", year.ToString())
                             .Replace("ic", date.Value.ToString("yyyyMMdd"))
                             .Replace("_ic", "");
                     }
                     else
                         context = context.Split('_')[2]
-                            .Replace("F", "报告年度")
-                            .Replace("FY", "上一年度")
                             .Replace("FY-1", "上一年度的对比年度")
+                            .Replace("FY", "上一年度")
+                            .Replace("F", "报告年度")
                             .Replace("ic", "本公司")
                             .Replace("_ic", "");
                 }
@@ -530,7 +534,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             private string Round(string oldValue, int dec)
             {
                 if (dec > 0)
-                    return Math.Round(Convert.ToDouble(oldValue), dec).ToString("#,0." + dec.ToString());
+                    return Math.Round(Convert.ToDouble(oldValue), dec).ToString("#,0." + new string('0', dec));
                 else
                     return Math.Round(Convert.ToDouble(oldValue), 0).ToString("#,0");
             }
@@ -606,7 +610,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         // summed as 0.
                         decimal.TryParse(Item.Item.Value, out n);
                         if (Item != null && Item.Item != null && Item.Item.Decimals > 0)
-                            return n.ToString("#,0." + Item.Item.Decimals.ToString());
+                            return n.ToString("#,0." + new string('0', Item.Item.Decimals));
                         else
                             return n.ToString("#,0");
                     }
@@ -687,16 +691,16 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     try
                     {
                         if (year > 0)
-                            context = context.Split('_')[2]
-                                .Replace("F", year.ToString())
-                                .Replace("FY", (year - 1).ToString())
+                            context = context.Split('_').Last()
                                 .Replace("FY-1", (year - 2).ToString())
+                                .Replace("FY", (year - 1).ToString())
+                                .Replace("F", year.ToString())
                                 .Replace("_ic", "");
                         else
-                            context = context.Split('_')[2]
-                                .Replace("F", "报告年度")
-                                .Replace("FY", "上一年度")
+                            context = context.Split('_').Last()
                                 .Replace("FY-1", "上一年度的对比年度")
+                                .Replace("FY", "上一年度")
+                                .Replace("F", "报告年度")
                                 .Replace("_ic", "");
 
                         Item fact = Item.FactValueDic[match.Value];
@@ -740,7 +744,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     return oldValue;
                 }
                 if (dec > 0)
-                    return Math.Round(Convert.ToDouble(oldValue), dec).ToString("#,0." + dec.ToString());
+                    return Math.Round(Convert.ToDouble(oldValue), dec).ToString("#,0." + new string('0', dec));
                 else
                     return Math.Round(Convert.ToDouble(oldValue), 0).ToString("#,0");
             }
@@ -852,7 +856,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     dec = item.Decimals;
                 if (success)
                 {
-                    this.Value = dValue.ToString("#,0." + dec.ToString());
+                    this.Value = dValue.ToString(dec > 0 ? "#,0." + new string('0', dec) : "#,0");
                 }
                 else
                     this.Value = value;
@@ -964,19 +968,20 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     // Year comes from the third '_'-separated part of the context. The base year
                     // is ReportYear when it is above 2000, otherwise the year of GongGaoRiQi. A
                     // final "F" gives the base year, and a final digit d gives the base year minus
-                    // d. In the "FY" branch, the last digit after "FY-" is used the same way. Any
-                    // failure sets "未知".
+                    // d. In the "FY" branch, the base year minus one is used, less the last digit
+                    // after "FY-" when present. Any failure sets "未知".
                     y = Context.Split(new char[] { '_' }, StringSplitOptions.None)[2];
                     if (y.Contains("FY"))
                     {
-                        Regex r = new Regex(@"FY(|\-[1-9]+)");
+                        Regex r = new Regex(@"FY(\-[1-9]+|)");
                         string FY = r.Match(y).Value.Replace("FY", "").Replace("-", "");
-                        FY = FY.Remove(0, FY.Length - 1);
+                        if (FY.Length > 0)
+                            FY = FY.Remove(0, FY.Length - 1);
                         int dDate = info.ReportYear > 2000 ? info.ReportYear : info.GongGaoRiQi.Year;
-                        if (FY == "Y")
-                            y = dDate.ToString();
+                        if (FY == "")
+                            y = (dDate - 1).ToString();
                         else
-                            y = (dDate - Convert.ToInt32(FY)).ToString();
+                            y = (dDate - 1 - Convert.ToInt32(FY)).ToString();
                     }
                     else
                     {
