@@ -185,15 +185,17 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     if (context.IsReport)
                     {
    
-                        // Missing ids are created as new GUIDs in the document only; ReportID and
-                        // DocID of this context keep what was read above.
+                        // Missing ids are created as new GUIDs in the document and stored as
+                        // ReportID and DocID of this context.
                         if (!vars.Any(v => v.Name == "__DocId"))
                         {
-                            vars.Add("__DocId", Guid.NewGuid().ToString());
+                            context.DocID = Guid.NewGuid().ToString();
+                            vars.Add("__DocId", context.DocID);
                         }
                         if (!vars.Any(v => v.Name == "__ReportId"))
                         {
-                            vars.Add("__ReportId", Guid.NewGuid().ToString());
+                            context.ReportID = Guid.NewGuid().ToString();
+                            vars.Add("__ReportId", context.ReportID);
                         }
 
                         string templateName = info.Template;
