@@ -382,7 +382,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void ClearDocumentVariables(Document document)
         {
-            foreach (Variable var in document.Variables)
+            foreach (Variable var in document.Variables.Cast<Variable>().ToList())
             {
                 // These two variables survive the cleanup; every other document variable is
                 // deleted.
