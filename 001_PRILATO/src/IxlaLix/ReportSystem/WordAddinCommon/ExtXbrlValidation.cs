@@ -21,7 +21,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             List<ExtXbrlErrorBase> list = new List<ExtXbrlErrorBase>();
             // Existence errors come before equation errors in the result.
-            list.AddRange(xbrlInstance.VerifyExistence(xbrlCheck));
+            list.AddRange(xbrlInstance.VerifyExistence(xbrlCheck) ?? new List<ExistenceError>());
             list.AddRange(xbrlInstance.VerifyEquations(xbrlCheck));
             return list;
         }
