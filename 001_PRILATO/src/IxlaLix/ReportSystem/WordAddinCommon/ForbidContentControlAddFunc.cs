@@ -38,6 +38,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 if (ctx.IsReport)
                 {
                     doc.ContentControlAfterAddEvent += Doc_ContentControlAfterAddEvent;
+                    doc.ContentControlBeforeDeleteEvent += Doc_ContentControlBeforeDeleteEvent;
                 }
                 // The false argument leaves the event binding just attached in place while this
                 // wrapper is released.
@@ -80,6 +81,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             if (ctx.IsReport)
             {
                 doc.ContentControlAfterAddEvent += Doc_ContentControlAfterAddEvent;
+                doc.ContentControlBeforeDeleteEvent += Doc_ContentControlBeforeDeleteEvent;
             }
         }
 
@@ -95,6 +97,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             {
                 try
                 {
+                    Document ownerDoc = newContentControl.Range.Document;
                     // Insertions are kept while this class is switched off, during either import,
                     // or while screen updating is off. Otherwise the new control is deleted.
                     if (TurnOff
@@ -107,7 +110,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         newContentControl.Delete();
 
                     if (ContentControlAddedOrDeleted != null)
-                        ContentControlAddedOrDeleted(newContentControl.Range.Document);
+                        ContentControlAddedOrDeleted(ownerDoc);
                 }
                 catch
                 {
