@@ -183,6 +183,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             {
                 var newTuple = tuple;
                 newTuple.Id = (Convert.ToInt32(tuple.Id) + maxid).ToString();
+                if (!string.IsNullOrWhiteSpace(tuple.TupleId))
+                {
+                    newTuple.TupleId = (Convert.ToInt32(tuple.TupleId) + maxid).ToString();
+                }
                 thisMapping.TupleMappings.Add(tuple);
             }
 
