@@ -566,6 +566,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             using (var range = toCC.Range)
             {
                 Dictionary<string, ContentControlLockInfo> originalLocks = toCC.UnlockContentControl();
+                bool showingDeleted = range.Document.IsShowingDeletedPara();
 
                 if (suitable)
                 {
@@ -589,12 +590,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     range.Font.StrikeThrough = 1;
                     range.HighlightColorIndex = WdColorIndex.wdYellow;
-                    if (!range.Document.IsShowingDeletedPara()) toCC.HideContentControl(true);
+                    if (!showingDeleted) toCC.HideContentControl(true);
                 }
 
-                // Locks are restored only on the suitable path. After hiding, the control keeps
-                // the unlocked state from UnlockContentControl.
-                if (suitable) toCC.RestoreContentControlLock(originalLocks);
+                // The original locks are restored unless the control was hidden, which deletes it.
+                if (suitable || showingDeleted) toCC.RestoreContentControlLock(originalLocks);
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
