@@ -263,7 +263,8 @@ public class ToggleContentControlLockFunc
                 try
                 {
                     var contentControl = range.ParentContentControl;
-                    ccs.Add(contentControl);
+                    if (contentControl != null)
+                        ccs.Add(contentControl);
                 }
                 catch
                 {

@@ -236,7 +236,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     try
                     {
                         ContentControl cc = range.ParentContentControl;
-                        ccs.Add(cc);
+                        if (cc != null)
+                            ccs.Add(cc);
                     }
                     catch { }
                 }
