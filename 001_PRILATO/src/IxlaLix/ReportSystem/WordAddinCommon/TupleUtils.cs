@@ -352,6 +352,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     document.TrackRevisions = false;
                 }
+                try
+                {
                 Mapping tupleMap = mapping.FindMappingByCC(tupleCC.ID);
                 if (tupleMap == null)
                     return;
@@ -598,9 +600,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         ClearCellValues(table, startRowIndex, endRowIndex, mapping);
                     }
                 }
-
-                if (isTrackingRevisions)
-                    document.TrackRevisions = isTrackingRevisions;
+                }
+                finally
+                {
+                    if (isTrackingRevisions)
+                        document.TrackRevisions = isTrackingRevisions;
+                }
             }
         }
 
@@ -626,7 +631,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         /// <summary>
         /// Exports the table's range as its own package, swaps in the given table markup, and
-        /// inserts the result back over the table. Errors are logged, not thrown.
+        /// inserts the result back over the table. Errors are logged and rethrown.
         /// </summary>
         private static void ApplyTableOpenXml(Table table, OpenXmlTable tableOpenXml)
         {
@@ -684,6 +689,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 catch (Exception ex)
                 {
                     LogHelper.Helper.LogErrMsg(ex, "ApplyTableOpenXml");
+                    throw;
                 }
             }
 
@@ -1463,6 +1469,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                     doc = r.Document;
                     isTrackingRevisions = doc.TrackRevisions;
+                    if (isTrackingRevisions)
+                        doc.TrackRevisions = false;
 
                     Table table = r.Tables[1];
                     // Autofit and preferred width are captured before the delete and written back
@@ -1487,6 +1495,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                     // Mappings are removed while the controls still exist, since their IDs cannot
                     // be read after Rows.Delete.
+                    r.Expand(WdUnits.wdRow);
                     foreach (ContentControl cc in r.ContentControls)
                     {
                         xbrlMapping.DeleteMappingByCC(cc.ID);
@@ -1609,7 +1618,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     var maps = xbrlMapping.FindTupleMappingsByEleName(tupleMap.EleName, tupleMap.TupleId);
                     if (maps.Count <= 1)
+                    {
+                        if (isTrackingRevisions)
+                            doc.TrackRevisions = isTrackingRevisions;
                         return;
+                    }
 
                     xbrlMapping.DeleteTupleMapping(tupleMap);
                 }
@@ -1691,8 +1704,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     if (ccMapping != null)
                     {
                         xbrlMapping.RemoveMapping(ccMapping);
-                        xbrlMapping.SaveToWord(doc);
                     }
+                    xbrlMapping.SaveToWord(doc);
                 }
             }
             finally
