@@ -743,12 +743,13 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             word.Remove();
             XPathNavigator rootNode = htmlDoc.CreateNavigator();
             //删除批注开始节点/批注锚定节点/批注结束节点
-            XPathNodeIterator ns = rootNode.Select("//span[translate(substring(@style,1,10),'ABCDEFGHIJKLMNOPQRSTUVWXYZ','abcdefghijklmnopqrstuvwxyz') = 'mso-comment']");
+            XPathNodeIterator ns = rootNode.Select("//span[translate(substring(@style,1,11),'ABCDEFGHIJKLMNOPQRSTUVWXYZ','abcdefghijklmnopqrstuvwxyz') = 'mso-comment']");
             List<HtmlNode> delNodes = new List<HtmlNode>();
             while (ns.MoveNext())
             {
                 HtmlNodeNavigator span = ns.Current.SelectSingleNode("span") as HtmlNodeNavigator;
-                delNodes.Add(span.CurrentNode);
+                if (span != null)
+                    delNodes.Add(span.CurrentNode);
             }
 
             // translate lowercases ASCII letters only, which makes this id match case-insensitive.
@@ -875,7 +876,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 using (var window = app.ActiveWindow)
                 {
                     // The version string is cut to its integer part, e.g. "14.0" gives 14.
-                    if ((int)double.Parse(app.Version) >= 15)
+                    if ((int)double.Parse(app.Version, System.Globalization.CultureInfo.InvariantCulture) >= 15)
                     {
                         try
                         {
@@ -1181,7 +1182,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             //记录现有状态
             RevisionsMarkupInfo markupInfo = new RevisionsMarkupInfo();
             //获取批注隐藏状态
-            if (wordVersion == 15)
+            if (wordVersion >= 15)
                 markupInfo.Markup = wordDoc.ActiveWindow.View.RevisionsFilter.Markup;
             else if (wordVersion == 12 || wordVersion == 14)
                 markupInfo.ShowRevisionsAndComments = wordDoc.ActiveWindow.View.ShowRevisionsAndComments;
@@ -1289,7 +1290,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             using (var wordApp = wordDoc.Application)
             {
-                return (int)double.Parse(wordApp.Version);
+                return (int)double.Parse(wordApp.Version, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -1337,7 +1338,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 //没有考虑一个窗口打开多个文档的情况
 
                 //2013环境
-                if ((int)double.Parse(wordApp.Version) >= 15)
+                if ((int)double.Parse(wordApp.Version, System.Globalization.CultureInfo.InvariantCulture) >= 15)
                 {
                     var hwnd = (int)ctx.Hwnd;
                     using (Windows windows = wordApp.Windows)
