@@ -49,8 +49,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             XNamespace ns = XbrlConsistency.SchemNamespace;
 
-            XElement ele = new XElement(XbrlConsistency.sign_XElement +
-                ":" + this.thisSign);
+            XElement ele = new XElement(XbrlConsistency.sign_XElement.Replace(':', '_') +
+                "_" + this.thisSign);
             ele.Value = this.thisValue;
 
             return ele.ToString();
@@ -59,8 +59,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             XNamespace ns = XbrlConsistency.SchemNamespace;
 
-            XElement ele = new XElement(XbrlConsistency.sign_XElement +
-                ":" + this.thisSign);
+            XElement ele = new XElement(XbrlConsistency.sign_XElement.Replace(':', '_') +
+                "_" + this.thisSign);
             ele.Value = this.thisValue;
 
             return ele;
@@ -98,7 +98,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         }
         public XElement ToXElement()
         {
-            XElement ele = new XElement(XbrlConsistency.consistency_XElement);
+            XElement ele = new XElement(XbrlConsistency.consistency_XElement.Replace(':', '_'));
 
             foreach (var cc in this.thisCCs)
             {
@@ -151,7 +151,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             XNamespace ns = SchemNamespace;
 
-            XElement root = new XElement(ns + root_XElement,
+            XElement root = new XElement(ns + root_XElement.Replace(':', '_'),
             new XAttribute(XNamespace.Xmlns + Consistency_NSLocalName, ns.NamespaceName));
 
             root.Add(thisConsistency.ToXElement());
@@ -217,7 +217,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 // When several consistency elements exist, each replaces the previous, so only the
                 // last is kept. Exceptions are swallowed, leaving whatever was assigned before the
                 // failure.
-                foreach (XElement ele in root.Elements(consistency_XElement))
+                foreach (XElement ele in root.Elements(consistency_XElement.Replace(':', '_')))
                 {
                     Consistency consis = new Consistency(ele);
                     this.thisConsistency = consis;
