@@ -289,8 +289,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
             
             // ReportType is written by enum name, which Initialize reads back with Enum.TryParse.
-            XElement root = new XElement(ns + Root_XElement, new XAttribute(XAtt_Version, thisVersion),
-                new XAttribute(XAtt_ReportCode, thisReportCode),
+            XElement root = new XElement(ns + Root_XElement, new XAttribute(XAtt_Version, thisVersion ?? ""),
+                new XAttribute(XAtt_ReportCode, thisReportCode ?? ""),
                 new XAttribute(XAtt_ReportType, thisReportType),
                 new XAttribute(XNamespace.Xmlns + Check_NSLocalName, ns.NamespaceName));
 

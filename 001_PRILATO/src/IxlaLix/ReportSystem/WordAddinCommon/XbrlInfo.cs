@@ -221,8 +221,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
             // 构造根元素
             XElement rootelem = new XElement(ns + Root_XElement,
-                    new XAttribute(XAtt_Version, thisVersion),
-                    new XAttribute(XAtt_ReportCode, thisReportCode),
+                    new XAttribute(XAtt_Version, thisVersion ?? ""),
+                    new XAttribute(XAtt_ReportCode, thisReportCode ?? ""),
                     new XAttribute(XAtt_ReportType, thisReportType),
                     new XAttribute(XNamespace.Xmlns + Check_NSLocalName, ns.NamespaceName));
 
