@@ -4,6 +4,7 @@ using NetOffice.WordApi;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -156,7 +157,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             // and later ones are lost.
             try
             {
-                foreach (XElement e in root.Elements(PromptLink.link_XElement))
+                foreach (XElement e in root.Elements().Where(l => l.Name.LocalName == PromptLink.link_XElement))
                 {
                     PromptLink link = new PromptLink(e);
                     thisLinks.Add(link);
@@ -222,7 +223,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
             //获取子节点
             thisPrompts = new List<PromptPrompt>();
-            foreach (XElement link in ele.Elements(PromptPrompt.prompt_XElement))
+            foreach (XElement link in ele.Elements(ele.Name.Namespace + PromptPrompt.prompt_XElement))
             {
                 thisPrompts.Add(new PromptPrompt(link));
             }
@@ -315,20 +316,20 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         public PromptPrompt(XElement ele)
         {
             //获取属性
-            thisEleName = ele.Element(elementName_XElement).Value;
+            thisEleName = ele.Element(ele.Name.Namespace + elementName_XElement).Value;
 
             // The rich-text-content element is serialized and re-parsed so its inner markup is
             // kept as a raw XML string. FirstChild is that element itself, so InnerXml drops only
             // its own tags. For example, <rich-text-content>a<b>1</b></rich-text-content> gives
             // "a<b>1</b>". A missing rich-text-content element throws.
-            string outHtml = ele.Element(content_XElement).ToString();
+            string outHtml = ele.Element(ele.Name.Namespace + content_XElement).ToString();
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(outHtml);
             thisContent = doc.FirstChild.InnerXml;
 
             //获取对应单元格列表
             thisCCIDs = new List<PromptCCIDS>();
-            foreach (XElement ccIDs_Ele in ele.Elements(PromptCCIDS.ccids_XElement))
+            foreach (XElement ccIDs_Ele in ele.Elements(ele.Name.Namespace + PromptCCIDS.ccids_XElement))
             {
                 PromptCCIDS ccids = new PromptCCIDS(ccIDs_Ele);
                 thisCCIDs.Add(ccids);
@@ -354,21 +355,24 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             prompt.Add(xele_EleName);
 
             XElement ContentE = new XElement(ns + content_XElement);
-            ContentE.SetValue(thisContent);
+            try
+            {
+                ContentE.Add(XElement.Parse("<r>" + thisContent + "</r>").Nodes());
+            }
+            catch (XmlException)
+            {
+                ContentE.SetValue(thisContent);
+            }
             prompt.Add(ContentE);
 
-            XElement xele_CCIDs = new XElement(ns + PromptCCIDS.ccids_XElement);
-            // The cc-ids wrapper is added only when the list has entries. A null or empty list
-            // writes no cc-ids element.
+            // One cc-ids element is written per entry. A null or empty list writes no cc-ids
+            // element.
             if (thisCCIDs != null && thisCCIDs.Count > 0)
             {
                 foreach (PromptCCIDS thisCCID in thisCCIDs)
                 {
-                    XElement cc = new XElement(ns + PromptCCIDS.cc_XElement);
-                    cc.SetValue(thisCCID);
-                    xele_CCIDs.Add(cc);
+                    prompt.Add(thisCCID.ToXElement());
                 }
-                prompt.Add(xele_CCIDs);
             }
             return prompt;
         }
@@ -438,7 +442,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 if (ele.Elements(cc_XElement) != null)
                 {
                     //获取子节点
-                    foreach (XElement CC in ele.Elements(cc_XElement))
+                    foreach (XElement CC in ele.Elements(ele.Name.Namespace + cc_XElement))
                     {
                         thisCCIDs.Add(CC.Value);
                     }
