@@ -120,13 +120,13 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         }
 
         /// <summary>
-        /// The argument is stored as BuildingBlockEntryPath, not CC. Label, CC, TupleName and
-        /// ItemList stay null. ItemList must be assigned before ToString or ToXElement, which
-        /// iterate it.
+        /// The argument is stored as CC and ItemList starts empty. Label, BuildingBlockEntryPath
+        /// and TupleName stay null.
         /// </summary>
         public RulerPart(string cc = "")
         {
-            thisBuildingBlockEntryPath = cc;
+            thisCC = cc;
+            thisItemList = new List<string>();
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             foreach (string its in thisItemList)
             {
                 XElement ruleItem = new XElement(ns + XbrlRule.item_XElement);
-                ruleItem.Value = its;
+                ruleItem.SetAttributeValue(XbrlRule.name_Attribute, its);
                 part.Add(ruleItem);
             }
             return part.ToString();
