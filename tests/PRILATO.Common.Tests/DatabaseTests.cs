@@ -91,5 +91,24 @@ namespace PRILATO.Common.Tests
                 Assert.Equal("GB0101", history.Get().Single().XbrlInfo.ReportCode);
             });
         }
+
+        [Fact]
+        public void FileHistory_RepairKeepsTheVersionsInOrder_SoCleanKeepsTheNewest()
+        {
+            Sandbox.Run(folder =>
+            {
+                string a = Path.Combine(folder, "a.docx");
+                var history = new FileInfoRepository();
+                foreach (var version in new[] { "a1", "a2" })
+                {
+                    File.WriteAllText(a, version);
+                    Assert.True(history.Add(new FileHistory { FileFullPath = a, LastAccessTime = new DateTime(2024, 3, 1), XbrlInfo = new XBRLInfo { ReportCode = "GB0101" } }));
+                }
+
+                history.RepairDB();
+                history.Clean();
+                Assert.Equal(new[] { "a2" }, history.Get().Select(h => Encoding.UTF8.GetString(history.GetFileContent(h.ContentId))));
+            });
+        }
     }
 }

@@ -208,7 +208,14 @@ namespace PRILATO.Common.DBRepositories
             FILECONTENT.Init(newDbConnectionPool);
             FILEINFO.Init(newDbConnectionPool);
 
-            var pageIndex = 0;
+            int pageIndex;
+            lock (SyncRoot)
+            {
+                using (var DBconn = dbConnectionPool.GetConnection())
+                {
+                    pageIndex = FILEINFO.Records.Count() - 1;
+                }
+            }
             int copiedCount = 0;
             int successCount=0;
 
@@ -216,11 +223,12 @@ namespace PRILATO.Common.DBRepositories
             {
                 try
                 {
-                    // Pages one row at a time. The empty page ends the loop.
-                    var fileHistories = Get(pageIndex, 1);
-                    if (fileHistories.Count == 0)
+                    // Pages one row at a time, oldest first. Passing the first page ends the loop.
+                    if (pageIndex < 0)
                         break;
-                    pageIndex++;
+                    var fileHistories = Get(pageIndex--, 1);
+                    if (fileHistories.Count == 0)
+                        continue;
                     var history = fileHistories.First();
                     var fileContent = GetFileContent(history.ContentId);
                     // Counted only after the source row and its content were read, so copiedCount
