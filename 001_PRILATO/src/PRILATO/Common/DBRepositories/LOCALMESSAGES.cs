@@ -78,7 +78,7 @@ namespace PRILATO.Common.DBRepositories
 [TbReadRecordSerialized] [Text] NOT NULL, 
 [UpdateTime] [Datetime] NOT NULL, 
 [TbUserInfoSerialized] [Text] NOT NULL, 
-[TbConversationInfoSerialized] [Text] NOT NULL
+[TbConversationInfoSerialized] [Text] NOT NULL,
 CONSTRAINT [PK_LocalMessages] PRIMARY KEY ([ID])) ");
 			}
 		}
