@@ -225,7 +225,8 @@ namespace IxlaLix.ReportSystem.Common
                                 TbMessageSerialized = item.TbMessageSerialized,
                                 TbReadRecordSerialized = item.TbReadRecordSerialized,
                                 TbUserInfoSerialized = item.TbUserInfoSerialized,
-                                TbConversationInfoSerialized = item.TbConversationInfoSerialized
+                                TbConversationInfoSerialized = item.TbConversationInfoSerialized,
+                                UpdateTime = item.UpdateTime
                             },
                             o => new LOCALMESSAGES
                             {

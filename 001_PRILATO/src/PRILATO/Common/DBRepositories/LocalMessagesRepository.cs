@@ -235,7 +235,8 @@ namespace PRILATO.Common.DBRepositories
                             TbMessageSerialized = item.TbMessageSerialized,
                             TbReadRecordSerialized = item.TbReadRecordSerialized,
                             TbUserInfoSerialized = item.TbUserInfoSerialized,
-                            TbConversationInfoSerialized = item.TbConversationInfoSerialized
+                            TbConversationInfoSerialized = item.TbConversationInfoSerialized,
+                            UpdateTime = item.UpdateTime
                         }, x => new LOCALMESSAGES
                         {
                             Page = item.Page,
