@@ -49,6 +49,7 @@ namespace PRILATO.Common.DBRepositories
                         CellphoneNumber = userInfo.CellphoneNumber
                         ,
                         Contact = userInfo.Contact,
+                        BrokerId = userInfo.HostingBrokerId,
                         SymbolCode = userInfo.SymbolCode,
                         SymbolName = userInfo.SymbolName,
                         ExpireDate = expireDateStr,

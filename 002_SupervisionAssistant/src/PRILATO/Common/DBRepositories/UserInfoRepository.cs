@@ -44,8 +44,8 @@ namespace PRILATO.Common.DBRepositories
             // Every query runs inside a connection taken from the pool and released when disposed.
             using (dbConnectionPool.GetConnection())
             {
-                // Rows are matched by UserName. The update branch leaves UserName and BrokerId
-                // unchanged and rewrites everything else. True when any row was affected.
+                // Rows are matched by UserName. The update branch leaves UserName unchanged and
+                // rewrites everything else. True when any row was affected.
                 return USERINFO.Records.InsertOrUpdate(
                     () => new USERINFO
                     {
@@ -66,6 +66,7 @@ namespace PRILATO.Common.DBRepositories
                     {
                         CellphoneNumber = userInfo.CellphoneNumber,
                         Contact = userInfo.Contact,
+                        BrokerId = userInfo.HostingBrokerId,
                         SymbolCode = userInfo.SymbolCode,
                         SymbolName = userInfo.SymbolName,
                         ExpireDate = expireDateStr,
