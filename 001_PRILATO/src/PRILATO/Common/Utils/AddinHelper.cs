@@ -34,12 +34,13 @@ namespace PRILATO.Common.Utils
             psi.WindowStyle = ProcessWindowStyle.Normal;
 
             // Redirect the output of regasm.exe, to the StandardOutput varaiable
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true; ;
-            psi.RedirectStandardInput = true;
+            bool elevated = IsElevated();
+            psi.RedirectStandardOutput = elevated;
+            psi.RedirectStandardError = elevated; ;
+            psi.RedirectStandardInput = elevated;
 
-            // Do not spawn the process in a new shell
-            psi.UseShellExecute = false;
+            // Do not spawn the process in a new shell when already elevated; otherwise the shell is needed for the runas verb
+            psi.UseShellExecute = !elevated;
             psi.CreateNoWindow = true;
             psi.ErrorDialog = false;
 
@@ -49,8 +50,8 @@ namespace PRILATO.Common.Utils
             p.WaitForExit();
 
             // Read the output from regasm
-            StreamReader myStreamReader = p.StandardOutput;
-            string stdEror = p.StandardError.ReadToEnd();
+            StreamReader myStreamReader = elevated ? p.StandardOutput : null;
+            string stdEror = elevated ? p.StandardError.ReadToEnd() : "RegAsm exited with code " + p.ExitCode;
             int exitCode = p.ExitCode;
             if (exitCode != 0)
                 throw new Exception(stdEror);
@@ -82,12 +83,13 @@ namespace PRILATO.Common.Utils
             psi.WindowStyle = ProcessWindowStyle.Normal;
 
             // Redirect the output of regasm.exe, to the StandardOutput varaiable
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true;
-            psi.RedirectStandardInput = true;
+            bool elevated = IsElevated();
+            psi.RedirectStandardOutput = elevated;
+            psi.RedirectStandardError = elevated;
+            psi.RedirectStandardInput = elevated;
 
-            // Do not spawn the process in a new shell
-            psi.UseShellExecute = false;
+            // Do not spawn the process in a new shell when already elevated; otherwise the shell is needed for the runas verb
+            psi.UseShellExecute = !elevated;
 
             psi.CreateNoWindow = true;
             psi.ErrorDialog = false;
@@ -98,11 +100,19 @@ namespace PRILATO.Common.Utils
             p.WaitForExit();
 
             // Read the output from regasm
-            StreamReader myStreamReader = p.StandardOutput;
-            string stdEror = p.StandardError.ReadToEnd();
+            StreamReader myStreamReader = elevated ? p.StandardOutput : null;
+            string stdEror = elevated ? p.StandardError.ReadToEnd() : "RegAsm exited with code " + p.ExitCode;
             int exitCode = p.ExitCode;
             if (exitCode != 0)
                 throw new Exception(stdEror);
+        }
+
+        private static bool IsElevated()
+        {
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+            {
+                return new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
+            }
         }
     }
 }
