@@ -73,5 +73,26 @@ namespace PRILATO.Common.Tests
                 app.Quit();
             }
         }
+
+        [Fact]
+        public void DocumentOutline_SkipsAHeadingHoldingOnlySpaces()
+        {
+            var app = new Application();
+            try
+            {
+                Document doc = app.Documents.Add();
+                doc.Content.Text = "Overview\r   \rBody text";
+                doc.Paragraphs[1].Format.OutlineLevel = WdOutlineLevel.wdOutlineLevel1;
+                doc.Paragraphs[2].Format.OutlineLevel = WdOutlineLevel.wdOutlineLevel1;
+
+                var headers = DocumentMap.GetHeaders(doc, 1);
+
+                Assert.Equal(new[] { "Overview" }, headers.Select(h => h.Text.TrimEnd('\r')).ToArray());
+            }
+            finally
+            {
+                app.Quit();
+            }
+        }
     }
 }

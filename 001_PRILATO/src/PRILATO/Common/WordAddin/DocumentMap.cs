@@ -362,8 +362,8 @@ namespace PRILATO.Common.WordAddin
                     };
 
                     //去除所有空白字符后，如长度为0，则将其过滤，因为我们很多有Header样式的行，而这一行却是空的，所以有时候不得不用空格来填充，但是这样影响生成书签导航树
-                    var textWithoutSpaceAndNumber = System.Text.RegularExpressions.Regex.Replace(headingInfo.Text, @"[\(（][\d]+[)）][、\s]+|[\(（][ivxIVX]+[\)）][、\s]+|[ivxIVX]+[.．][、\s]+|[\(（][一二三四五六七八九a-zA-Z]+[\)）][、\s]+|([一二三四五六七八九]|\d|[a-zA-Z])[、.．\s]+|[\d+][\s、.．]+|[\d+](-[\d+])+[\s]+| |　", "");
-                    // Numbering and ASCII or full-width spaces are removed first. A paragraph such
+                    var textWithoutSpaceAndNumber = System.Text.RegularExpressions.Regex.Replace(headingInfo.Text, @"[\(（][\d]+[)）][、\s]+|[\(（][ivxIVX]+[\)）][、\s]+|[ivxIVX]+[.．][、\s]+|[\(（][一二三四五六七八九a-zA-Z]+[\)）][、\s]+|([一二三四五六七八九]|\d|[a-zA-Z])[、.．\s]+|[\d+][\s、.．]+|[\d+](-[\d+])+[\s]+|\s|　", "");
+                    // Numbering and whitespace, including the paragraph mark and full-width spaces, are removed first. A paragraph such
                     // as "1. " leaves nothing and is skipped.
                     if (string.IsNullOrEmpty(textWithoutSpaceAndNumber))
                     {
@@ -733,6 +733,8 @@ namespace PRILATO.Common.WordAddin
                                     var newHeader = new HierarchicalHeaderInfo() { Header = sectionInfo };
 
                                     var ourHeader = standardMap.GetByMappingId(secMapping.Id);
+                                    if (ourHeader == null)
+                                        continue;
                                     var ourCollection = GetHostingCollection(ourHeader, standardMap);
                                     // Position follows the standard siblings. Example: with
                                     // standard [A,B,C,D] and [A,C,D] present, B goes after A. If A
