@@ -59,6 +59,7 @@ namespace PRILATO.Common.WordAddin
             using (var timer = new ProcessTimer(Logger.LogHelper, "打开Word包", 0))
             {
                 var ooxml = wordDoc.WordOpenXML;
+                lock (syncObj)
                 using (Stream stream = OpcHelper.GetPackageStreamFromRange(ooxml))
                 using (WordprocessingDocument doc = WordprocessingDocument.Open(stream, true))
                 {
@@ -265,43 +266,46 @@ namespace PRILATO.Common.WordAddin
         public int GetAdjustedColIndex(ContentControl placeholder, int colIndex)
         {
             var ccId = placeholder.ID;
-            // The cached value is used only when the caller's column still matches the one
-            // recorded. Any difference means the table changed, so it is read again.
-            if (cache.TryGetValue(ccId, out var tableCache))
+            lock (syncObj)
             {
-                if (tableCache.Placeholders.TryGetValue(ccId, out var phCache))
+                // The cached value is used only when the caller's column still matches the one
+                // recorded. Any difference means the table changed, so it is read again.
+                if (cache.TryGetValue(ccId, out var tableCache))
                 {
-                    if (phCache.ColIndex == colIndex)
-                        return phCache.AdjustedColIndex;    //如果给出的这个coIndex的值和之前步骤缓存的算出来的值是是相同的，表示内容如果没有被修改过的，直接使用即可，如果被修改过了，那么还需要继续计算。
+                    if (tableCache.Placeholders.TryGetValue(ccId, out var phCache))
+                    {
+                        if (phCache.ColIndex == colIndex)
+                            return phCache.AdjustedColIndex;    //如果给出的这个coIndex的值和之前步骤缓存的算出来的值是是相同的，表示内容如果没有被修改过的，直接使用即可，如果被修改过了，那么还需要继续计算。
+                    }
                 }
-            }
 
 
-            //如果说给了这个值，但是这个不规则单元格中的内容在处理的过程中已经被改变了，那么还需要调整
+                //如果说给了这个值，但是这个不规则单元格中的内容在处理的过程中已经被改变了，那么还需要调整
 
-            if (tableCache != null)
-            {
-                // Drops every ID of the old snapshot first, so that placeholders no longer in the
-                // table stop pointing to stale data.
-                foreach (var ccid in tableCache.Placeholders.Keys)
+                if (tableCache != null)
                 {
-                    if (cache.ContainsKey(ccid))
-                        cache.Remove(ccid);
+                    // Drops every ID of the old snapshot first, so that placeholders no longer in the
+                    // table stop pointing to stale data.
+                    foreach (var ccid in tableCache.Placeholders.Keys)
+                    {
+                        if (cache.ContainsKey(ccid))
+                            cache.Remove(ccid);
+                    }
                 }
-            }
 
-            using (var range = placeholder.Range)
-            {
-                var table1 = range.Tables[1];
-                tableCache = ReadTableCache(table1);  //这里ReadTableCache 已经缓存了placeholder的cache了。
-
-                foreach (var ccid in tableCache.Placeholders.Keys)
+                using (var range = placeholder.Range)
                 {
-                    cache[ccid] = tableCache;
+                    var table1 = range.Tables[1];
+                    tableCache = ReadTableCache(table1);  //这里ReadTableCache 已经缓存了placeholder的cache了。
+
+                    foreach (var ccid in tableCache.Placeholders.Keys)
+                    {
+                        cache[ccid] = tableCache;
+                    }
+                    // Throws KeyNotFoundException if the placeholder is not found in the re-read
+                    // table.
+                    return tableCache.Placeholders[ccId].AdjustedColIndex;
                 }
-                // Throws KeyNotFoundException if the placeholder is not found in the re-read
-                // table.
-                return tableCache.Placeholders[ccId].AdjustedColIndex;
             }
         }
 
@@ -315,22 +319,25 @@ namespace PRILATO.Common.WordAddin
         internal TableCache GetTableCache(ContentControl placeholder)
         {
             var ccId = placeholder.ID;
-            // No staleness check here. A cached layout is returned even if the table has changed
-            // since it was read.
-            if (cache.TryGetValue(ccId, out var tableCache))
+            lock (syncObj)
             {
-                return tableCache;
-            }
-
-            using (var range = placeholder.Range)
-            {
-                var table1 = range.Tables[1];
-                tableCache = ReadTableCache(table1);
-                foreach (var ccid in tableCache.Placeholders.Keys)
+                // No staleness check here. A cached layout is returned even if the table has changed
+                // since it was read.
+                if (cache.TryGetValue(ccId, out var tableCache))
                 {
-                    cache[ccid] = tableCache;
+                    return tableCache;
                 }
-                return tableCache;
+
+                using (var range = placeholder.Range)
+                {
+                    var table1 = range.Tables[1];
+                    tableCache = ReadTableCache(table1);
+                    foreach (var ccid in tableCache.Placeholders.Keys)
+                    {
+                        cache[ccid] = tableCache;
+                    }
+                    return tableCache;
+                }
             }
         }
 
@@ -342,6 +349,7 @@ namespace PRILATO.Common.WordAddin
         /// <returns></returns>
         internal TableCache GetTableCache(Table table)
         {
+            lock (syncObj)
             using (var range = table.Range)
             {
                 var maxColIndex = (int)range.Information(WdInformation.wdMaximumNumberOfColumns);   //这个值有可能是因为不规则表格导致null，所以直接使用匈牙利命名法定义的int类型进行强制类型转换
@@ -408,7 +416,7 @@ namespace PRILATO.Common.WordAddin
         /// <returns></returns>
         private TableCache ReadTableCache(Table table)
         {
-            // Serializes table reads done through this method. InitSync does not take this lock.
+            // Serializes table reads done through this method. InitSync takes the same lock.
             lock (syncObj)
             {
                 using (var timer = new ProcessTimer(Logger.LogHelper, "从AS中读表格内容", 0))
