@@ -51,7 +51,7 @@ namespace PRILATO.Common.WordAddin
                     // foreground window instead, but only when its title contains this window's
                     // caption and a Word suffix. The result is zero on any failure, and on older
                     // versions also whenever Word is not in the foreground.
-                    if (double.Parse(app.Version) >= 15)
+                    if (double.Parse(app.Version, System.Globalization.CultureInfo.InvariantCulture) >= 15)
                     {
                         try
                         {
@@ -802,7 +802,7 @@ namespace PRILATO.Common.WordAddin
                 // by Hwnd; before that, by caption. The returned document is detached so it
                 // survives the using blocks.
                 dynamic context = control.Context;
-                if (double.Parse(wordApp.Version) >= 15)
+                if (double.Parse(wordApp.Version, System.Globalization.CultureInfo.InvariantCulture) >= 15)
                 {
                     int hwnd = context.Hwnd;
                     using (var ws = wordApp.Windows)
@@ -1436,6 +1436,7 @@ namespace PRILATO.Common.WordAddin
                 if (pairedMapping.IsMapped)
                 {
                     pairedNameNode = pairedMapping.CustomXMLNode;
+                    if (nodeParentChild == null) nodeParentChild = pairedMapping.CustomXMLPart;
                     pairedMapping.Delete();
                 }
             }
@@ -1463,7 +1464,7 @@ namespace PRILATO.Common.WordAddin
             }
             finally
             {
-                string eleXPath = string.Format("/*[{0}:{1}]",
+                string eleXPath = nodeParentChild == null ? null : string.Format("/*[{0}:{1}]",
                                     nodeParentChild.NamespaceManager.LookupPrefix(XbrlConst.xbrli),
                                     XbrlConst.xbrli);
                 // The flag is raised only while the mappings are restored, and the inner finally
