@@ -90,6 +90,7 @@ namespace PRILATO.Common.Wpf
             {
                 box.SelectionChanged += new SelectionChangedEventHandler(Box_SelectionChanged);
                 box.Unloaded += new RoutedEventHandler(box_Unloaded);
+                box.Loaded += new RoutedEventHandler(box_Loaded);
                 SetInitialized(obj, true);
             }
         }
@@ -126,6 +127,18 @@ namespace PRILATO.Common.Wpf
             // A new delegate to the same static method compares equal to the one added, so this
             // removes the handler subscribed in WatermarkChanged.
             box.SelectionChanged -= new SelectionChangedEventHandler(Box_SelectionChanged);
+        }
+
+        /// <summary>
+        /// 当combobox重新加载的时候,重新注册选择变化的函数.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void box_Loaded(object sender, RoutedEventArgs e)
+        {
+            ComboBox box = sender as ComboBox;
+            box.SelectionChanged -= new SelectionChangedEventHandler(Box_SelectionChanged);
+            box.SelectionChanged += new SelectionChangedEventHandler(Box_SelectionChanged);
+            CheckShowWatermark(box);
         }
 
         #endregion
