@@ -30,7 +30,7 @@ namespace PRILATO.Common.Wpf
                 return DependencyProperty.UnsetValue;
 
             // A value with no declared member, such as an unnamed number, gives UnsetValue.
-            if (Enum.IsDefined(value.GetType(), value) == false)
+            if (value == null || Enum.IsDefined(value.GetType(), value) == false)
                 return DependencyProperty.UnsetValue;
 
             object parameterValue = Enum.Parse(value.GetType(), parameterString);
@@ -44,8 +44,11 @@ namespace PRILATO.Common.Wpf
             if (parameterString == null)
                 return DependencyProperty.UnsetValue;
 
-            // The checked state in value is not read; the member named by the parameter is parsed
-            // against targetType.
+            // An unchecked button leaves the source alone; a checked one parses the member named by
+            // the parameter against targetType.
+            if (value is bool && (bool)value == false)
+                return Binding.DoNothing;
+
             return Enum.Parse(targetType, parameterString);
         }
     }
