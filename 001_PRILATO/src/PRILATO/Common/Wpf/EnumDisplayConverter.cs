@@ -27,8 +27,8 @@ namespace PRILATO.Common.Wpf
                     return value.ToString();
                 }
                 var displayAttribute = arr[0] as System.ComponentModel.DataAnnotations.DisplayAttribute;
-                // Only Description is shown; an attribute that sets only Name yields null.
-                return displayAttribute.Description;
+                // Description is shown; an attribute that sets only Name shows its Name.
+                return displayAttribute.Description ?? displayAttribute.Name ?? value.ToString();
             }
             else
             {
@@ -47,9 +47,9 @@ namespace PRILATO.Common.Wpf
                     var att = (System.ComponentModel.DataAnnotations.DisplayAttribute[])(object)item.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute), false);
                     if (att.Length != 0)
                     {
-                        // Matching tries the attribute's Name, then the field name,
+                        // Matching tries the attribute's Description and Name, then the field name,
                         // case-sensitively; the first matching field wins.
-                        if (att[0].Name== stringValue)
+                        if (att[0].Description== stringValue || att[0].Name== stringValue)
                         {
                             // Enum members are static fields, so GetValue ignores its argument and
                             // returns the member.
