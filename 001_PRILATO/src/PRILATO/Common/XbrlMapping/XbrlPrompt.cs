@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 namespace PRILATO.Common.XbrlMapping
@@ -98,7 +99,7 @@ namespace PRILATO.Common.XbrlMapping
             try
             {
                 // Each link child becomes one PromptLink, in document order.
-                foreach (XElement item in root.Elements(PromptLink.link_XElement))//先把Links节点下的Link分解出来，对每一个link节点都调用了构造函数
+                foreach (XElement item in root.Elements().Where(e => e.Name.LocalName == PromptLink.link_XElement))//先把Links节点下的Link分解出来，对每一个link节点都调用了构造函数
                 {
                     PromptLink link = new PromptLink(item);
                     this.thisLinks.Add(link);//把得到的每个Link对象加入到links链表里
@@ -147,7 +148,7 @@ namespace PRILATO.Common.XbrlMapping
             // truncated load.
             this.thisRole = ele.Attribute(role_Attribute).Value;
             this.thisPrompts = new List<PromptPrompt>();
-            foreach (XElement item in ele.Elements(PromptPrompt.prompt_XElement))
+            foreach (XElement item in ele.Elements().Where(e => e.Name.LocalName == PromptPrompt.prompt_XElement))
             {
                 this.thisPrompts.Add(new PromptPrompt(item));
             }
@@ -211,17 +212,17 @@ namespace PRILATO.Common.XbrlMapping
         public PromptPrompt(XElement ele)
         {
             // Both elementName and content children are required; a missing one throws here.
-            this.thisEleName = ele.Element(elementName_XElement).Value;
+            this.thisEleName = ele.Elements().FirstOrDefault(e => e.Name.LocalName == elementName_XElement).Value;
             // ToString keeps the element's own tags, so the text is reparsed as a small document
             // whose first child is this content element.
-            string cont = ele.Element(content_XElement).ToString();
+            string cont = ele.Elements().FirstOrDefault(e => e.Name.LocalName == content_XElement).ToString();
             XmlDocument xml = new XmlDocument();
             xml.LoadXml(cont);
             //无法直接通过innerText给文本赋值，因为其“归一化”之后，换行符等特殊内容都将被消除，只留下 空格\tab\回车，但换行也被视为空格，多个空格被吞掉只留下一个。
             this.thisContent = xml.FirstChild.InnerXml;
 
             this.thisCCIDs = new List<PromptCCIDS>();
-            foreach (XElement item in ele.Elements(PromptCCIDS.ccids_XElement))
+            foreach (XElement item in ele.Elements().Where(e => e.Name.LocalName == PromptCCIDS.ccids_XElement))
             {
                 this.thisCCIDs.Add(new PromptCCIDS(item));
             }
@@ -253,8 +254,16 @@ namespace PRILATO.Common.XbrlMapping
 
             //文本内容
             XElement cont = new XElement(ns + content_XElement);
-            // SetValue writes Content as text, so any markup in it is escaped rather than nested.
-            cont.SetValue(thisContent);
+            // Content is written as markup, as the reader takes it back; text that is not well
+            // formed is written escaped.
+            try
+            {
+                cont.Add(XElement.Parse("<r>" + thisContent + "</r>").Nodes());
+            }
+            catch (XmlException)
+            {
+                cont.SetValue(thisContent);
+            }
             prompt.Add(cont);
 
             //排除模型
@@ -302,7 +311,7 @@ namespace PRILATO.Common.XbrlMapping
             {
                 if (ele.Elements(cc_XElement) != null)
                 {
-                    foreach (XElement cc in ele.Elements(cc_XElement))
+                    foreach (XElement cc in ele.Elements().Where(e => e.Name.LocalName == cc_XElement))
                     {
                         // An empty cc element adds an empty string rather than being skipped.
                         this.thisCCIDs.Add(cc.Value);
