@@ -54,8 +54,9 @@ namespace ZalleLor
                 {
                     CommentModel cm = new CommentModel(comment, bookmarks, ccDic);
                     // RangeStart is -1 when the anchor is missing, and it stays 0 when the id has
-                    // neither known prefix. Only anchors that start after position 0 are shown.
-                    if (cm.RangeStart > 0)
+                    // neither known prefix. Only anchors with a known prefix are shown, including
+                    // those that start at position 0.
+                    if (cm.RangeStart > 0 || (cm.RangeStart == 0 && (comment.Id.StartsWith("Binding:") || comment.Id.StartsWith("Binding-CC:"))))
                     {
                         cm.PropertyChanged += Comment_PropertyChanged;
                         coms.Add(cm);
