@@ -75,8 +75,8 @@ namespace ZalleLor
                     // adds only to the total.
                     var builder = new StringBuilder();
                     builder.AppendFormat("共{0}处差异：", Diffs.Count);
-                    int missingCount = value.Count(d => d.DiffType == "增加");
-                    int overCount = value.Count(d => d.DiffType == "删除");
+                    int missingCount = value.Count(d => d.DiffType == "删除");
+                    int overCount = value.Count(d => d.DiffType == "增加");
                     int unmatchCount = value.Count(d => d.DiffType == "改变");
 
                     if (missingCount > 0) builder.AppendFormat("删除{0}处；", missingCount);
