@@ -33,7 +33,7 @@ namespace ZalleLor
             }
         }
 
-        private List<FlowItemModel> items;
+        private List<FlowItemModel> items = new List<FlowItemModel>();
         /// <summary>
         /// Set while this class changes Selected itself, so the handler ignores the PropertyChanged
         /// events that its own changes raise.
