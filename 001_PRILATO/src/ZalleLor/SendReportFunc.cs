@@ -94,6 +94,15 @@ namespace ZalleLor
                         #endregion
 
                     }
+                    catch (Exception ex)
+                    {
+                        LogHelper.LogErrMsg(ex);
+                        Invoke(dlg.Dispatcher, () =>
+                        {
+                            dlg.Finish = true;
+                            System.Windows.MessageBox.Show(ex.Message);
+                        });
+                    }
                     finally
                     {
                         // This must stay in finally. It undoes the ScreenUpdating = false set in
@@ -796,8 +805,9 @@ namespace ZalleLor
             try
             {
                 // No XML path or hash is passed because this path has no XBRL.
-                GarteLix.Addin.RibbonHandlers.ExportReport.ExportPdf(wordDoc,
-                    Path.Combine(xbrlFolder, wordDoc.Name.Remove(wordDoc.Name.LastIndexOf(".")) + ".pdf"), null, null);
+                if (GarteLix.Addin.RibbonHandlers.ExportReport.ExportPdf(wordDoc,
+                    Path.Combine(xbrlFolder, wordDoc.Name.Remove(wordDoc.Name.LastIndexOf(".")) + ".pdf"), null, null) != true)
+                    throw new Exception();
             }
             catch (Exception)
             {
