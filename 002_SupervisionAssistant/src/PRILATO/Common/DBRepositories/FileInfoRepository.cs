@@ -220,25 +220,31 @@ namespace PRILATO.Common.DBRepositories
             FILECONTENT.Init(dbConnectionPool2);
             FILEINFO.Init(dbConnectionPool2);
 
-            int skip = 0;
+            int skip;
+            lock (SyncRoot)
+            {
+                using (dbConnectionPool.GetConnection())
+                {
+                    skip = FILEINFO.Records.Count() - 1;
+                }
+            }
             int count = 0;
             int fixedCount = 0;
-            while (true)
+            while (skip >= 0)
             {
                 try
                 {
-                    // Reads pages of one row each, so a single unreadable entry loses only that
-                    // entry.
-                    var histories = Get(skip, 1);
-                    if (histories.Count == 0) break;
-                    // The offset is advanced as soon as the row is read, so a failure later in the
+                    // Reads pages of one row each, oldest first so the copies keep the entries'
+                    // order, and a single unreadable entry loses only that entry.
+                    // The offset is advanced before the row is read, so a failure anywhere in the
                     // step moves on to the next entry.
-                    skip++;
-                    var file = histories.First();
-                    var fileContent = GetFileContent(file.ContentId);
-                    // count holds entries whose content was read; fixedCount holds entries written
+                    // count holds entries attempted; fixedCount holds entries written
                     // to the new database.
                     count++;
+                    var histories = Get(skip--, 1);
+                    if (histories.Count == 0) { count--; continue; }
+                    var file = histories.First();
+                    var fileContent = GetFileContent(file.ContentId);
                     using (dbConnectionPool2.GetConnection())
                     {
                         int contentId = Convert.ToInt32(FILECONTENT.Records.InsertWithIdentity(() => new FILECONTENT()
