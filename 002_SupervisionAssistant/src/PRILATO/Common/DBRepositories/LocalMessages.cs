@@ -66,7 +66,7 @@ namespace PRILATO.Common.DBRepositories
 
                 // The empty-string default gives rows that already exist a non-null value for this
                 // Required column.
-                AddUpdateAction(typeof(LOCALMESSAGESUpdater), "alter table LocalMessages ADD TbConversationInfoSerialized varchar(max) DEFAULT ''");
+                AddUpdateAction(typeof(LOCALMESSAGESUpdater), "alter table LocalMessages ADD TbConversationInfoSerialized text DEFAULT ''");
 
             }
         }
