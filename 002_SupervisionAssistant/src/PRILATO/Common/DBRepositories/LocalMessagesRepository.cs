@@ -38,7 +38,7 @@ namespace PRILATO.Common.DBRepositories
         {
             using (dbConnectionPool.GetConnection())
             {
-                LOCALMESSAGES.Query("where UserID =" + userID);
+                LOCALMESSAGES.Records.Where(a => a.UserID == userID).Delete();
             }
         }
 
@@ -228,6 +228,7 @@ namespace PRILATO.Common.DBRepositories
                                 TbReadRecordSerialized = item.TbReadRecordSerialized,
                                 TbUserInfoSerialized = item.TbUserInfoSerialized,
                                 TbConversationInfoSerialized = item.TbConversationInfoSerialized,
+                                UpdateTime = item.UpdateTime,
                             },
                             i => new LOCALMESSAGES()
                             {
