@@ -39,8 +39,11 @@ namespace IxlaLix.ReportSystem.Common
         {
             using (DBConnection db = dbConnectionPool.GetConnection())
             {
-                // The match ignores case and the stored path takes the casing passed in.
-                return RECENTFILE.Records.Where(rcf => rcf.FilePath.Equals(recentFile.FileFullPath,StringComparison.OrdinalIgnoreCase))
+                // The match ignores case and a single matching path takes the casing passed in.
+                var rows = RECENTFILE.Records.Where(rcf => rcf.FilePath.Equals(recentFile.FileFullPath,StringComparison.OrdinalIgnoreCase));
+                if (rows.Count() > 1)
+                    return rows.Update(rcf => new RECENTFILE() { LastAccessTime = recentFile.LastAccessTime.ToString() }) != 0;
+                return rows
                     .Update(rcf => new RECENTFILE() { FilePath = recentFile.FileFullPath, LastAccessTime = recentFile.LastAccessTime.ToString() }) != 0;
             }
         }

@@ -68,10 +68,13 @@ namespace PRILATO.Common.DBRepositories
         {
             using (dbConnectionPool.GetConnection())
             {
-                // Paths match ignoring case, and the stored path is rewritten to the casing passed
-                // in.
-                int k = RECENTFILE.Records
-                .Where(t => string.Equals(t.FilePath, recentFile.FileFullPath, StringComparison.OrdinalIgnoreCase))
+                // Paths match ignoring case, and a single matching path is rewritten to the casing
+                // passed in.
+                var rows = RECENTFILE.Records
+                .Where(t => string.Equals(t.FilePath, recentFile.FileFullPath, StringComparison.OrdinalIgnoreCase));
+                if (rows.Count() > 1)
+                    return rows.Update(t => new RECENTFILE() { LastAccessTime = recentFile.LastAccessTime.ToString() }) != 0;
+                int k = rows
                 .Update(t => new RECENTFILE()
                 {
                     FilePath = recentFile.FileFullPath,

@@ -42,9 +42,12 @@ namespace PRILATO.Common.DBRepositories
 		{
 			using (dbConnectionPool.GetConnection())
 			{
-				// Matching ignores case, and the stored path then takes the caller's casing.
-				return RECENTFILE.Records
-					.Where(r => r.FilePath.Equals(recentFile.FileFullPath, StringComparison.OrdinalIgnoreCase))
+				// Matching ignores case, and a single matching path then takes the caller's casing.
+				var rows = RECENTFILE.Records
+					.Where(r => r.FilePath.Equals(recentFile.FileFullPath, StringComparison.OrdinalIgnoreCase));
+				if (rows.Count() > 1)
+					return rows.Update(r => new RECENTFILE { LastAccessTime = recentFile.LastAccessTime.ToString() }) != 0;
+				return rows
 					.Update(r => new RECENTFILE
 					{
 						FilePath = recentFile.FileFullPath,
