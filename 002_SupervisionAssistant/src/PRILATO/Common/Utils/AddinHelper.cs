@@ -25,17 +25,18 @@ namespace PRILATO.Common.Utils
             }
 
             // /s stops regsvr32 from showing message boxes, so failure is seen only through the
-            // exit code. Redirecting the streams requires UseShellExecute to be false.
+            // exit code. The shell is used so that the runas verb takes effect, so no stream is
+            // redirected.
             var processStartInfo = new ProcessStartInfo()
             {
                 Verb = "runas",
                 FileName = regSvr32,
                 Arguments = "/s \"" + dllPath + "\"",
                 WindowStyle = ProcessWindowStyle.Normal,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                RedirectStandardInput = true,
-                UseShellExecute = false,
+                RedirectStandardOutput = false,
+                RedirectStandardError = false,
+                RedirectStandardInput = false,
+                UseShellExecute = true,
                 CreateNoWindow = true,
                 ErrorDialog = false
             };
@@ -48,9 +49,9 @@ namespace PRILATO.Common.Utils
             // checked.
             p.WaitForExit();
 
-            var stdout = p.StandardOutput;
+            var stdout = processStartInfo.RedirectStandardOutput ? p.StandardOutput : null;
 
-            var stderr = p.StandardError.ReadToEnd();
+            var stderr = processStartInfo.RedirectStandardError ? p.StandardError.ReadToEnd() : string.Empty;
 
 
             if (p.ExitCode != 0)
@@ -82,10 +83,10 @@ namespace PRILATO.Common.Utils
                 FileName = regSvr32,
                 Arguments = "/u /s \"" + dllPath + "\"",
                 WindowStyle = ProcessWindowStyle.Normal,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                RedirectStandardInput = true,
-                UseShellExecute = false,
+                RedirectStandardOutput = false,
+                RedirectStandardError = false,
+                RedirectStandardInput = false,
+                UseShellExecute = true,
                 CreateNoWindow = true,
                 ErrorDialog = false
             };
@@ -96,9 +97,9 @@ namespace PRILATO.Common.Utils
 
             p.WaitForExit();
 
-            var stdout = p.StandardOutput;
+            var stdout = processStartInfo.RedirectStandardOutput ? p.StandardOutput : null;
 
-            var stderr = p.StandardError.ReadToEnd();
+            var stderr = processStartInfo.RedirectStandardError ? p.StandardError.ReadToEnd() : string.Empty;
 
 
             if (p.ExitCode != 0)
