@@ -213,12 +213,15 @@ namespace SupervisionAssistant
         private void FsWatcher_Changed(object sender, FileSystemEventArgs e)
         {
             var fileName = PathHelper.NormalizePath(e.FullPath);
-            if (watchingFiles.ContainsKey(fileName) && !threadDic.ContainsKey(fileName))
+            lock (watchingFiles)
             {
-                //文件被修改后关闭，创建上传任务
-                CreateUploadTaskWhenFileClosed(fileName);
+                if (watchingFiles.ContainsKey(fileName) && !threadDic.ContainsKey(fileName))
+                {
+                    //文件被修改后关闭，创建上传任务
+                    CreateUploadTaskWhenFileClosed(fileName);
+                }
+                App.LogHelper.LogDebugMsg("FsWatcher_Changed", e.FullPath, watchingFiles.ContainsKey(fileName), threadDic.ContainsKey(fileName));
             }
-            App.LogHelper.LogDebugMsg("FsWatcher_Changed", e.FullPath, watchingFiles.ContainsKey(fileName), threadDic.ContainsKey(fileName));
         }
 
         /// <summary>
@@ -239,10 +242,14 @@ namespace SupervisionAssistant
         {
             Thread thread = new Thread(CreateUploadTaskWhenFileClosed)
             {
-                Name = "WaitFileClosedToCreateUploadTask"
+                Name = "WaitFileClosedToCreateUploadTask",
+                IsBackground = true
             };
+            lock (watchingFiles)
+            {
+                threadDic[file] = thread;
+            }
             thread.Start(file);
-            threadDic[file] = thread;
 
             Thread.Sleep(0);
             App.LogHelper.LogDebugMsg("FileMonitorViewModel.CreateUploadTaskWhenFileClosed", file);
@@ -266,7 +273,13 @@ namespace SupervisionAssistant
                 if (WinAPI.IsFileOpened(file) == false)
                 {
                     var filePath = PathHelper.NormalizePath(file);
-                    if (watchingFiles.TryGetValue(filePath, out int processId))
+                    int processId;
+                    bool watched;
+                    lock (watchingFiles)
+                    {
+                        watched = watchingFiles.TryGetValue(filePath, out processId);
+                    }
+                    if (watched)
                     {
                         //在偶尔的情况下，WinAPI.IsFileOpened，会认为文件已关闭，
                         //从而提示用户是否上传文件
@@ -516,7 +529,10 @@ namespace SupervisionAssistant
             }
             if (string.Equals(task.Task.EditFlag, "true", StringComparison.OrdinalIgnoreCase))
             {
-                watchingFiles.Add(filePath, 0); //后面文件打开后会再改为具体的值
+                lock (watchingFiles)
+                {
+                    watchingFiles.Add(filePath, 0); //后面文件打开后会再改为具体的值
+                }
                 App.LogHelper.LogDebugMsg("加入监控", task.Task.LocalFullPath);
             }
 
@@ -530,9 +546,12 @@ namespace SupervisionAssistant
                 WinAPI.SetNoTopmost(process.MainWindowHandle);
                 WinAPI.SetForegroundWindow(process.MainWindowHandle);
 
-                if (watchingFiles.ContainsKey(filePath))
+                lock (watchingFiles)
                 {
-                    watchingFiles[filePath] = process.Id;
+                    if (watchingFiles.ContainsKey(filePath))
+                    {
+                        watchingFiles[filePath] = process.Id;
+                    }
                 }
             }
             catch (Exception ex)
