@@ -52,7 +52,8 @@ namespace GarteLix
                 }
                 catch
                 {
-                    System.Diagnostics.Process.Start("mailto:support@report.example");
+                    Clipboard.Clear();
+                    Clipboard.SetText("support@report.example");
                 }
             }
             else
