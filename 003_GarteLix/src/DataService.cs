@@ -715,9 +715,10 @@ namespace GarteLix
                     }
                     catch (Exception exc)
                     {
-                        if (exc.InnerException is System.Net.WebException && remainRetryTimes > 0)
+                        if ((exc is System.Net.WebException || exc.InnerException is System.Net.WebException) && remainRetryTimes > 0)
                         {
                             this.SwithUrlIndex();
+                            client.SetBaseUri(ServiceUrl);
                             remainRetryTimes--;
                         }
                         else

@@ -55,6 +55,8 @@ namespace ServiceStack
         }
 
         public string BaseUri { get; set; }
+
+        public void SetBaseUri(string baseUri) => BaseUri = baseUri;
         public string UserName { get; set; }
         public string Password { get; set; }
         public bool AlwaysSendBasicAuthHeader { get; set; }

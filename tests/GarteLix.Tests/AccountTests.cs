@@ -83,5 +83,20 @@ namespace GarteLix.Tests
                 Assert.True(Call.Await<bool>(cb => ds.UserNameExists("user@example.com", cb)));
             }, server);
         }
+
+        [Fact]
+        public void TicketLogIn_WithTheFirstHostDown_SucceedsOnTheNextHost()
+        {
+            Sandbox.Run((folder, root) =>
+            {
+                Register(root);
+                var failover = new DataService(new[] { "127.0.0.1:1", AppConfig.ServerUrls[0] });
+                MSG.UserInfo info;
+                Guid ticket;
+                failover.UserLoginSync("user@example.com", "pwd1", 5, out info, out ticket);
+                Assert.NotEqual(Guid.Empty, ticket);
+                Assert.Equal("13800000001", info.PhoneNumber);
+            }, server);
+        }
     }
 }
