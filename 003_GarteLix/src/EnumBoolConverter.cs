@@ -31,7 +31,7 @@ namespace GarteLix
                 return DependencyProperty.UnsetValue;
             }
 
-            if (!Enum.IsDefined(value.GetType(), value))
+            if (value == null || !Enum.IsDefined(value.GetType(), value))
                 return DependencyProperty.UnsetValue;
 
             Object parameterValue =
@@ -49,6 +49,9 @@ namespace GarteLix
             {
                 return DependencyProperty.UnsetValue;
             }
+
+            if (value is bool && !(bool)value)
+                return System.Windows.Data.Binding.DoNothing;
 
             return Enum.Parse(targetType, check);
         }
