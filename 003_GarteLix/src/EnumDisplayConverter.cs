@@ -31,7 +31,7 @@ namespace GarteLix
                     return value.ToString();
                 }
                 DisplayAttribute desc = attribs[0] as DisplayAttribute;
-                return desc.Description; ;
+                return desc.Description ?? desc.Name ?? value.ToString();
             }
 
             return DependencyProperty.UnsetValue;
@@ -47,7 +47,7 @@ namespace GarteLix
                 foreach (FieldInfo fieldinfo in fields)
                 {
                     DisplayAttribute[] attribs = (DisplayAttribute[])fieldinfo.GetCustomAttributes(typeof(DisplayAttribute), false);
-                    if (attribs.Length > 0 && attribs[0].Name == valuenames)
+                    if (attribs.Length > 0 && (attribs[0].Description == valuenames || attribs[0].Name == valuenames))
                     {
                         return fieldinfo.GetValue(fieldinfo.Name);
                     }
