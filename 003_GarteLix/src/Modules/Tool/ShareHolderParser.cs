@@ -157,7 +157,7 @@ namespace GarteLix.Modules.Tool
             Match matEnd = Regex.Match(txt, @"持续价值回报预案|5.6.4派息|5.6.3股份回购|5.6.2现金分红|5.6.1分红政策|5.5违规担保情况|5.4违规对外担保情况|5.3非经营性资金占用及清偿情况");
             if (matStart.Success && matEnd.Success)
             {
-                int start = matStart.Groups[1].Index;
+                int start = matStart.Index;
                 // The character just before the heading is excluded from txtGOr.
                 int end = matEnd.Index - 1;
                 // When the end is not after the start, the page adds nothing.
@@ -188,12 +188,12 @@ namespace GarteLix.Modules.Tool
                                 // Row labels are pageIndex * 10 + i, so each page is assumed to
                                 // hold at most 10 rows. For example, the third row on page index 2
                                 // is 23. The same number identifies the row in errorResult.
-                                indexChap1 = txtGOr.IndexOf(@"\d+\." + (pageIndex * 10 + i) + @"\.\d+") + 2;
+                                indexChap1 = IndexOfPattern(txtGOr, @"\d+\." + (pageIndex * 10 + i) + @"\.\d+") + 2;
                             }
 
                             if (i != num)
                             {
-                                indexChap2 = txtGOr.IndexOf(@"\d+\." + (pageIndex * 10 + i + 1) + @"\.\d+");
+                                indexChap2 = IndexOfPattern(txtGOr, @"\d+\." + (pageIndex * 10 + i + 1) + @"\.\d+");
                             }
 
                             string output = txtGOr.Substring(indexChap1, indexChap2 - indexChap1);
@@ -257,12 +257,12 @@ namespace GarteLix.Modules.Tool
 
                             if (i != 1)
                             {
-                                indexChap1 = txtGOr.IndexOf(@"\d+\." + (pageIndex * 10 + i) + @"\.\d+") + 2;
+                                indexChap1 = IndexOfPattern(txtGOr, @"\d+\." + (pageIndex * 10 + i) + @"\.\d+") + 2;
                             }
 
                             if (i != num)
                             {
-                                indexChap2 = txtGOr.IndexOf(@"\d+\." + (pageIndex * 10 + i + 1) + @"\.\d+");
+                                indexChap2 = IndexOfPattern(txtGOr, @"\d+\." + (pageIndex * 10 + i + 1) + @"\.\d+");
                                 if (indexChap2 == -1)
                                 {
                                     indexChap2 = txtGOr.Length - 1;
@@ -571,13 +571,13 @@ namespace GarteLix.Modules.Tool
                 {
 
                     var fixPrecent = cols[2].Replace("公告编号", "");
-                    if (IsPartSN(cols[1]) && IsLetterOrNumber(cols[3]))
+                    if (IsPartSN(cols[1]) && IsLetterOrNumber(cols[3]) && fixPrecent.Contains("本公司"))
                     {
                         var frontFix = cols.ToList();
                         frontFix.RemoveAt(2);
                        
-                        // Column 2 must contain "本公司"; otherwise IndexOf returns -1 and Substring
-                        // throws ArgumentOutOfRangeException.
+                        // This branch runs only when column 2 contains "本公司", where it is
+                        // split.
                         int index = fixPrecent.IndexOf("本公司");
                         frontFix.Insert(2, fixPrecent.Substring(0,index));
                         frontFix.Insert(3, fixPrecent.Substring(index));
@@ -603,17 +603,18 @@ namespace GarteLix.Modules.Tool
                     if (IsPartSN(cols[1]) && IsLetterOrNumber(cols[3])
                         && IsPartSN(cols[6].Replace("限公司", ""))
                         && IsPartSN(cols[9].Replace("本公司", "").Replace("限公司", ""))
+                        && fixPrecent.Contains("本公司")
                         )
                     {
                         var frontFix = cols.ToList();
                         frontFix.RemoveAt(2);
 
-                        // The same precondition applies: column 2 must contain "本公司".
+                        // The same holds here: this branch runs only when column 2 contains "本公司".
                         int index = fixPrecent.IndexOf("本公司");
                         frontFix.Insert(2, fixPrecent.Substring(0, index));
                         frontFix.Insert(3, fixPrecent.Substring(index));
-                        frontFix.RemoveAt(8);
                         frontFix.RemoveAt(9);
+                        frontFix.RemoveAt(8);
                         frontFix.Insert(8,cols[7]+cols[8]);
                         return CsvTextLine(frontFix);
                     }
@@ -699,6 +700,12 @@ namespace GarteLix.Modules.Tool
         private bool IsPartSN(string str)
         {
             return Regex.Match(str, @"\d+").Success;
+        }
+
+        private int IndexOfPattern(string text, string pattern)
+        {
+            Match m = Regex.Match(text, pattern);
+            return m.Success ? m.Index : -1;
         }
 
         /// <summary>
