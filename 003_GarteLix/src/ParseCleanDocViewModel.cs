@@ -299,6 +299,8 @@ namespace GarteLix
                     List<DocumentFormat.OpenXml.Packaging.CustomXmlPart> xmlParts = wordprocessingDocument.MainDocumentPart.CustomXmlParts.ToList();
                     foreach (DocumentFormat.OpenXml.Packaging.CustomXmlPart part in xmlParts)
                     {
+                        if (part.CustomXmlPropertiesPart == null)
+                            continue;
                         // A part is recognised only by a schema reference whose "uri" attribute
                         // equals one of the two namespaces. If several parts match the same
                         // namespace, the last one read wins.
@@ -347,9 +349,10 @@ namespace GarteLix
                 }
                 catch (Exception)
                 {
+                    MessageBox.Show(view, "启动数据文档失败，数据文档中可能包含了内部数据或配置信息，请重新获取数据文档");
                 }
             }
-            return true;
+            return false;
         }
 
         #endregion
