@@ -116,6 +116,8 @@ namespace GarteLix
             var runningInstances = Process.GetProcessesByName(processName);
             foreach (var item in runningInstances)
             {
+                if (item.Id == currentProcess.Id)
+                    continue;
                 return item;
             }
             return null;
