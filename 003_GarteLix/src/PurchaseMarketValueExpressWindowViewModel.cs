@@ -69,7 +69,7 @@ namespace GarteLix
                         this.AllProducts.First().IsSelected = true;
                     }
                 }
-                else
+                else if (ex != null)
                 {
                     MessageBox.Show(this.view, ex.Message);
                 }
