@@ -21,6 +21,7 @@ namespace GarteLix
         private System.Threading.Tasks.Task newReportSearchThread;
         private bool threadStop1 = false;
         private bool threadStop2 = false;
+        private int runGeneration = 0;
 
         private static ReportNoticeManager instance;
         private static object syncObj = new object();
@@ -66,10 +67,11 @@ namespace GarteLix
                 if (GlobalContext.Instance.UserInfo != null && !string.IsNullOrEmpty(GlobalContext.Instance.UserInfo.SymbolCode)
                     && int.Parse(GlobalContext.Instance.UserInfo.SymbolCode) > 0 && newReportNoticeThread == null)
                 {
-                    newReportNoticeThread = new System.Threading.Tasks.Task(NewReportNotice);
-                    newReportNoticeThread.Start();
                     threadStop1 = false;
                     threadStop2 = false;
+                    int gen = System.Threading.Interlocked.Increment(ref runGeneration);
+                    newReportNoticeThread = new System.Threading.Tasks.Task(() => NewReportNotice(gen));
+                    newReportNoticeThread.Start();
                     App.LogHelper.LogInfoMsg("开启公告通知线程");
                     if (NPNWC == null)
                     {
@@ -84,9 +86,10 @@ namespace GarteLix
                 {
                     if (newReportNoticeThread != null)
                     {
-                        // Stopping only raises the flag and drops the reference. The notice loop
-                        // notices it within about a second.
+                        // Stopping raises the flag, advances the run number and drops the reference.
+                        // The notice loop notices it within about a second.
                         threadStop1 = true;
+                        System.Threading.Interlocked.Increment(ref runGeneration);
                         newReportNoticeThread = null;
                         App.LogHelper.LogInfoMsg("关闭公告通知线程");
                     }
@@ -105,6 +108,7 @@ namespace GarteLix
                 if (newReportNoticeThread != null)
                 {
                     threadStop1 = true;
+                    System.Threading.Interlocked.Increment(ref runGeneration);
                     newReportNoticeThread = null;
                     App.LogHelper.LogInfoMsg("未能开启公告通知线程");
                 }
@@ -121,27 +125,31 @@ namespace GarteLix
         /// 新条目监视线程
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void NewReportNotice()
+        private void NewReportNotice(int myGen)
         {
             #region 初始化
             // Closes any pop-ups left over from an earlier run before the search task starts.
-            foreach (NewReportNoticeWindowInfo thisNPNWI in NPNWIList)
+            Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                if (thisNPNWI.NPNW != null)
+                foreach (NewReportNoticeWindowInfo thisNPNWI in NPNWIList)
                 {
-                    try { thisNPNWI.NPNW.Close(); }
-                    catch { }
+                    if (thisNPNWI.NPNW != null)
+                    {
+                        thisNPNWI.NPNW.Closed -= NPNW_Closed;
+                        try { thisNPNWI.NPNW.Close(); }
+                        catch { }
+                    }
                 }
-            }
-            NPNWIList.Clear();
+                NPNWIList.Clear();
+            }));
             #endregion
 
-            newReportSearchThread = new System.Threading.Tasks.Task(NewReportSearch);
+            newReportSearchThread = new System.Threading.Tasks.Task(() => NewReportSearch(myGen));
             newReportSearchThread.Start();
 
             while (true)
             {
-                if (threadStop1)
+                if (threadStop1 || myGen != System.Threading.Thread.VolatileRead(ref runGeneration))
                 {
                     break;
                 }
@@ -217,11 +225,11 @@ namespace GarteLix
         /// 搜索线程
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void NewReportSearch()
+        private void NewReportSearch(int myGen)
         {
             while (true)
             {
-                if (threadStop2)
+                if (threadStop2 || myGen != System.Threading.Thread.VolatileRead(ref runGeneration))
                 {
                     break;
                 }
