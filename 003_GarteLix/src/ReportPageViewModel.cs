@@ -330,7 +330,8 @@ namespace GarteLix
         {
             // Runs on its own thread. Each file has its own try, so one unreadable document does
             // not stop the rest.
-            foreach (var file in ReportRecords)
+            var records = (List<FileHistoryModel>)view.Dispatcher.Invoke(new Func<List<FileHistoryModel>>(() => ReportRecords.ToList()));
+            foreach (var file in records)
             {
                 try
                 {
