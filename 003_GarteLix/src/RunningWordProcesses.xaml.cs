@@ -109,7 +109,7 @@ namespace GarteLix
                 // loop.
                 bool ret = this.stopEvent.WaitOne(2000);
                 if (ret) return;
-                var processes = this.DG.ItemsSource as ObservableCollection<Process>;
+                var processes = this.Dispatcher.Invoke(new Func<object>(() => this.DG.ItemsSource)) as ObservableCollection<Process>;
                 if (processes != null)
                 {
                     var processesToRemove = new List<Process>();
