@@ -285,6 +285,7 @@ namespace GarteLix
             catch//服务器上传失败
             {
                 MessageBox.Show(view, "服务器连接失败，请确认网络连接");
+                return;
             }
 
             //再上传至主站
