@@ -392,7 +392,7 @@ namespace GarteLix
                     }
                 }
                 SearchResults = results;
-                TotalCount = ans.response.numFound;
+                TotalCount = ans.response != null ? ans.response.numFound : 0;
             }
 
             // The result view is shown even after a failed request, with the previous results and
