@@ -164,12 +164,12 @@ namespace GarteLix
 		private static extern short RegisterClassEx(WNDCLASSEX lpWndClass);
 
 		[DllImport("user32.dll", EntryPoint = "DefWindowProcW", CharSet = CharSet.Unicode)]
-		private static extern int DefWindowProc(IntPtr hWnd, int Msg, int wParam, int lParam);
+		private static extern IntPtr DefWindowProc(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
 
 		[DllImport("user32.dll", EntryPoint = "LoadCursorW", CharSet = CharSet.Unicode)]
 		private static extern IntPtr LoadCursor(IntPtr hInstance, IntPtr lpCursorName);
 
-		private delegate int WindowProc(IntPtr hWnd, int Msg, int wParam, int lParam);
+		private delegate IntPtr WindowProc(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
 
 		[DllImport("kernel32.dll")]
 		static extern IntPtr CopyMemory(IntPtr destination, IntPtr source, uint length);
@@ -427,7 +427,7 @@ namespace GarteLix
 						throw new Exception("Fail to lock bitmap buffer.");
 					}
 
-					IntPtr pixel_buf = (IntPtr)((int)bmp_buffer
+					IntPtr pixel_buf = (IntPtr)((long)bmp_buffer
 						+ Marshal.SizeOf(typeof(BITMAPINFOHEADER)));
 
 					ZeroMemory(bmp_buffer, Marshal.SizeOf(typeof(BITMAPINFOHEADER)));
@@ -494,7 +494,7 @@ namespace GarteLix
 			try
 			{
 				path = System.IO.Path.GetFullPath(path);
-				using (var fs = new System.IO.FileStream(path, System.IO.FileMode.Open))
+				using (var fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 				{
 					// CreateStreamOnHGlobal needs movable memory.
 					IntPtr hglobal = GlobalAlloc(0x2, (uint)fs.Length);
