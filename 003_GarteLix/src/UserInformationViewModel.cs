@@ -181,7 +181,7 @@ namespace GarteLix
                 ContactPerson = this.Contact.Trim(),
                 PhoneNumber = this.CellphoneNumber,
                 UserName = this.UserName,
-                StockCode = this.SymbolCode.Trim(),                
+                StockCode = this.SymbolCode != null ? this.SymbolCode.Trim() : null,
             };
             if(this.SelectedBrokerInfo != null)
             {
