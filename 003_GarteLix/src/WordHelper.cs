@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 
@@ -22,7 +23,7 @@ namespace GarteLix
 				{
 					foreach (NetOffice.WordApi.Application application in activeInstances)
 					{
-						if (double.Parse(application.Version) >= 12.0)
+						if (double.Parse(application.Version, CultureInfo.InvariantCulture) >= 12.0)
 						{
 							WordHelper.EnableAddIn(application.Version);
 							if (WordHelper.IsAddInConnected(application))
@@ -39,7 +40,7 @@ namespace GarteLix
 				application = new NetOffice.WordApi.Application();
 				// An instance below 12.0, or one without the add-in, is quit before the
 				// install-folder fallback runs.
-				if (double.Parse(application.Version) < 12.0)
+				if (double.Parse(application.Version, CultureInfo.InvariantCulture) < 12.0)
 				{
 					application.Quit();
 					App.LogHelper.LogWarnMsg(e5d1OZESgxkHKTAiuF.eqqrt5LE3cVaS2s6Kr.e8Z2cyNK3(29890), new object[0]);
@@ -66,9 +67,13 @@ namespace GarteLix
 						// Here EnableAddIn gets the mapped version string, while the other calls
 						// pass application.Version.
 						WordHelper.EnableAddIn(WinHelper.GetMappedOfficeVersion(version));
-						Process.Start(text);
+						Process process = Process.Start(text);
+						if (process != null)
+						{
+							process.WaitForInputIdle();
+						}
 						NetOffice.WordApi.Application application3 = NetOffice.WordApi.Application.GetActiveInstance(false);
-						if (application3 != null && double.Parse(application3.Version) >= 12.0 && WordHelper.IsAddInConnected(application3))
+						if (application3 != null && double.Parse(application3.Version, CultureInfo.InvariantCulture) >= 12.0 && WordHelper.IsAddInConnected(application3))
 						{
 							return application3;
 						}
@@ -86,9 +91,13 @@ namespace GarteLix
 					if (System.IO.File.Exists(text2))
 					{
 						WordHelper.EnableAddIn(WinHelper.GetMappedOfficeVersion(version));
-						Process.Start(text2);
+						Process process2 = Process.Start(text2);
+						if (process2 != null)
+						{
+							process2.WaitForInputIdle();
+						}
 						NetOffice.WordApi.Application application4 = NetOffice.WordApi.Application.GetActiveInstance(false);
-						if (application4 != null && double.Parse(application4.Version) >= 12.0 && WordHelper.IsAddInConnected(application4))
+						if (application4 != null && double.Parse(application4.Version, CultureInfo.InvariantCulture) >= 12.0 && WordHelper.IsAddInConnected(application4))
 						{
 							return application4;
 						}
@@ -180,7 +189,7 @@ namespace GarteLix
 			{
 				return false;
 			}
-			double num = double.Parse(app.Version);
+			double num = double.Parse(app.Version, CultureInfo.InvariantCulture);
 			if (num <= 12.0)
 			{
 				return false;
