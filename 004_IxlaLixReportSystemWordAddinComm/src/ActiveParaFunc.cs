@@ -24,6 +24,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             ImportXbrlFunc.IsImportingXbrl = true;
             var application = wordDoc.Application;
             application.ScreenUpdating = false;
+            try
+            {
             new XbrlInfo(wordDoc);
 
             // Every non-hidden bookmark is emptied first, so the loop below refills all of them.
@@ -77,7 +79,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     if (String.IsNullOrEmpty(bookmark.Range.Text))
                     {
                         bookmark.Range.Text = "NULL";
-                        bookmark.End = bookmark.End + 16;
+                        bookmark.End = bookmark.End + "NULL".Length;
                     }
 
                 }
@@ -94,8 +96,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     }
                 }
             }
+            }
+            finally
+            {
             application.ScreenUpdating = true;
             ImportXbrlFunc.IsImportingXbrl = false;
+            }
         }
 
         private static void ClearDocBookmarkRange(Document wordDoc)
@@ -175,8 +181,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             bool flag = true;
             Range bookMarkRange = bookMark.Range;
-            // The range is captured before End is widened. End is narrowed back only when
-            // insertion and merging both succeed.
+            // The range is captured before End is widened. End is narrowed back afterwards,
+            // whether or not insertion succeeds.
             bookMark.End += 1;
             
             try
@@ -187,12 +193,15 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 using (new ProcessTimer(LogHelperLocator.LogHelper, "Combine XBRL.", 0))
                 CombineWordCustomXml(bookMark.Range.Document, fileName);
                 
-                bookMark.End -= 1;
             }
             catch (Exception ex)
             {
                 LogHelperLocator.LogHelper.LogErrMsg(ex);
                 flag = false;
+            }
+            finally
+            {
+                bookMark.End -= 1;
             }
             return flag;
         }
@@ -247,6 +256,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             {
                 TupleMapping newMap = map;
                 newMap.Id = (Convert.ToInt32(map.Id) + maxID).ToString();
+                if (!string.IsNullOrWhiteSpace(map.TupleId))
+                {
+                    newMap.TupleId = (Convert.ToInt32(map.TupleId) + maxID).ToString();
+                }
 
                 thisMapping.TupleMappings.Add(newMap);
             }
