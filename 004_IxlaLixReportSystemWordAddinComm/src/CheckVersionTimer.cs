@@ -84,10 +84,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             if (File.Exists(str))
             {
                 XmlDocument localWordxmlDocument = new XmlDocument();
-                localWordxmlDocument.Load(str);
                 string WordNewiss = "";
                 try
                 {
+                    localWordxmlDocument.Load(str);
                     WordNewiss = localWordxmlDocument.SelectSingleNode("Addins/Addin/iss").InnerText;
                     // The suffix is appended as is, so the iss value must end with a separator for
                     // the URL to be valid.
@@ -96,10 +96,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 catch
                 {
                 }
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(WordNewiss);
                 string inContent = "";
                 try
                 {
+                    HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(WordNewiss);
                     using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
                     {
                         using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream()))
@@ -110,7 +110,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             {
                                 inContent = streamReader.ReadLine();
                             }
-                            Regex regex = new Regex("(?<=<version>)(.|\n)*?(?=</version>)");
+                            Regex regex = new Regex("<version>(.|\n)*?<(?=/version>)");
                             inContent = regex.Match(inContent).Value.Remove(0, 9);
                             inContent = inContent.Remove(inContent.Count() - 1);
                         }
