@@ -145,7 +145,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             Document arg = null;
             try
             {
-                arg = taskPaneVisibleDic.Keys.FirstOrDefault(k => k == wordDoc);
+                arg = taskPaneVisibleDic.Keys.FirstOrDefault(k => { try { return k == wordDoc; } catch { return false; } });
             }
             catch
             {
@@ -260,7 +260,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             var key = item.Key.Document;
                             foreach (var item2 in taskPaneVisibleDic)
                             {
-                                if (item2.Key == key)
+                                bool same = false;
+                                try { same = item2.Key == key; } catch { }
+                                if (same)
                                 {
                                     taskPaneVisibleDic[item2.Key] = CustomTaskPaneInst.Visible;
                                     break;

@@ -119,7 +119,7 @@ namespace ZalleLor
 
             try
             {
-                visibleWordDoc = taskPaneVisibleDic.Keys.FirstOrDefault(k => k == wordDoc);
+                visibleWordDoc = taskPaneVisibleDic.Keys.FirstOrDefault(k => { try { return k == wordDoc; } catch { return false; } });
             }
             catch { }
 
@@ -215,7 +215,9 @@ namespace ZalleLor
                             // 这里更新dictionary
                             foreach (var kvp in taskPaneVisibleDic)
                             {
-                                if (kvp.Key == dummyDoc)
+                                bool same = false;
+                                try { same = kvp.Key == dummyDoc; } catch { }
+                                if (same)
                                 {
                                     taskPaneVisibleDic[kvp.Key] = CustomTaskPaneInst.Visible;
                                     break;
