@@ -59,9 +59,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     CommentModel cm = new CommentModel( comment, bookmarks, ccDic);
 
-                    // A lost anchor gives -1, and an id with neither prefix or an anchor at
-                    // position 0 gives 0; such comments stay out of the panel but remain stored.
-                    if (cm.RangeStart > 0)
+                    // A lost anchor gives -1, and an id with neither prefix gives 0; such comments
+                    // stay out of the panel but remain stored. An anchor at position 0 is shown.
+                    if (cm.RangeStart > 0 || (cm.RangeStart == 0 && (comment.Id.StartsWith("_") || comment.Id.StartsWith(WordHelper.CC_PRE))))
                     {
                         cm.PropertyChanged += Comment_PropertyChanged;
                         cmlist.Add(cm);

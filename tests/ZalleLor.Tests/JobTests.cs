@@ -241,5 +241,31 @@ namespace ZalleLor.Tests
             using (var doc = SpreadsheetDocument.Open(xlsx, false))
                 return doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<Cell>().ToDictionary(c => c.CellReference.Value, c => (Cell)c.CloneNode(true));
         }
+
+        [Fact]
+        public void Comments_AtTheStartOfTheDocument_AreListedByThePane()
+        {
+            Sandbox.Run((folder, root) =>
+            {
+                var app = new Application();
+                var doc = app.Documents.Add();
+                doc.Content.Text = "营业收入增长较快。";
+                doc.Range(0, 4).Select();
+                var addin = new AddinWithPanes();
+                addin.Connect(app);
+                Assert.Null(addin.ConnectionError);
+
+                addin.InvokeRibbonCallback("Btn_AddComment_Click", "Btn_AddComment");
+                var comment = Assert.Single(CommentInfo.GetCommentInfo(doc).Comments);
+                Assert.Equal(0, doc.Bookmarks[comment.Id].Range.Start);
+
+                string file = Path.Combine(folder, "commented.docx");
+                doc.SaveAs(file);
+                doc.Close();
+                var reopened = app.Documents.Open(file);
+                addin.InvokeRibbonCallback("Btn_ShowComments_Click", "Btn_ShowComments", true);
+                Assert.Equal(comment.Id, addin.Pane<CommentsPane>(reopened).Model.Comments.Single().Comment.Id);
+            });
+        }
     }
 }
