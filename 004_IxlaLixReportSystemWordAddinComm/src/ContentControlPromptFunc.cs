@@ -265,10 +265,10 @@ using NetOffice.OfficeApi.Enums;
                 {
                     var element = ts.GetElement(map.GetEleNameFromCCid(contentControl.ID));                    
                     var thisMaping = map.FindMappingByCC(contentControl.ID);
-                    string thisCCid = thisMaping.CCid;
+                    string thisCCid = thisMaping != null ? thisMaping.CCid : "";
                     // An element mapped to a single control drops the id, so id-restricted
                     // guidance is not filtered out for it.
-                    if(map.FindMappingByEleName(thisMaping.EleName).Count==1)
+                    if(thisMaping != null && map.FindMappingByEleName(thisMaping.EleName).Count==1)
                     {
                         thisCCid = "";
                     }
