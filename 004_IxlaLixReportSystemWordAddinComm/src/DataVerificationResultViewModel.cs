@@ -997,14 +997,14 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     {
                         if (year > 0)
                         {
-                            context = context.Split('_')[2].Replace("&D", year.ToString())
+                            context = context.Split('_')[1].Replace("&D", year.ToString())
                                                     .Replace("&Y", (year - 1).ToString())
                                                     .Replace("&S", (year - 2).ToString())
                                                     .Replace("&A", "");
                         }
                         else
                         {
-                            context = context.Split('_')[2].Replace("&D", "B0002")
+                            context = context.Split('_')[1].Replace("&D", "B0002")
                                                     .Replace("&Y", "B0004")
                                                     .Replace("&S", "B0008")
                                                     .Replace("&A", "");
