@@ -254,13 +254,20 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             {
                                 foreach (var peneVisible in taskPaneVisibleDic)
                                 {
-                                    if (peneVisible.Key == doc)
+                                    try
                                     {
-                                        // Copies a visibility change made in the pane itself, such
-                                        // as closing it, back into the map, then refreshes the
-                                        // ribbon.
-                                        taskPaneVisibleDic[peneVisible.Key] = CustomTaskPaneInst.Visible;
-                                        break;
+                                        if (peneVisible.Key == doc)
+                                        {
+                                            // Copies a visibility change made in the pane itself, such
+                                            // as closing it, back into the map, then refreshes the
+                                            // ribbon.
+                                            taskPaneVisibleDic[peneVisible.Key] = CustomTaskPaneInst.Visible;
+                                            break;
+                                        }
+                                    }
+                                    catch
+                                    {
+                                        continue;
                                     }
                                 }
 

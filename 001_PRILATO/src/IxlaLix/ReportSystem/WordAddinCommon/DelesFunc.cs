@@ -220,10 +220,17 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                                 foreach (var item2 in taskPaneVisibleDic)
                                 {
-                                    if (item2.Key == wordDoc)
+                                    try
                                     {
-                                        taskPaneVisibleDic[item2.Key] = CustomTaskPaneInst.Visible;
-                                        break;
+                                        if (item2.Key == wordDoc)
+                                        {
+                                            taskPaneVisibleDic[item2.Key] = CustomTaskPaneInst.Visible;
+                                            break;
+                                        }
+                                    }
+                                    catch
+                                    {
+                                        continue;
                                     }
                                 }
                                 wordAddin.RibbonUI.Invalidate();
