@@ -25,9 +25,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             this.DiffType = GetDiffTypeString(itemDiff.DiffType);
             this.ImgSource = GetImgSource(itemDiff.DiffType);
-            // Updated rows take the label from the new fact. All other rows take it from the old
-            // fact.
-            if (itemDiff.DiffType == XBRLKernel.XbrlComparer.DiffType.FoundDifference)
+            // Updated and added rows take the label from the new fact. All other rows take it from
+            // the old fact.
+            if (itemDiff.DiffType == XBRLKernel.XbrlComparer.DiffType.FoundDifference || itemDiff.DiffType == XBRLKernel.XbrlComparer.DiffType.NewFound)
             {
                 this.ZhLabel = itemDiff.NewValue.GetZhLabel();
             }
@@ -54,7 +54,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             this.DiffType = GetDiffTypeString(tupleDiff.DiffType);
             this.ImgSource = GetImgSource(tupleDiff.DiffType);
-            if (tupleDiff.DiffType == XBRLKernel.XbrlComparer.DiffType.FoundDifference)
+            if (tupleDiff.DiffType == XBRLKernel.XbrlComparer.DiffType.FoundDifference || tupleDiff.DiffType == XBRLKernel.XbrlComparer.DiffType.NewFound)
             {
                 this.ZhLabel = tupleDiff.NewValue.GetZhLabel();
             }

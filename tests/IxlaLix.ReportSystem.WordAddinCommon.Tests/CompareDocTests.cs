@@ -39,5 +39,32 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
                 Assert.Empty(diffs.TupleDiffs);
             });
         }
+
+        [Fact]
+        public void Compare_LabelsAValueFoundOnlyInTheChosenReport()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder);
+                var earlier = Report.Create(
+                    Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
+                    Report.Item("Revenue", Report.Duration, "CNY", "50"));
+                string earlierFile = Path.Combine(folder, "earlier.docx");
+                earlier.Doc.SaveAs(earlierFile);
+                earlier.Doc.Close();
+                var current = Report.Create(
+                    Report.Item("Assets", Report.Instant, "CNY", "1,300.00"));
+
+                var source = (XbrlInstance)typeof(CompareDocFunc).GetMethod("ExportTargetXbrl", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { earlierFile, Report.Code });
+                var target = XbrlUtils.ExportXbrlInstance(current.Doc, true, null);
+                var diffs = XbrlComparer.Compare(target, source);
+
+                var added = Assert.Single(diffs.ItemDiffs);
+                var row = new DiffModel(added);
+                Assert.Equal("添加", row.DiffType);
+                Assert.Equal("营业收入", row.ZhLabel);
+            });
+        }
     }
 }
