@@ -225,16 +225,24 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 wbOld = eApp.Workbooks.Open(oldFIle, unused, unused, unused, unused, unused, unused, unused, unused, unused, unused, unused, unused, unused, unused);
                 foreach (NewOldValue item in newOldValueList)
                 {
-                    NetOffice.ExcelApi.Worksheet newsheet = wbNew.Sheets[item.NewValue.Split('!')[0]] as NetOffice.ExcelApi.Worksheet;
-                    NetOffice.ExcelApi.Worksheet oldsheet = wbOld.Sheets[item.OldValue.Split('!')[0]] as NetOffice.ExcelApi.Worksheet;
-                    // A defined name's text is a reference such as "Sheet1!$C$5". Splitting on '!'
-                    // gives sheet "Sheet1", and removing '$' gives range "C5".
-                    newsheet.Range(item.NewValue.Split('!')[1].Replace("$", "")).Value = oldsheet.Range(item.OldValue.Split('!')[1].Replace("$", "")).Value;
+                    try
+                    {
+                        NetOffice.ExcelApi.Worksheet newsheet = wbNew.Sheets[item.NewValue.Split('!')[0]] as NetOffice.ExcelApi.Worksheet;
+                        NetOffice.ExcelApi.Worksheet oldsheet = wbOld.Sheets[item.OldValue.Split('!')[0]] as NetOffice.ExcelApi.Worksheet;
+                        // A defined name's text is a reference such as "Sheet1!$C$5". Splitting on '!'
+                        // gives sheet "Sheet1", and removing '$' gives range "C5".
+                        newsheet.Range(item.NewValue.Split('!')[1].Replace("$", "")).Value = oldsheet.Range(item.OldValue.Split('!')[1].Replace("$", "")).Value;
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelperLocator.LogHelper.LogErrMsg(ex);
+                    }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelperLocator.LogHelper.LogErrMsg(ex);
+                throw;
             }
             finally
             {
