@@ -127,7 +127,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                                                         find.Execute(Strings.RemoveParagraphLabel, 
                                                             Type.Missing,Type.Missing,Type.Missing,Type.Missing,
                                                             Type.Missing,Type.Missing,Type.Missing,Type.Missing,
-                                                            Strings.EmptyString);
+                                                            Strings.EmptyString, WdReplace.wdReplaceAll);
                                                     }
                                                 }
                                             }
