@@ -43,7 +43,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         private DocumentContext()
         {
             // DocID starts as an empty string, but ReportID stays null when the document has no
-            // such variable.
+            // such variable and is not a report.
             DocID = string.Empty;
         }
 
@@ -226,10 +226,16 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         // Ids are generated only when missing, so existing ids survive every
                         // reopening.
                         if (!variables.Any((v => v.Name == Strings.DocID)))
-                            variables.Add(Strings.DocID, Guid.NewGuid().ToString());
+                        {
+                            dc.DocID = Guid.NewGuid().ToString();
+                            variables.Add(Strings.DocID, dc.DocID);
+                        }
 
                         if (!variables.Any((Func<Variable, bool>) (v => v.Name == Strings.ReportID)))
-                            variables.Add(Strings.ReportID, Guid.NewGuid().ToString());
+                        {
+                            dc.ReportID = Guid.NewGuid().ToString();
+                            variables.Add(Strings.ReportID, dc.ReportID);
+                        }
 
                         string templateName = xbrl.Template;
                         // Falls back to the document's template name when XbrlInfo gives none.

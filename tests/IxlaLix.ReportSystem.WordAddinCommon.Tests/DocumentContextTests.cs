@@ -29,5 +29,21 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
                 Assert.Equal(Report.Instant, mapping.ContextId);
             });
         }
+
+        [Fact]
+        public void GetContext_OnANewReportHoldsTheIdsItWritesToTheDocument()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder);
+                var report = Report.Create(Report.Item("Assets", Report.Instant, "CNY", "300.00"));
+
+                var context = DocumentContext.GetContext(report.Doc);
+
+                Assert.NotNull(context.ReportID);
+                Assert.Equal(report.Doc.Variables.Single(v => v.Name == Strings.ReportID).Value, context.ReportID);
+                Assert.Equal(report.Doc.Variables.Single(v => v.Name == Strings.DocID).Value, context.DocID);
+            });
+        }
     }
 }
