@@ -532,19 +532,24 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         /// <returns></returns>
         private bool IsExpresstionValid(string expression)
         {
-            // Variables are replaced by spaces so only the operator and parenthesis structure is
+            // Variables are replaced by the number 1 so only the operator and parenthesis structure is
             // evaluated.
-            string tmpExpresstion = regex.Replace(expression, @" ");
+            string tmpExpresstion = regex.Replace(expression, @"1");
+            bool wasEffective = thisIsEffective;
+            thisIsEffective = true;
             try
             {
                 GetExpresstionResult(tmpExpresstion, true);
             }
             catch (Exception)
             {
+                thisIsEffective = wasEffective;
                 return false;
             }
 
-            return true;
+            bool computed = thisIsEffective;
+            thisIsEffective = wasEffective;
+            return computed;
         }
         #endregion
     }
