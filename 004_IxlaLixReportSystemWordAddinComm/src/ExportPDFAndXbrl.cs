@@ -365,11 +365,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon {
 
           // Data bindings are dropped on the copy so that Word does not refill the controls from
           // bound custom XML and overwrite the exportSign text.
-          foreach (DataBinding db in doc.MainDocumentPart.RootElement.Descendants<DataBinding>()) {
+          foreach (DataBinding db in doc.MainDocumentPart.RootElement.Descendants<DataBinding>().ToList()) {
             db.Remove();
           }
 
-          foreach (ShowingPlaceholder placeholder in doc.MainDocumentPart.RootElement.Descendants<ShowingPlaceholder>()) {
+          foreach (ShowingPlaceholder placeholder in doc.MainDocumentPart.RootElement.Descendants<ShowingPlaceholder>().ToList()) {
             // ShowingPlaceholder sits inside sdtPr, so its grandparent is the content control
             // itself.
             SdtElement sdt = placeholder.Parent.Parent as SdtElement;
