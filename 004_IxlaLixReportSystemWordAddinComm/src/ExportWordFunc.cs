@@ -403,8 +403,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ClearDocumentVariables(Document document)
         {
-            foreach (Variable var in document.Variables)
+            for (int i = document.Variables.Count; i >= 1; i--)
             {
+                Variable var = document.Variables[i];
                 if (var.Name != "CommentXmlText" && var.Name != "XbrlMet")
                     var.Delete();
             }

@@ -441,6 +441,9 @@ namespace NetOffice.WordApi
 
         public int Count => _document.VariableList.Count;
 
+        /// <summary>By name or 1-based index.</summary>
+        public Variable this[object index] => new Variable(_document, index is string name ? name : _document.VariableList[Convert.ToInt32(index) - 1].Key);
+
         public Variable Add(string name, object value = null)
         {
             if (_document.VariableList.Any(v => v.Key == name))
