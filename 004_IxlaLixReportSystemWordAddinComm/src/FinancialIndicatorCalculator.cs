@@ -111,11 +111,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                                         {
                                             if (cell.CellFormula != null)
                                             {
-                                                cell.CellFormula.Text = matchStr;
+                                                cell.CellFormula.Text = matchStr.Substring(1);
                                             }
                                             else
                                             {
-                                                cell.CellFormula = new CellFormula() { Text = matchStr };
+                                                cell.CellFormula = new CellFormula() { Text = matchStr.Substring(1) };
                                             }
                                         }
                                         else

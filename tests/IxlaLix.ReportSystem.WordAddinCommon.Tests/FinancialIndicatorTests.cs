@@ -50,7 +50,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
                     var cells = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>().ToList();
                     Assert.Equal("300.00", cells[0].CellValue.Text);
                     Assert.Equal(CellValues.Number, cells[0].DataType.Value);
-                    Assert.Equal("=ROUND(300.00/50.00,2)", cells[1].CellFormula.Text);
+                    Assert.Equal("ROUND(300.00/50.00,2)", cells[1].CellFormula.Text);
                     // A value missing from the report blanks the whole cell.
                     Assert.Equal("", cells[2].CellValue.Text);
                 }

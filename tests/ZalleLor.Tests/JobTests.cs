@@ -97,7 +97,7 @@ namespace ZalleLor.Tests
                 var cells = Cells(xlsx);
                 Assert.Equal(new[] { "2000.00", "800.00", "1200.00", "400.00" }, new[] { "B2", "B3", "B4", "B5" }.Select(c => cells[c].CellValue.Text));
                 Assert.Equal(new[] { "1500.00", "500.00", "1000.00", "300.00" }, new[] { "C2", "C3", "C4", "C5" }.Select(c => cells[c].CellValue.Text));
-                Assert.Equal(new[] { "=ROUND(800.00/2000.00,4)", "=ROUND(500.00/1500.00,4)" }, new[] { "B6", "C6" }.Select(c => cells[c].CellFormula.Text));
+                Assert.Equal(new[] { "ROUND(800.00/2000.00,4)", "ROUND(500.00/1500.00,4)" }, new[] { "B6", "C6" }.Select(c => cells[c].CellFormula.Text));
             });
         }
 

@@ -63,7 +63,7 @@ namespace ZalleLor.Tests
                 Assert.Equal(earlier, new FinancialIndicatorCalculator("GB0101", 2020, thisYear, earlier).Calculate());
                 var cells = JobTests.Cells(earlier);
                 Assert.Equal("300.00", cells["B2"].CellValue.Text);
-                Assert.Equal("=ROUND(100.00/300.00,4)", cells["B6"].CellFormula.Text);
+                Assert.Equal("ROUND(100.00/300.00,4)", cells["B6"].CellFormula.Text);
 
                 // a cooperative's workbook has none of the indicator table's sheets
                 string cooperative = new FinancialIndicatorCalculator("合作社", 2020, thisYear).Calculate();

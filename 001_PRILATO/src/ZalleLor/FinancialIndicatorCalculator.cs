@@ -122,9 +122,9 @@ namespace ZalleLor
                                         if (nv.StartsWith("="))
                                         {
                                             if (c.CellFormula != null)
-                                                c.CellFormula.Text = nv;
+                                                c.CellFormula.Text = nv.Substring(1);
                                             else
-                                                c.CellFormula = new CellFormula() { Text = nv };
+                                                c.CellFormula = new CellFormula() { Text = nv.Substring(1) };
                                         }
                                         else
                                         {
@@ -208,9 +208,9 @@ namespace ZalleLor
                                             if (nv.StartsWith("="))
                                             {
                                                 if (c_target.CellFormula != null)
-                                                    c_target.CellFormula.Text = nv;
+                                                    c_target.CellFormula.Text = nv.Substring(1);
                                                 else
-                                                    c_target.CellFormula = new CellFormula() { Text = nv };
+                                                    c_target.CellFormula = new CellFormula() { Text = nv.Substring(1) };
                                             }
                                             else
                                             {
