@@ -66,6 +66,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 if (context.IsReport)
                 {
                     doc.ContentControlAfterAddEvent += Doc_ContentControlAfterAddEvent;
+                    doc.ContentControlBeforeDeleteEvent += Doc_ContentControlBeforeDeleteEvent;
                 }
                 doc.Dispose(false);
             }
@@ -105,6 +106,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             if (context.IsReport)
             {
                 doc.ContentControlAfterAddEvent += Doc_ContentControlAfterAddEvent;
+                doc.ContentControlBeforeDeleteEvent += Doc_ContentControlBeforeDeleteEvent;
             }
         }
 
@@ -115,6 +117,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             // the document.
             using (newContentControl)
             {
+                Document document = newContentControl.Range.Document;
                 // Deletion is skipped while TurnOff is set, during XBRL import, or while screen
                 // updating is off. This lets batch work that turns screen updating off, such as
                 // summary generation and highlighting, add controls.
@@ -127,7 +130,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 // Subscribers are notified whether or not the new control was deleted.
                 if (ph != null)
                 {
-                    ph(newContentControl.Range.Document);
+                    ph(document);
                 }
             }
         }
