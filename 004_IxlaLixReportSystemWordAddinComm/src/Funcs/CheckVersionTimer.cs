@@ -44,10 +44,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Funcs
                 t.Stop();
                 if (MessageBox.Show("您的上报系统需要进行升级，点击\"确定\"退出上报系统并进行升级！", "升级提示", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
+                    Process.Start(Path.Combine(ApplicationHelper.GetProgramLocation(), "_Update.exe"));
                     try
                     {
                         // Ends every process named WINWORD, the host included. The first failure
-                        // ends the loop, and the updater starts anyway.
+                        // ends the loop; the updater has already been started.
                         Process[] myProcess = Process.GetProcesses();
                         foreach (Process myp in myProcess)
                         {
@@ -60,7 +61,6 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Funcs
                     catch (Exception)
                     {
                     }
-                    Process.Start(Path.Combine(ApplicationHelper.GetProgramLocation(), "_Update.exe"));
                 }
             }
         }
@@ -73,10 +73,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Funcs
             {
                 XmlDocument XMLDoc = new XmlDocument();
                 XMLDoc.XmlResolver = null;
-                XMLDoc.Load(strNetPath);
                 string netPath = "";
                 try
                 {
+                    XMLDoc.Load(strNetPath);
                     XmlNode xnd = XMLDoc.SelectSingleNode("/config/urls/url");
                     netPath = xnd.InnerText;
                     netPath += "/_Update.cfg";
@@ -85,10 +85,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Funcs
                 {
 
                 }
-                HttpWebRequest wReq = (HttpWebRequest)WebRequest.Create(netPath);
                 string strVersion = "";
                 try
                 {
+                    HttpWebRequest wReq = (HttpWebRequest)WebRequest.Create(netPath);
 
                     using (HttpWebResponse wResp = (HttpWebResponse)wReq.GetResponse())
                     {
@@ -104,7 +104,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Funcs
                             System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex("<Version>(.+?)</Version>");
                             var info = r.Match(strVersion);
                             strVersion = info.Value.Remove(0, 9);
-                            strVersion = strVersion.Remove(strVersion.Count() - 1);
+                            strVersion = strVersion.Remove(strVersion.Count() - 10);
 
 
                         }
