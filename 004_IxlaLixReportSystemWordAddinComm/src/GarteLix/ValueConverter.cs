@@ -200,7 +200,7 @@ namespace GarteLix
             // 这种检查明显是最基本的
             if (!(parameter is string)) return DependencyProperty.UnsetValue;
             // 检查枚举的有效性
-            if (!Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
+            if (value == null || !Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
 
             // 比较
             return (Enum.Parse(value.GetType(), (parameter as string)) ?? new object()).Equals(value);
@@ -210,6 +210,7 @@ namespace GarteLix
         {
             // targetType must be the bound enum type so that the parameter name parses into it.
             if (!(parameter is string)) return DependencyProperty.UnsetValue;
+            if (value is bool && !(bool)value) return Binding.DoNothing;
             // 直接解析返回
             return Enum.Parse(targetType, (string)parameter);
         }
@@ -231,7 +232,7 @@ namespace GarteLix
         {
             if (!(parameter is string)) return DependencyProperty.UnsetValue;
             // 检查枚举的有效性
-            if (!Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
+            if (value == null || !Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
 
             // Any "Or" substring triggers the split, so a member name containing "Or" would be cut
             // apart and fail to parse.
