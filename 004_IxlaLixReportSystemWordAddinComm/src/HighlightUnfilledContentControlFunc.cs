@@ -86,7 +86,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     }
 
                     // 没有黄色填充色，就说明不是高亮
-                    if (wordStyle.Shading.BackgroundPatternColor == WdColor.wdColorYellow)
+                    if (wordStyle.ParagraphFormat.Shading.BackgroundPatternColor == WdColor.wdColorYellow)
                     {
                         return true;
                     }
