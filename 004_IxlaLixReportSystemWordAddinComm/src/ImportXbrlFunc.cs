@@ -1379,6 +1379,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     for (var i = 0; i < addingTupleCount; i++)
                     {
                         var oldTupleCell = false;
+                        TupleMapping newTupleMapping = null;
                         foreach (var templateSdtElement1 in templateSdtElements)
                         {
                             var newSdtElement = templateSdtElement1.CloneNode(true);
@@ -1388,11 +1389,18 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             // template value, and it is renumbered before the child ids. Its new
                             // value gives the CC id for the new tuple mapping.
                             var newTupleSdtId = allNewSdtIds.FirstOrDefault(id => (int)id.Val == tupleSdtId);
-                            ResetSdtId(newTupleSdtId, allSdtIdDic);
+                            if (newTupleMapping == null)
+                            {
+                                ResetSdtId(newTupleSdtId, allSdtIdDic);
 
-                            var newTupleCCid = SdtIdHelper.ConvertSdtIdValToCCId(newTupleSdtId.Val);
-                            var newTupleMapping = xbrlMapping.AddTupleMapping(newTupleCCid, last.EleName, last.TupleId);
-                            addedTupleMappings.Add(newTupleMapping);
+                                var newTupleCCid = SdtIdHelper.ConvertSdtIdValToCCId(newTupleSdtId.Val);
+                                newTupleMapping = xbrlMapping.AddTupleMapping(newTupleCCid, last.EleName, last.TupleId);
+                                addedTupleMappings.Add(newTupleMapping);
+                            }
+                            else
+                            {
+                                newTupleSdtId.Val = SdtIdHelper.ConvertCCIdToSdtIdVal(newTupleMapping.CCid);
+                            }
 
                             // Remove the template tuple SdtId
                             allNewSdtIds.Remove(newTupleSdtId);

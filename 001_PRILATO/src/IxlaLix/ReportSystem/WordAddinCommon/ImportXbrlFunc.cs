@@ -1302,8 +1302,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     for (int i = 0; i < addCount; i++)
                     {
                         var hasInsert = false;
+                        TupleMapping newTupleMapping = null;
                         // More than one element can carry the same tuple id, and each one is
-                        // cloned separately. Each clone gets its own new tuple mapping.
+                        // cloned separately. The clones of one repetition share one new tuple
+                        // id and one new tuple mapping.
                         foreach (var poSdt in originalTupleSdtElements)
                         {
                             var newTupleSdt = poSdt.CloneNode(true);
@@ -1311,13 +1313,20 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             var tupleNewId = sdtNewIds.FirstOrDefault(id => (int)id.Val == tupleSdtId);
                             // Only the tuple's own id is renewed here. It is then taken out of
                             // sdtNewIds so the item loop below does not renew it a second time.
-                            ResetSdtId(tupleNewId, allSdtIdDic);
-                            var newTupleMapping =
-                                xbrlMapping.AddTupleMapping(
-                                    SdtIdHelper.ConvertSdtIdValToCCId((int)tupleNewId.Val),
-                                    lastTupleMapping.EleName,
-                                    lastTupleMapping.TupleId);
-                            addedTupleMapping.Add(newTupleMapping);
+                            if (newTupleMapping == null)
+                            {
+                                ResetSdtId(tupleNewId, allSdtIdDic);
+                                newTupleMapping =
+                                    xbrlMapping.AddTupleMapping(
+                                        SdtIdHelper.ConvertSdtIdValToCCId((int)tupleNewId.Val),
+                                        lastTupleMapping.EleName,
+                                        lastTupleMapping.TupleId);
+                                addedTupleMapping.Add(newTupleMapping);
+                            }
+                            else
+                            {
+                                tupleNewId.Val = SdtIdHelper.ConvertCCIdToSdtIdVal(newTupleMapping.CCid);
+                            }
                             sdtNewIds.Remove(tupleNewId);
                             var cloneIds = new Dictionary<string, string>();
                             try
