@@ -92,7 +92,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     var supportCustomRecord = false;
                     // Custom undo records are only used when the major version is 14 or higher.
                     // "16.0", for example, parses to 16.
-                    if ((int)double.Parse(app.Version) >= 14)
+                    if ((int)double.Parse(app.Version, System.Globalization.CultureInfo.InvariantCulture) >= 14)
                     {
                         supportCustomRecord = true;
                     }
@@ -164,7 +164,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             }
 
                             int foundCount = SetItemValuesToCC(wordDoc, itemValues);
-                            LogHelperLocator.LogHelper.LogInfoMsg("{0}共导入{1}个，找到{2}个", itemValues, foundCount);
+                            LogHelperLocator.LogHelper.LogInfoMsg("共导入{0}个，找到{1}个", itemValues.Count, foundCount);
 
                             if (foundCount > 0)
                             {
@@ -380,7 +380,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             {
                                 string cellId = cell.CellReference.Value;
                                 Cell sheetCell = sheetCells.FirstOrDefault(c => c.CellReference.Value == cellId);
-                                CellValue cellValue = sheetCell.Elements<CellValue>().FirstOrDefault();
+                                CellValue cellValue = sheetCell?.Elements<CellValue>().FirstOrDefault();
 
                                 var itemValue = new ItemValue();
                                 
@@ -666,7 +666,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                                 // These are 1-based positions relative to the table's top-left
                                 // cell, matching Word's 1-based RowIndex and ColumnIndex. With the
-                                // table at B2, cell D4 gives x = 68 - 66 + 1 = 3 and y = 4 - 2 + 1
+                                // table at B2, cell D4 gives x = 4 - 2 + 1 = 3 and y = 4 - 2 + 1
                                 // = 3.
                                 var x = p.X - tbr.X + 1;
                                 var y = p.Y - tbr.Y + 1;
@@ -729,10 +729,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             var match = Regex.Match(cellReference, @"([A-Za-z]+)(\d+)");
 
-            // Only the first column letter counts, taken as its character code, with the row
-            // number as Y. "C5" gives (67, 5), and "AB5" gives (65, 5), the same X as "A5". A
-            // range such as "B2:D9" yields its first reference, B2.
-            return new System.Windows.Point(match.Groups[1].Value[0], int.Parse(match.Groups[2].Value));
+            // The column letters give the 1-based column number as X, with the row number as Y.
+            // "C5" gives (3, 5), and "AB5" gives (28, 5). A range such as "B2:D9" yields its
+            // first reference, B2.
+            return new System.Windows.Point(match.Groups[1].Value.ToUpperInvariant().Aggregate(0, (n, ch) => n * 26 + (ch - 'A' + 1)), int.Parse(match.Groups[2].Value));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

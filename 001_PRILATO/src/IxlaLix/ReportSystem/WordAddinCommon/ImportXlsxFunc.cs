@@ -348,7 +348,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                             ItemValue iv = new ItemValue();
 
-                            var cellValue = cell.Elements<DocumentFormat.OpenXml.Spreadsheet.CellValue>().FirstOrDefault();
+                            var cellValue = cell?.Elements<DocumentFormat.OpenXml.Spreadsheet.CellValue>().FirstOrDefault();
                             if (cellValue != null)
                             {
                                 string text = null;
