@@ -237,6 +237,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             foreach (TupleMapping item in newMapping.TupleMappings)
             {
                 item.Id = (Convert.ToInt32(item.Id) + maxId).ToString();
+                if (!string.IsNullOrWhiteSpace(item.TupleId))
+                {
+                    item.TupleId = (Convert.ToInt32(item.TupleId) + maxId).ToString();
+                }
                 thisMapping.TupleMappings.Add(item);
             }
         }
