@@ -209,6 +209,13 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     rightClickBtn_InsertColumnRight.ClickEvent -= InsertColumnRight;
                 }
 
+                if (rightClickBtn_DeleteRow != null)
+                {
+                    try { rightClickBtn_DeleteRow.Reset(); }
+                    catch { }
+                    rightClickBtn_DeleteRow.ClickEvent -= DeleteRow;
+                }
+
                 if (exTableButton != null)
                 {
                     try { exTableButton.Reset(); }
