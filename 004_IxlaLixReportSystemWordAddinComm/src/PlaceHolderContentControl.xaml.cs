@@ -72,7 +72,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                             if (mcontext == "ffd")
                                 mcontext = "ff";
-
+                            else
                             // With no year set, "c" becomes "0" and both prior periods show the
                             // current calendar year.
                             mcontext = mcontext.Split(new char[] { '_' })[2].Replace("c", "0").Replace("p1", DateTime.Now.Year.ToString()).Replace("p2", DateTime.Now.Year.ToString());
@@ -284,7 +284,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         /// <returns></returns>
         private bool CheckDecimal()
         {
-            if (TBX_Decimal.GetBindingExpression(TextBox.TextProperty).HasError)
+            if (TBX_Decimal.GetBindingExpression(TextBox.TextProperty).HasError || string.IsNullOrWhiteSpace(DecimalsStr))
             {
                 MessageBox.Show("小数位数超出范围，应小于等于10，大于等于-10。");
                 return false;
