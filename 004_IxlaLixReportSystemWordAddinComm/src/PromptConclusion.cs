@@ -45,9 +45,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             // are kept.
             try
             {
-                if (ele.Elements(cc_XElement) != null)
+                if (ele.Elements(ele.Name.Namespace + cc_XElement) != null)
                 {
-                    foreach (var item in ele.Elements(cc_XElement))
+                    foreach (var item in ele.Elements(ele.Name.Namespace + cc_XElement))
                     {
                         thisCCIDs.Add(item.Value);
                     }
