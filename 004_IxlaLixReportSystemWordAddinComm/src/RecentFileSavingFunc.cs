@@ -52,7 +52,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 }
                 if (events != null && events.Count > 0)
                 {
-                    System.Threading.WaitHandle.WaitAll(events.ToArray(), WaitMS);
+                    var timer = Stopwatch.StartNew();
+                    foreach (var saved in events)
+                    {
+                        saved.WaitOne(Math.Max(0, WaitMS - (int)timer.ElapsedMilliseconds));
+                    }
                 }
             }
         }
@@ -74,7 +78,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             var events = DocInfoDic.Values.Select(r => r.Saved).ToArray();
             if (events != null && events.Length > 0)
             {
-                System.Threading.WaitHandle.WaitAll(events, WaitMS);
+                var timer = Stopwatch.StartNew();
+                foreach (var saved in events)
+                {
+                    saved.WaitOne(Math.Max(0, WaitMS - (int)timer.ElapsedMilliseconds));
+                }
             }
             if (wordApp != null && !wordApp.IsDisposed && !wordApp.IsCurrentlyDisposing)
             {
