@@ -581,7 +581,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             ContentControl toCC;
             allContentControls.TryGetValue(rulerLink.ToCC, out toCC);
 
-            SetLinkToCCSuitable(toCC, suitable);
+            if (toCC != null)
+            {
+                SetLinkToCCSuitable(toCC, suitable);
+            }
             if (fromCC != null)
             {
                 SetLinkFromCCSuitable(fromCC, suitable);
@@ -598,6 +601,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             using (Range toCCRg = toCC.Range)
             {
                 Dictionary<string, ContentControlLockInfo> toCCLockInfo = WordHelper.UnlockContentControl(toCC);
+                // When the deleted-paragraph view is on, the target stays visible, struck
+                // through and highlighted.
+                bool isShowDel = ShowDeletedParaFunc.IsShowingDeletedPara(toCCRg.Document);
                 if (suitable)
                 {
                     toCCRg.Font.StrikeThrough = 0;
@@ -620,16 +626,14 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     toCCRg.Font.StrikeThrough = 1;
                     toCCRg.HighlightColorIndex = WdColorIndex.wdYellow;
-                    // When the deleted-paragraph view is on, the target stays visible, struck
-                    // through and highlighted.
-                    bool isShowDel = ShowDeletedParaFunc.IsShowingDeletedPara(toCCRg.Document);
                     if (isShowDel == false)
                     {
                         //隐藏的删除视图隐藏
                         WordHelper.HideContentControl(toCC, true);
                     }
                 }
-                if (suitable)
+                // Hiding deletes the control, so its locks are restored only while it stays.
+                if (suitable || isShowDel)
                 {
                     WordHelper.RestoreContentControlLock(toCC, toCCLockInfo);
                 }
