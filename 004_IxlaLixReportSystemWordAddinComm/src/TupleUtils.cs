@@ -339,6 +339,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 var isTrackRevisions = document.TrackRevisions;
                 if (isTrackRevisions)
                     document.TrackRevisions = false;
+                try
+                {
 
                 var tupleMapping = xbrlMapping.FindMappingByCC(tupleCC.ID);
 
@@ -597,9 +599,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                     ClearCellValues(table, startRowIndex, endRowIndex, xbrlMapping);
                 }
-
-                if (isTrackRevisions)
-                    document.TrackRevisions = isTrackRevisions;
+                }
+                finally
+                {
+                    if (isTrackRevisions)
+                        document.TrackRevisions = isTrackRevisions;
+                }
             }
         }
 
@@ -630,7 +635,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         /// <summary>
         /// Writes tableOpenXml into the Word table by exporting the table, swapping its inner XML
-        /// and inserting the result in place of the old table. Errors are logged, not thrown.
+        /// and inserting the result in place of the old table. Errors are logged and rethrown.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void ApplyTableOpenXml(NetOffice.WordApi.Table table, Table tableOpenXml)
@@ -698,6 +703,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 catch (Exception ex)
                 {
                     LogHelperLocator.LogHelper.LogErrMsg(ex, "Rulers-更新Omml-in WPF");
+                    throw;
                 }
             }
         }
@@ -1493,6 +1499,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                     document = newRange.Document;
                     isTrackRevisions = document.TrackRevisions;
+                    if (isTrackRevisions)
+                        document.TrackRevisions = false;
 
 
                     var table = newRange.Tables[1];
@@ -1510,6 +1518,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         return;
                     }
 
+                    newRange.Expand(WdUnits.wdRow);
                     foreach (ContentControl childCC in newRange.ContentControls)
                     {
                         xbrlMapping.DeleteMappingByCC(childCC.ID);
@@ -1716,8 +1725,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     if (cMapping != null)
                     {
                         xbrlMapping.RemoveMapping(cMapping);
-                        xbrlMapping.SaveToWord(document);
                     }
+                    xbrlMapping.SaveToWord(document);
                 }
                 finally
                 {
