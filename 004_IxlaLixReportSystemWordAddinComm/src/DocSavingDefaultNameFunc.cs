@@ -40,7 +40,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             // Version is a string such as "15.0". It is parsed as a double and truncated, so
             // "15.0" gives 15.
-            WordVersion = (int)double.Parse(addin.MyApplication.Version);
+            WordVersion = (int)double.Parse(addin.MyApplication.Version, System.Globalization.CultureInfo.InvariantCulture);
             wordApp = addin.MyApplication.Application;
             wordApp.DocumentBeforeSaveEvent += Application_DocumentBeforeSaveEvent;
         }

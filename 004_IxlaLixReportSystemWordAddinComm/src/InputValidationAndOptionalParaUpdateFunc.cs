@@ -42,7 +42,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon {
             wordApp = addin.MyApplication.Application;
             // The version string is parsed as a double and truncated to its major number, so
             // "14.0" gives 14.
-            wordVersion = (int)double.Parse(wordApp.Version);
+            wordVersion = (int)double.Parse(wordApp.Version, System.Globalization.CultureInfo.InvariantCulture);
             // A document already open at registration is hooked here, because the open and
             // new-document events only fire for documents that come later.
             Document doc = WordHelper.TryGetActiveWordDocument(wordApp);

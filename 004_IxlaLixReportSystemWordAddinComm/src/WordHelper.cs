@@ -771,7 +771,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             List<HtmlNode> removeTargets = new List<HtmlNode>();
             while (nodeIterator.MoveNext())
             {
-                HtmlNodeNavigator obj = nodeIterator.Current.SelectSingleNode("/*") as HtmlNodeNavigator;
+                HtmlNodeNavigator obj = nodeIterator.Current as HtmlNodeNavigator;
 
                 removeTargets.Add(obj.CurrentNode);
             }
@@ -951,7 +951,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     // 15.0 Office 2013
                     // 16.0 Office 2016
-                    if ((int)double.Parse(app.Version) >= 15)
+                    if ((int)double.Parse(app.Version, System.Globalization.CultureInfo.InvariantCulture) >= 15)
                     {
                         try
                         {
@@ -1245,9 +1245,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         public static RevisionsMarkupInfo HideRevisionsAndComments(Document wordDoc, int wordVersion)
         {
             RevisionsMarkupInfo markupInfo = new RevisionsMarkupInfo();
-            // Version 15 captures only the markup filter, and 12 or 14 capture only
+            // Version 15 or later captures only the markup filter, and 12 or 14 capture only
             // ShowRevisionsAndComments. Other versions read neither value.
-            if (wordVersion == 15)
+            if (wordVersion >= 15)
             {
                 markupInfo.Markup = wordDoc.ActiveWindow.View.RevisionsFilter.Markup;
             }
@@ -1360,7 +1360,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             {
                 // The cast truncates, so "16.0" gives 16. double.Parse throws on a string it
                 // cannot parse.
-                return (int)double.Parse(app.Version);
+                return (int)double.Parse(app.Version, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -1375,7 +1375,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 return null;
             }
             double verDouble;
-            if (double.TryParse(verString, out verDouble))
+            if (double.TryParse(verString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out verDouble))
             {
                 return (int)verDouble;
             }
@@ -1428,7 +1428,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 // handle, earlier by window caption. The result is a detached proxy the caller
                 // must dispose.
                 dynamic context = control.Context;
-                if ((int)double.Parse(wordApp.Version) >= 15)
+                if ((int)double.Parse(wordApp.Version, System.Globalization.CultureInfo.InvariantCulture) >= 15)
                 {
                     int hwndInt = context.Hwnd;
                     using (Windows windows = wordApp.Windows)

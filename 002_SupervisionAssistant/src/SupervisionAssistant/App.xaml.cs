@@ -476,7 +476,7 @@ namespace SupervisionAssistant
 			{
 				return false;
 			}
-			if (double.Parse(app.Version) <= 12.0)
+			if (double.Parse(app.Version, System.Globalization.CultureInfo.InvariantCulture) <= 12.0)
 			{
 				return false;
 			}

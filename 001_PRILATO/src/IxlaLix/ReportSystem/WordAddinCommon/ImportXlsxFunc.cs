@@ -46,7 +46,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     // This holds for version 14 and later. Custom undo records are started here
                     // and ended in the finally block under the same flag, so the whole import can
                     // be undone as one step.
-                    if (((int)double.Parse(app.Version)) >= 14)
+                    if (((int)double.Parse(app.Version, System.Globalization.CultureInfo.InvariantCulture)) >= 14)
                         isWord2013OrAbove = true;
 
                     bool trackRevisions = wordDoc.TrackRevisions;

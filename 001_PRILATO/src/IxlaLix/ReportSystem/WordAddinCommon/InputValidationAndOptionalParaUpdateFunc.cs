@@ -40,7 +40,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             wordApp = addin.Application.Application;
             // Keeps the major version only: "16.0" becomes 16.
-            wordVersion = (int)Double.Parse(wordApp.Version);
+            wordVersion = (int)Double.Parse(wordApp.Version, System.Globalization.CultureInfo.InvariantCulture);
 
             // A document already open at registration raises no open or new event, so it is
             // attached here.
