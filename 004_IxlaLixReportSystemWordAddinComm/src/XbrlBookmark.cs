@@ -59,7 +59,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             // The root declares the bookmark namespace as the default. Bookmark children are
             // written with no namespace, which is what the unqualified lookup in the string
             // constructor expects.
-            XElement root = new XElement(xmlns + Root_XElement, new XAttribute(XNamespace.Xmlns + Check_NSLocalName, xmlns.NamespaceName));
+            XElement root = new XElement(xmlns + Root_XElement, new XAttribute(Check_NSLocalName, xmlns.NamespaceName));
             foreach (XBookmark bmark in BookmarkList)
             {
                 root.Add(bmark.ToXElement());
