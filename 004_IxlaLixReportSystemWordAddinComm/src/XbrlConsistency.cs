@@ -46,14 +46,14 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         public override string ToString()
         {
             XNamespace nameSpace = XbrlConsistency.SchemNamespace;
-            XElement eleCT = new XElement(XbrlConsistency.sign_XElement + ":" + this.thisSign) { Value = this.thisValue };
+            XElement eleCT = new XElement(XbrlConsistency.sign_XElement + "_" + this.thisSign) { Value = this.thisValue };
             return eleCT.ToString();
         }
 
         public XElement ToXElement()
         {
             XNamespace nameSpace = XbrlConsistency.SchemNamespace;
-            XElement eleCT = new XElement(XbrlConsistency.sign_XElement + ":" + this.thisSign) { Value = this.thisValue };
+            XElement eleCT = new XElement(XbrlConsistency.sign_XElement + "_" + this.thisSign) { Value = this.thisValue };
             return eleCT;
         }
 
