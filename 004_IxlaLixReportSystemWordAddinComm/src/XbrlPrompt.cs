@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using System.Xml.XPath;
@@ -45,7 +46,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         private XElement ConstructRootElement()
         {
             XNamespace xmlns = SchemNamespace;
-            XElement root = new XElement(xmlns + Root_XElement, new XAttribute(XNamespace.Xmlns + Prompt_NSLocalName, xmlns.NamespaceName));
+            XElement root = new XElement(xmlns + Root_XElement, new XAttribute(Prompt_NSLocalName, xmlns.NamespaceName));
             foreach (var mylink in thisLinks)
             {
                 XElement ele = mylink.ToXElement();
@@ -130,7 +131,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             try
             {
-                foreach (var link in root.Elements(PromptLink.link_XElement))
+                foreach (var link in root.Elements().Where(e => e.Name.LocalName == PromptLink.link_XElement))
                 {
                     PromptLink myLink = new PromptLink(link);
                     thisLinks.Add(myLink);
@@ -175,7 +176,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             // A link without a role attribute throws, which Initialize swallows.
             this.thisRole = ele.Attribute(role_Attribute).Value;
             thisPrompts = new List<PromptPrompt>();
-            foreach (var pEle in ele.Elements(PromptPrompt.prompt_XElement))
+            foreach (var pEle in ele.Elements(ele.Name.Namespace + PromptPrompt.prompt_XElement))
             {
                 this.thisPrompts.Add(new PromptPrompt(pEle));
             }
@@ -239,17 +240,18 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         public PromptPrompt(XElement ele)
         {
             // A missing ElementName or ElementContent throws NullReferenceException.
-            this.thisEleName = ele.Element(elementName_XElement).Value;
+            XNamespace xmlns = ele.Name.Namespace;
+            this.thisEleName = ele.Element(xmlns + elementName_XElement).Value;
             // Content keeps the inner markup of ElementContent:
             // <ElementContent>a<b/>c</ElementContent> gives "a<b/>c". The serialized element has
             // no declaration, so FirstChild is that element.
-            string myContent = ele.Element(content_XElement).ToString();
+            string myContent = ele.Element(xmlns + content_XElement).ToString();
             XmlDocument myDoc = new XmlDocument();
             myDoc.LoadXml(myContent);
             this.thisContent = myDoc.FirstChild.InnerXml;
 
             this.thisCCIDs = new List<PromptCCIDS>();
-            foreach (var cc in ele.Elements(PromptCCIDS.ccids_XElement))
+            foreach (var cc in ele.Elements(xmlns + PromptCCIDS.ccids_XElement))
             {
                 this.thisCCIDs.Add(new PromptCCIDS(cc));
             }
@@ -270,22 +272,25 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             root.Add(promptEle);
 
             XElement retentEle = new XElement(xmlns + content_XElement);
-            // Content is written as text, so any markup in it is escaped. EleName and Content must
-            // not be null, or SetValue throws.
-            retentEle.SetValue(this.thisContent);
+            // Content is written as markup, as the reader takes it back; text that is not well
+            // formed is written escaped. EleName must not be null, or SetValue throws.
+            try
+            {
+                retentEle.Add(XElement.Parse("<r>" + this.thisContent + "</r>").Nodes());
+            }
+            catch (XmlException)
+            {
+                retentEle.SetValue(this.thisContent);
+            }
             root.Add(retentEle);
 
-            // The CCIDs element is written only when there is at least one item.
+            // One ccids element is written per item, none when there is no item.
             if (thisCCIDs != null && thisCCIDs.Count > 0)
             {
-                XElement CCIDsEle = new XElement(xmlns + PromptCCIDS.ccids_XElement);
                 foreach (var item in thisCCIDs)
                 {
-                    var CEle = new XElement(xmlns + PromptCCIDS.cc_XElement);
-                    CEle.SetValue(item);
-                    CCIDsEle.Add(CEle);
+                    root.Add(item.ToXElement());
                 }
-                root.Add(CCIDsEle);
             }
             return root;
         }
