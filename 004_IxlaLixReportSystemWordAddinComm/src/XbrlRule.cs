@@ -90,7 +90,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         public RulerPart(string cc = "")
         {
-            this.thisBuildingBlockEntryPath = cc;
+            this.thisCC = cc;
+            this.thisItemList = new List<string>();
         }
 
         /// <summary>
@@ -124,7 +125,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             foreach (string item in this.thisItemList)
             {
                 XElement eleItem = new XElement(nameSpace + XbrlRule.item_XElement);
-                eleItem.Value = item;
+                eleItem.SetAttributeValue(XbrlRule.name_Attribute, item);
                 eleP.Add(eleItem);
             }
             return eleP.ToString();

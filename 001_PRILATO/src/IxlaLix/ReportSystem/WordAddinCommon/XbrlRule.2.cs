@@ -59,6 +59,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         public RulerPart(string cc = "", List<RulerUnit> units = null)
         {
             thisCC = cc;
+            thisItemList = new List<string>();
             thisVisible = 1;
             thisUnits = new List<RulerUnit>();
             // The passed list is kept by reference, not copied, so later changes the caller makes
