@@ -1795,10 +1795,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             DateTime date = DateTime.Now;
 
-            // These ids embed DateTime.Now through its default ToString, so they depend on the
-            // current culture and include the time of day.
-            string contextId1 = string.Format("{0}{1}{2}", ContextPrefix.当期, "term2", date); //单值  CurrentYEAR           end date
-            string contextId2 = string.Format("{0}{1}{2}", ContextPrefix.当期, "term1", date); //单值   last year           end date
+            // These ids embed DateTime.Now as invariant digits, including the time of day.
+            string contextId1 = string.Format("{0}{1}{2}", ContextPrefix.当期, "term2", date.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture)); //单值  CurrentYEAR           end date
+            string contextId2 = string.Format("{0}{1}{2}", ContextPrefix.当期, "term1", date.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture)); //单值   last year           end date
 
 
             //设置Instance文档
