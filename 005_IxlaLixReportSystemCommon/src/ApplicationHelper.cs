@@ -151,10 +151,10 @@ namespace IxlaLix.ReportSystem.Common
             // The path is wrapped in quotes so it may contain spaces.
             info.Arguments = "/codebase \"" + dllPath + "\"";
             info.WindowStyle = ProcessWindowStyle.Normal;
-            info.RedirectStandardOutput = true;
-            info.RedirectStandardError = true;
-            info.RedirectStandardInput = true;
-            info.UseShellExecute = false;
+            info.RedirectStandardOutput = false;
+            info.RedirectStandardError = false;
+            info.RedirectStandardInput = false;
+            info.UseShellExecute = true;
             info.CreateNoWindow = true;
             info.ErrorDialog = false;
 
@@ -162,8 +162,8 @@ namespace IxlaLix.ReportSystem.Common
             process.EnableRaisingEvents = true;
             process.WaitForExit();
 
-            string error = process.StandardError.ReadToEnd();
-            // A non-zero exit code is turned into an exception carrying RegAsm's error output.
+            string error = "RegAsm exit code: " + process.ExitCode;
+            // A non-zero exit code is turned into an exception carrying RegAsm's exit code.
             if (process.ExitCode != 0)
                 throw new Exception(error);
         }
@@ -183,10 +183,10 @@ namespace IxlaLix.ReportSystem.Common
             // Unregistration passes the same /codebase path with /u added.
             info.Arguments = "/u /codebase \"" + dllPath + "\"";
             info.WindowStyle = ProcessWindowStyle.Normal;
-            info.RedirectStandardOutput = true;
-			info.RedirectStandardError = true;
-            info.RedirectStandardInput = true;
-            info.UseShellExecute = false;
+            info.RedirectStandardOutput = false;
+			info.RedirectStandardError = false;
+            info.RedirectStandardInput = false;
+            info.UseShellExecute = true;
             info.CreateNoWindow = true;
             info.ErrorDialog = false;
 
@@ -194,7 +194,7 @@ namespace IxlaLix.ReportSystem.Common
             process.EnableRaisingEvents = true;
             process.WaitForExit();
 
-            string error = process.StandardError.ReadToEnd();
+            string error = "RegAsm exit code: " + process.ExitCode;
             if (process.ExitCode != 0)
                 throw new Exception(error);
         }
@@ -207,10 +207,10 @@ namespace IxlaLix.ReportSystem.Common
             // /s imports silently, so failure is detected only through the exit code.
             info.Arguments = "/s \"" + regFile + "\"";
             info.WindowStyle = ProcessWindowStyle.Normal;
-            info.RedirectStandardOutput = true;
-            info.RedirectStandardError = true;
-            info.RedirectStandardInput = true;
-            info.UseShellExecute = false;
+            info.RedirectStandardOutput = false;
+            info.RedirectStandardError = false;
+            info.RedirectStandardInput = false;
+            info.UseShellExecute = true;
             info.CreateNoWindow = true;
             info.ErrorDialog = false;
 
@@ -218,7 +218,7 @@ namespace IxlaLix.ReportSystem.Common
             process.EnableRaisingEvents = true;
             process.WaitForExit();
 
-			string error = process.StandardError.ReadToEnd();
+			string error = "REGEDIT exit code: " + process.ExitCode;
 			if (process.ExitCode != 0)
                 throw new Exception(error);
 		}
