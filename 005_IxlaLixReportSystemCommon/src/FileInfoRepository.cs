@@ -226,22 +226,31 @@ namespace IxlaLix.ReportSystem.Common
         /// </summary>
         public void RepairDB()
         {
+            int rowCount;
+            lock (SyncRoot)
+            {
+                using (IDbConnection conn = dbConnectionPool.GetConnection())
+                {
+                    rowCount = FILEINFO.Records.Count();
+                }
+            }
             var tempFile = Path.GetTempFileName();
             DBConnectionPool connPool = DBHelper.CreateDBConnectionPool<FileHistoryDBUpdater>(tempFile, 1, null);
             FILECONTENT.Init(connPool);
             FILEINFO.Init(connPool);
-            int pageNo = 0;
+            int pageNo = rowCount - 1;
             int total = 0, success=0;
-            while(true)
+            while(pageNo >= 0)
             {
                 try
                 {
-                    // One row per page confines a damaged row to itself. pageNo advances before
-                    // the call, so a failing page is not retried.
-                    var lst = Get(pageNo++, 1);
+                    // One row per page confines a damaged row to itself, oldest first so the copies
+                    // keep the rows' order. pageNo moves before the call, so a failing page is not
+                    // retried.
+                    var lst = Get(pageNo--, 1);
                     if (lst.Count == 0)
                     {
-                        break;
+                        continue;
                     }
                     var item = lst.First();
                     var content = GetFileContent(item.ContentId);
