@@ -22,7 +22,22 @@ namespace IxlaLix.ReportSystem.Common
             pipeServer.BeginWaitForConnection(ar =>
             {
                 NamedPipeServerStream pipeServer = (NamedPipeServerStream)ar.AsyncState;
-                pipeServer.EndWaitForConnection(ar);
+                try
+                {
+                    pipeServer.EndWaitForConnection(ar);
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
+                catch (IOException)
+                {
+                    return;
+                }
                 StreamReader sr = new StreamReader(pipeServer);
                 while (true)
                 {
@@ -31,6 +46,14 @@ namespace IxlaLix.ReportSystem.Common
                     if (msg == null)
                         break;
                     OnMessageReceived(msg);
+                }
+                try
+                {
+                    pipeServer.Disconnect();
+                    Start();
+                }
+                catch (ObjectDisposedException)
+                {
                 }
             }, pipeServer);
         }
