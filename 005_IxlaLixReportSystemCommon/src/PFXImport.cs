@@ -22,7 +22,7 @@ namespace IxlaLix.ReportSystem.Common
             X509Certificate2Collection xc = new X509Certificate2Collection();
             // PersistKeySet keeps the private key after these objects are released, so the stored
             // certificate keeps its key.
-            xc.Import(path, password, X509KeyStorageFlags.PersistKeySet);
+            xc.Import(path, password, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.MachineKeySet);
             foreach (X509Certificate2 item in xc)
             {
                 if (item != null)
