@@ -50,10 +50,10 @@ namespace XBRLKernel
 
             var prefix = namespaceManager.LookupPrefix("http://xbrl.org/2008/variable");
             var xlinkPrefix = namespaceManager.LookupPrefix("http://www.w3.org/1999/xlink");
-            // The leading // searches the whole document from the parent, so a matching arc
-            // anywhere in it is picked up, not only siblings. Labels are inserted unescaped, so a
+            // The leading .// searches only within the parent, so arcs in other links that reuse
+            // the label are not picked up. Labels are inserted unescaped, so a
             // label containing an apostrophe breaks the query.
-            var varArcVFXPath = string.Format("//{0}:variableArc[@{1}:from='{2}']", prefix, xlinkPrefix, Label);
+            var varArcVFXPath = string.Format(".//{0}:variableArc[@{1}:from='{2}']", prefix, xlinkPrefix, Label);
 
             foreach (var arcEle in element.Parent.XPathSelectElements(varArcVFXPath, namespaceManager)) // ex <variable:variableArc xlink:type="arc" xlink:arcrole="http://xbrl.org/arcrole/2008/variable-set" xlink:from="AssertionsTable" xlink:to="wp" name="wp" order="6" />
             {
@@ -68,7 +68,7 @@ namespace XBRLKernel
 
             foreach (var varArc in VariableArcs)
             {
-                var varXPath = string.Format("//{0}:factVariable[@{1}:label='{2}']", prefix, xlinkPrefix, varArc.To);
+                var varXPath = string.Format(".//{0}:factVariable[@{1}:label='{2}']", prefix, xlinkPrefix, varArc.To);
 
                 // Each variable arc adds every factVariable with that label; a label shared by two
                 // arcs adds the variable twice.
@@ -77,7 +77,7 @@ namespace XBRLKernel
                     var var = new FactVariable(fVarEle);
                     FactVariables.Add(var);
 
-                    var varFilterArcXPath = string.Format("//{0}:variableFilterArc[@{1}:from='{2}']", prefix, xlinkPrefix, var.Label);
+                    var varFilterArcXPath = string.Format(".//{0}:variableFilterArc[@{1}:from='{2}']", prefix, xlinkPrefix, var.Label);
 
                     foreach (var varFilterArcEle in element.Parent.XPathSelectElements(varFilterArcXPath, namespaceManager))
                     {
@@ -88,7 +88,7 @@ namespace XBRLKernel
                         // several filters of one kind apply to a variable, the last one found
                         // overwrites the earlier ones.
                         var cppName = namespaceManager.LookupPrefix("http://xbrl.org/2008/filter/concept");
-                        var conceptNameXPath = string.Format("//{0}:conceptName[@{1}:label='{2}']", cppName, xlinkPrefix, varFilterArc.To);
+                        var conceptNameXPath = string.Format(".//{0}:conceptName[@{1}:label='{2}']", cppName, xlinkPrefix, varFilterArc.To);
                         foreach (var conceptNameEle in element.Parent.XPathSelectElements(conceptNameXPath, namespaceManager))
                         {
                             var conceptName = new ConceptName(conceptNameEle, namespaceManager);
@@ -96,7 +96,7 @@ namespace XBRLKernel
                         }
 
                         var generalPrefix = namespaceManager.LookupPrefix("http://xbrl.org/2008/filter/general");
-                        var generalXPath = string.Format("//{0}:general[@{1}:label='{2}']", generalPrefix, xlinkPrefix, varFilterArc.To);
+                        var generalXPath = string.Format(".//{0}:general[@{1}:label='{2}']", generalPrefix, xlinkPrefix, varFilterArc.To);
                         foreach (var generalEle in element.Parent.XPathSelectElements(generalXPath, namespaceManager))
                         {
                             var general = new General(generalEle);
@@ -104,7 +104,7 @@ namespace XBRLKernel
                         }
 
                         var aspectCoverPrefix = namespaceManager.LookupPrefix("http://xbrl.org/2010/filter/aspect-cover");
-                        var aspectCoverXPath = string.Format("//{0}:aspectCover[@{1}:label='{2}']", aspectCoverPrefix, xlinkPrefix, varFilterArc.To);
+                        var aspectCoverXPath = string.Format(".//{0}:aspectCover[@{1}:label='{2}']", aspectCoverPrefix, xlinkPrefix, varFilterArc.To);
                         foreach (var aspectCoverEle in element.Parent.XPathSelectElements(aspectCoverXPath, namespaceManager))
                         {
                             var aspectCover = new AspectCover(aspectCoverEle, namespaceManager);
@@ -112,7 +112,7 @@ namespace XBRLKernel
                         }
 
                         var explicitDimensionPrefix = namespaceManager.LookupPrefix("http://xbrl.org/2008/filter/dimension");
-                        var explicitDimensionXPath = string.Format("//{0}:explicitDimension[@{1}:label='{2}']", explicitDimensionPrefix, xlinkPrefix, varFilterArc.To);
+                        var explicitDimensionXPath = string.Format(".//{0}:explicitDimension[@{1}:label='{2}']", explicitDimensionPrefix, xlinkPrefix, varFilterArc.To);
                         foreach (var explicitDimensionEle in element.Parent.XPathSelectElements(explicitDimensionXPath, namespaceManager))
                         {
                             var explicitDimension = new ExplicitDimension(explicitDimensionEle, namespaceManager);
@@ -120,7 +120,7 @@ namespace XBRLKernel
                         }
 
                         var instantDurationPrefix = namespaceManager.LookupPrefix("http://xbrl.org/2008/filter/period");
-                        var instantDurationXPath = string.Format("//{0}:instantDuration[@{1}:label='{2}']", instantDurationPrefix, xlinkPrefix, varFilterArc.To);
+                        var instantDurationXPath = string.Format(".//{0}:instantDuration[@{1}:label='{2}']", instantDurationPrefix, xlinkPrefix, varFilterArc.To);
                         foreach (var instantDurationEle in element.Parent.XPathSelectElements(instantDurationXPath, namespaceManager))
                         {
                             var instantDuration = new InstantDuration(instantDurationEle, namespaceManager);
@@ -128,7 +128,7 @@ namespace XBRLKernel
                         }
 
                         var scenarioPrefix = namespaceManager.LookupPrefix("http://xbrl.org/2008/filter/segment-scenario");
-                        var scenarioXPath = string.Format("//{0}:scenario[@{1}:label='{2}']", scenarioPrefix, xlinkPrefix, varFilterArc.To);
+                        var scenarioXPath = string.Format(".//{0}:scenario[@{1}:label='{2}']", scenarioPrefix, xlinkPrefix, varFilterArc.To);
                         foreach (var scenarioEle in element.Parent.XPathSelectElements(scenarioXPath, namespaceManager))
                         {
                             // Only the presence of a scenario filter is kept; its content is not
@@ -142,7 +142,7 @@ namespace XBRLKernel
             // Reuses prefix for the generic namespace; the variable prefix is fetched again below
             // for preconditions.
             prefix = namespaceManager.LookupPrefix("http://xbrl.org/2008/generic");
-            var arcXPath = string.Format("//{0}:arc[@{1}:from='{2}']", prefix, xlinkPrefix, Label);
+            var arcXPath = string.Format(".//{0}:arc[@{1}:from='{2}']", prefix, xlinkPrefix, Label);
 
             foreach (var arcEle in element.Parent.XPathSelectElements(arcXPath, namespaceManager)) //ex <generic:arc xlink:type="arc" xlink:arcrole="http://xbrl.org/arcrole/2008/variable-set-precondition" xlink:from="same-amount" xlink:to="same-amount-notnil" xbrldt:closed="false" />
             {
@@ -153,7 +153,7 @@ namespace XBRLKernel
 
 
                 var msgPrefix = namespaceManager.LookupPrefix("http://xbrl.org/2010/message");
-                var msgXPath = string.Format("//{0}:message[@{1}:label='{2}']", msgPrefix, xlinkPrefix, arc.To);
+                var msgXPath = string.Format(".//{0}:message[@{1}:label='{2}']", msgPrefix, xlinkPrefix, arc.To);
                 // Messages are collected for every arc, including precondition arcs, but
                 // TryGetMessage only joins them by role, so extra entries are harmless.
                 foreach (var msgEle in element.Parent.XPathSelectElements(msgXPath, namespaceManager)) //Ex. <message:message xlink:type="resource" xlink:label="same-amount-notnil" id="InstanceAssertions2118_message_1" message:lang="en">(at top) Revenues must be equal to or greater than $0. F1</message:message>
@@ -163,7 +163,7 @@ namespace XBRLKernel
                 }
 
                 var preconditionPrefix = namespaceManager.LookupPrefix("http://xbrl.org/2008/variable");
-                var preconditionXPath = string.Format("//{0}:precondition[@{1}:label='{2}']", preconditionPrefix, xlinkPrefix, arc.To);
+                var preconditionXPath = string.Format(".//{0}:precondition[@{1}:label='{2}']", preconditionPrefix, xlinkPrefix, arc.To);
                 foreach (var preconditionEle in element.Parent.XPathSelectElements(preconditionXPath, namespaceManager))
                 {
                     var precondition = new Precondition(preconditionEle);
@@ -293,16 +293,21 @@ namespace XBRLKernel
         private string ReplaceFactValue(System.Text.RegularExpressions.Match m)
         {
             var varName = m.Groups[1].Value;
-            // A placeholder naming no variable arc leaves varArc null, and the next statement
-            // throws.
+            // A placeholder naming no variable arc is left as it is.
             var varArc = Assertion.VariableArcs
                 .FirstOrDefault(arc => arc.Name == varName); //varArc ex. <variable:variableArc xlink:type="arc" xlink:arcrole="http://xbrl.org/arcrole/2008/variable-set" xlink:from="AssertionsTableA1100" xlink:to="wp" name="wp" order="6" />
+            if (varArc == null)
+            {
+                return m.Value;
+            }
 
-            // First throws if no variable has that label, and a variable without a concept filter
-            // gives a null ConceptName that throws.
-            XmlQualifiedName eleName = Assertion.FactVariables
-                .First(fv => fv.Label == varArc.To)
-                .ConceptName.Name;
+            // A placeholder whose variable is not loaded or has no concept filter is left as it is.
+            var factVar = Assertion.FactVariables.FirstOrDefault(fv => fv.Label == varArc.To);
+            if (factVar == null || factVar.ConceptName == null)
+            {
+                return m.Value;
+            }
+            XmlQualifiedName eleName = factVar.ConceptName.Name;
             var itemList = Items.Where(i => i.QualifiedName == eleName).ToList();
             // Several matching facts are joined with commas, e.g. "10,20"; none gives an empty
             // string.
