@@ -107,11 +107,10 @@ namespace XBRLKernel
             // The list is created before the loop, so a document without contexts gives an empty
             // list, not null.
             Contexts = new List<Context>();
-            // The prefix comes from the document's own declarations, so any prefix bound to the
-            // instance namespace works.
-            string prefix = NamespaceManager.LookupPrefix("http://www.xbrl.org/2003/instance");
-            // '//' selects contexts at any depth below the root.
-            foreach (XElement contextElement in rootElement.XPathSelectElements(String.Format("//{0}:context", prefix), NamespaceManager))
+            // Contexts are matched by namespace, so any prefix bound to the instance namespace,
+            // or the default namespace, works.
+            // Contexts at any depth below the root are selected.
+            foreach (XElement contextElement in rootElement.Descendants(XName.Get("context", "http://www.xbrl.org/2003/instance")))
             {
                 Contexts.Add(new Context(contextElement, NamespaceManager, this));
             }
@@ -120,8 +119,7 @@ namespace XBRLKernel
         private void ReadUnits(XElement rootElement)
         {
             Units = new List<Unit>();
-            string prefix = NamespaceManager.LookupPrefix("http://www.xbrl.org/2003/instance");
-            foreach (XElement unitElement in rootElement.XPathSelectElements(String.Format("//{0}:unit", prefix), NamespaceManager))
+            foreach (XElement unitElement in rootElement.Descendants(XName.Get("unit", "http://www.xbrl.org/2003/instance")))
             {
                 Units.Add(new Unit(unitElement, NamespaceManager));
             }
@@ -321,9 +319,8 @@ namespace XBRLKernel
             List<string> schemaLocations = new List<string>();
             foreach (XbrlSchema schema in Taxonomy.RootSchemas)
             {
-                // The namespace is cut at its last '/'. For example, "a/b/c" becomes "a/b". A
-                // target namespace with no '/' makes Substring throw.
-                schemaLocations.Add(String.Format("{0} {1}", schema.TargetNamespace.Substring(0, schema.TargetNamespace.LastIndexOf('/')), schema.Location.Location));
+                // Each pair is the schema's target namespace followed by its location.
+                schemaLocations.Add(String.Format("{0} {1}", schema.TargetNamespace, schema.Location.Location));
             }
             // schemaLocation holds space-separated pairs of namespace and location, one pair per
             // root schema.
@@ -768,13 +765,12 @@ namespace XBRLKernel
             {
                 foreach (XbrlSchema schema in Taxonomy.Schemas)
                 {
-                    // Only the name table is taken from the first schema. Its own prefixes are not
-                    // copied into nm; prefixes come from the later schemas.
+                    // The name table is taken from the first schema. Prefixes are copied into nm
+                    // from every schema, the first one included.
                     if (nm == null)
                     {
                         nm = new XmlNamespaceManager(schema.NamespaceManager.NameTable);
                     }
-                    else
                     {
                         foreach (string prefix in schema.NamespaceManager)
                         {
@@ -869,9 +865,9 @@ namespace XBRLKernel
             List<Context> removeContexts = new List<Context>();
             foreach (Context context in this.Contexts)
             {
-                // Matching is on ContextRefName only. An item that sets ContextRef but not the
-                // name does not keep its context.
-                if (!items.Any<Item>(i => i.ContextRefName == context.Id))
+                // Matching follows the written contextRef: the ContextRef object when set,
+                // otherwise ContextRefName.
+                if (!items.Any<Item>(i => (i.ContextRef != null ? i.ContextRef.Id : i.ContextRefName) == context.Id))
                 {
                     removeContexts.Add(context);
                 }

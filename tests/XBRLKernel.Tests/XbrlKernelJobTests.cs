@@ -154,5 +154,13 @@ namespace XBRLKernel.Tests
             Assert.False(changed.Single(r => r.Assertion.Id == "ea_CompanyName").Satisfied);
             Assert.True(changed.Single(r => r.Assertion.Id == "va_Assets").Satisfied);
         }
+
+        [Fact]
+        public void WrittenSchemaLocationPairsTheTargetNamespaceWithTheSchema()
+        {
+            var xml = TestData.Load().ToXml();
+            Assert.Equal(T.NamespaceName + " " + TestData.Schema,
+                xml.DocumentElement.GetAttribute("schemaLocation", "http://www.w3.org/2001/XMLSchema-instance"));
+        }
     }
 }
