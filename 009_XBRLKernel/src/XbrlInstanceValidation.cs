@@ -631,7 +631,7 @@ namespace XBRLKernel
                 // 0", where p is the prefix bound to the concept's namespace. Any other dot in the
                 // test, such as one in a decimal literal, is replaced as well.
                 scp = scp.Replace(".", string.Format("count(/descendant::{0}:{1})", nm.LookupPrefix(ea.FactVariables[0].ConceptName.Name.Namespace), ea.FactVariables[0].ConceptName.Name.Name));
-                var xResult = navigator.Evaluate(scp, nm);
+                var xResult = navigator.XPath2Evaluate(scp, nm);
                 // If the expression yields a number or node set, Satisfied keeps its default
                 // value.
                 if (xResult is bool)
@@ -681,7 +681,7 @@ namespace XBRLKernel
             {
                 // Under the non-dimensional model with implicit filtering, only items whose
                 // context has no scenario take part in any variable of this assertion.
-                items = items.Where(i => i.ContextRef.Scenario == null).ToList();
+                items = items.Where(i => i.ContextRef != null && i.ContextRef.Scenario == null).ToList();
             }
 
             foreach (var v in vars)
@@ -1075,7 +1075,7 @@ namespace XBRLKernel
 
             // A single numeric fact, or none, is inlined as its rounded value, and none becomes 0.
             // The lookahead stops "$a" from matching inside "$a1".
-            if (Regex.IsMatch(script, "\\$" + factName + "(?=($|[^\\d]))"))
+            if (Regex.IsMatch(script, "\\$" + factName + "(?=($|[^\\w]))"))
             {
                 if (items == null || items.Count() <= 1)
                 {
@@ -1086,7 +1086,7 @@ namespace XBRLKernel
                         {
                             finalVal = items.First().RoundedValue;
                         }
-                        script = Regex.Replace(script, "\\$" + factName + "(?=($|[^\\d]))", finalVal.ToString());
+                        script = Regex.Replace(script, "\\$" + factName + "(?=($|[^\\w]))", finalVal.ToString());
                         return script;
                     }
                 }
@@ -1203,9 +1203,10 @@ namespace XBRLKernel
                 .Replace(" ne ", " != ");
             var ae = new MatchEvaluator(AddNamespace);
             // Builds one alternation of every XPath function name followed by "(", so "count($x)"
-            // becomes "fn:count($x)". The match is not anchored to a word boundary, so a name that
-            // ends in one of these, such as "my-count(", is also prefixed inside it.
-            var pattern = string.Format("({0})\\(", string.Join("|", FNs));
+            // becomes "fn:count($x)". Names already qualified or preceded by a word character are
+            // skipped, but a name that ends in one of these after a hyphen, such as "my-count(", is
+            // still prefixed inside it.
+            var pattern = string.Format("(?<![\\w:])({0})\\(", string.Join("|", FNs));
             script = Regex.Replace(script, pattern, ae);
             return script;
         }
