@@ -102,9 +102,12 @@ namespace XBRLKernel
                     // namespace manager is passed on so the assertion can resolve prefixed names
                     // in its expressions.
                     String prefixExistanceAssertion = namespaceManager.LookupPrefix("http://xbrl.org/2008/assertion/existence");
-                    foreach (XElement existenceAssertionElement in linkbaseRoot.XPathSelectElements(String.Format(@"//{0}:existenceAssertion", prefixExistanceAssertion), namespaceManager))
+                    if (prefixExistanceAssertion != null)
                     {
-                        this.ExistenceAssertions.Add(new ExistenceAssertion(existenceAssertionElement, namespaceManager));
+                        foreach (XElement existenceAssertionElement in linkbaseRoot.XPathSelectElements(String.Format(@"//{0}:existenceAssertion", prefixExistanceAssertion), namespaceManager))
+                        {
+                            this.ExistenceAssertions.Add(new ExistenceAssertion(existenceAssertionElement, namespaceManager));
+                        }
                     }
 
                     String prefixValueAssertion = namespaceManager.LookupPrefix("http://xbrl.org/2008/assertion/value");
