@@ -58,9 +58,9 @@ namespace XBRLKernel
         private void ReadImports(XmlSchema schema)
         {
             Imports = new List<SchemaLocation>();
-            // Every entry in Includes is cast to XmlSchemaImport, so a schema that uses xs:include
-            // or xs:redefine makes this cast throw.
-            foreach (XmlSchemaImport import in schema.Includes)
+            // Every entry in Includes (import, include or redefine) is read as an XmlSchemaExternal
+            // and its schema location is recorded.
+            foreach (XmlSchemaExternal import in schema.Includes)
             {
                 var importPath = import.SchemaLocation;
                 var localPath = XbrlUtilities.GetSchemaPath(importPath, Location.CacheFile);
@@ -125,8 +125,8 @@ namespace XBRLKernel
             string tns = namespaceManager.LookupPrefix("http://www.xbrl.org/2003/linkbase");
             var roleTypes = element.XPathSelectElements(string.Format("//{0}:roleType", tns), namespaceManager).Cast<XElement>();
             // Role types are ordered by their definition text. A roleType without a definition
-            // child makes the sort throw.
-            var sortedRoleTypes = roleTypes.OrderBy((xe) => xe.Element((XNamespace)"http://www.xbrl.org/2003/linkbase" + "definition").Value);
+            // child sorts with a null key.
+            var sortedRoleTypes = roleTypes.OrderBy((xe) => (string)xe.Element((XNamespace)"http://www.xbrl.org/2003/linkbase" + "definition"));
 
             foreach (var rt in sortedRoleTypes)
             {
