@@ -771,23 +771,21 @@ namespace XBRLKernel
                     {
                         nm = new XmlNamespaceManager(schema.NamespaceManager.NameTable);
                     }
+                    foreach (string prefix in schema.NamespaceManager)
                     {
-                        foreach (string prefix in schema.NamespaceManager)
+                        string ns = schema.NamespaceManager.LookupNamespace(prefix);
+                        // When several schemas use the same prefix, the first mapping found is
+                        // kept. The reserved xmlns prefix is skipped.
+                        if (!nm.HasNamespace(prefix) && prefix != "xmlns")
                         {
-                            string ns = schema.NamespaceManager.LookupNamespace(prefix);
-                            // When several schemas use the same prefix, the first mapping found is
-                            // kept. The reserved xmlns prefix is skipped.
-                            if (!nm.HasNamespace(prefix) && prefix != "xmlns")
+                            // Errors from AddNamespace are ignored, so a prefix that cannot be
+                            // added is simply left out.
+                            try
                             {
-                                // Errors from AddNamespace are ignored, so a prefix that cannot be
-                                // added is simply left out.
-                                try
-                                {
-                                    nm.AddNamespace(prefix, ns);
-                                }
-                                catch
-                                { }
+                                nm.AddNamespace(prefix, ns);
                             }
+                            catch
+                            { }
                         }
                     }
                 }
