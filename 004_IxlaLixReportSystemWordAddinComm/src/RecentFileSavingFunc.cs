@@ -52,12 +52,20 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 }
                 if (events != null && events.Count > 0)
                 {
-                    var timer = Stopwatch.StartNew();
-                    foreach (var saved in events)
-                    {
-                        saved.WaitOne(Math.Max(0, WaitMS - (int)timer.ElapsedMilliseconds));
-                    }
+                    WaitForSaves(events);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Waits for each pending save in turn, all of them together for at most WaitMS.
+        /// </summary>
+        private static void WaitForSaves(IEnumerable<System.Threading.ManualResetEvent> events)
+        {
+            var timer = Stopwatch.StartNew();
+            foreach (var saved in events)
+            {
+                saved.WaitOne(Math.Max(0, WaitMS - (int)timer.ElapsedMilliseconds));
             }
         }
 
@@ -78,11 +86,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             var events = DocInfoDic.Values.Select(r => r.Saved).ToArray();
             if (events != null && events.Length > 0)
             {
-                var timer = Stopwatch.StartNew();
-                foreach (var saved in events)
-                {
-                    saved.WaitOne(Math.Max(0, WaitMS - (int)timer.ElapsedMilliseconds));
-                }
+                WaitForSaves(events);
             }
             if (wordApp != null && !wordApp.IsDisposed && !wordApp.IsCurrentlyDisposing)
             {
