@@ -14,21 +14,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
         {
             Sandbox.Run(folder =>
             {
-                Report.PrepareProgramFolder(folder);
-                var earlier = Report.Create(
-                    Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
-                    Report.Item("Revenue", Report.Duration, "CNY", "50"));
-                string earlierFile = Path.Combine(folder, "earlier.docx");
-                earlier.Doc.SaveAs(earlierFile);
-                earlier.Doc.Close();
-                var current = Report.Create(
+                var diffs = CompareWithEarlierReport(folder,
                     Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
                     Report.Item("Revenue", Report.Duration, "CNY", "60"));
-
-                var source = (XbrlInstance)typeof(CompareDocFunc).GetMethod("ExportTargetXbrl", BindingFlags.NonPublic | BindingFlags.Static)
-                    .Invoke(null, new object[] { earlierFile, Report.Code });
-                var target = XbrlUtils.ExportXbrlInstance(current.Doc, true, null);
-                var diffs = XbrlComparer.Compare(target, source);
 
                 var changed = Assert.Single(diffs.ItemDiffs);
                 var row = new DiffModel(changed);
@@ -45,26 +33,32 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
         {
             Sandbox.Run(folder =>
             {
-                Report.PrepareProgramFolder(folder);
-                var earlier = Report.Create(
-                    Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
-                    Report.Item("Revenue", Report.Duration, "CNY", "50"));
-                string earlierFile = Path.Combine(folder, "earlier.docx");
-                earlier.Doc.SaveAs(earlierFile);
-                earlier.Doc.Close();
-                var current = Report.Create(
+                var diffs = CompareWithEarlierReport(folder,
                     Report.Item("Assets", Report.Instant, "CNY", "1,300.00"));
-
-                var source = (XbrlInstance)typeof(CompareDocFunc).GetMethod("ExportTargetXbrl", BindingFlags.NonPublic | BindingFlags.Static)
-                    .Invoke(null, new object[] { earlierFile, Report.Code });
-                var target = XbrlUtils.ExportXbrlInstance(current.Doc, true, null);
-                var diffs = XbrlComparer.Compare(target, source);
 
                 var added = Assert.Single(diffs.ItemDiffs);
                 var row = new DiffModel(added);
                 Assert.Equal("添加", row.DiffType);
                 Assert.Equal("营业收入", row.ZhLabel);
             });
+        }
+
+        /// <summary>The chosen file is a saved report with Assets 1,300.00 and Revenue 50; the current report holds the given items.</summary>
+        private static XbrlComparer.XbrlDifferences CompareWithEarlierReport(string folder, params string[][] currentItems)
+        {
+            Report.PrepareProgramFolder(folder);
+            var earlier = Report.Create(
+                Report.Item("Assets", Report.Instant, "CNY", "1,300.00"),
+                Report.Item("Revenue", Report.Duration, "CNY", "50"));
+            string earlierFile = Path.Combine(folder, "earlier.docx");
+            earlier.Doc.SaveAs(earlierFile);
+            earlier.Doc.Close();
+            var current = Report.Create(currentItems);
+
+            var source = (XbrlInstance)typeof(CompareDocFunc).GetMethod("ExportTargetXbrl", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { earlierFile, Report.Code });
+            var target = XbrlUtils.ExportXbrlInstance(current.Doc, true, null);
+            return XbrlComparer.Compare(target, source);
         }
     }
 }
