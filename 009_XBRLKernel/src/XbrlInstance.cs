@@ -27,25 +27,20 @@ namespace XBRLKernel
         /// <param name="file">An XBRL instance file name.</param>
         public XbrlInstance(string file)
         {
-            // Any exception during loading is swallowed, so a failed load still returns an object.
-            // Properties assigned before the failing step keep their values, and the rest stay
-            // null.
-            try
+            // A missing or malformed file, or one whose taxonomy can't be read, throws to the
+            // caller.
+            Taxonomy = XbrlTaxonomy.LoadFromXbrlInstance(file);
+            using (XmlReader reader = XmlReader.Create(file))
             {
-                Taxonomy = XbrlTaxonomy.LoadFromXbrlInstance(file);
-                using (XmlReader reader = XmlReader.Create(file))
-                {
-                    XElement rootElement = XElement.Load(reader);
-                    NamespaceManager = XbrlUtilities.GetNamespaceManager(rootElement, reader.NameTable);
-                    // Facts are read last. Contexts, units and footnote links are already filled
-                    // when Fact.Parse receives this instance.
-                    ReadFootnoteLinks(rootElement);
-                    ReadContexts(rootElement);
-                    ReadUnits(rootElement);
-                    ReadFacts(rootElement);
-                }
+                XElement rootElement = XElement.Load(reader);
+                NamespaceManager = XbrlUtilities.GetNamespaceManager(rootElement, reader.NameTable);
+                // Facts are read last. Contexts, units and footnote links are already filled
+                // when Fact.Parse receives this instance.
+                ReadFootnoteLinks(rootElement);
+                ReadContexts(rootElement);
+                ReadUnits(rootElement);
+                ReadFacts(rootElement);
             }
-            catch { }
         }
 
         /// <summary>
@@ -812,8 +807,6 @@ namespace XBRLKernel
             try
             {
                 xmlDoc.Save(tempFile);
-                // The constructor swallows its own errors, so a clone can come back with some
-                // properties null.
                 return new XbrlInstance(tempFile);
             }
             catch { }

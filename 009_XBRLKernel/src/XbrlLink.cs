@@ -64,61 +64,55 @@ namespace XBRLKernel
             this.ExistenceAssertions = new List<ExistenceAssertion>();
             this.ValueAssertions = new List<ValueAssertion>();
 
-            try
+            using (XmlReader reader = XmlReader.Create(filePath))
             {
-                using (XmlReader reader = XmlReader.Create(filePath))
+                XElement linkbaseRoot = XElement.Load(reader);
+                // Passing the reader's name table lets the namespace manager share the name
+                // strings the reader has already interned.
+                XmlNamespaceManager namespaceManager = XbrlUtilities.GetNamespaceManager(linkbaseRoot, reader.NameTable);
+
+                // The prefix comes from the document's own declarations, so the query works
+                // whatever prefix the file binds to the linkbase namespace. The leading "//"
+                // matches links at any depth.
+                String prefixLinkbase = namespaceManager.LookupPrefix("http://www.xbrl.org/2003/linkbase");
+                foreach (XElement presentationLinkElement in linkbaseRoot.XPathSelectElements(string.Format(@"//{0}:presentationLink", prefixLinkbase), namespaceManager))
                 {
-                    XElement linkbaseRoot = XElement.Load(reader);
-                    // Passing the reader's name table lets the namespace manager share the name
-                    // strings the reader has already interned.
-                    XmlNamespaceManager namespaceManager = XbrlUtilities.GetNamespaceManager(linkbaseRoot, reader.NameTable);
+                    // Only presentation links are given the source file path.
+                    this.PrsentationLinks.Add(new PresentationLink(presentationLinkElement, filePath));
+                }
 
-                    // The prefix comes from the document's own declarations, so the query works
-                    // whatever prefix the file binds to the linkbase namespace. The leading "//"
-                    // matches links at any depth.
-                    String prefixLinkbase = namespaceManager.LookupPrefix("http://www.xbrl.org/2003/linkbase");
-                    foreach (XElement presentationLinkElement in linkbaseRoot.XPathSelectElements(string.Format(@"//{0}:presentationLink", prefixLinkbase), namespaceManager))
-                    {
-                        // Only presentation links are given the source file path.
-                        this.PrsentationLinks.Add(new PresentationLink(presentationLinkElement, filePath));
-                    }
+                foreach (XElement calculationLinkElement in linkbaseRoot.XPathSelectElements(string.Format(@"//{0}:calculationLink", prefixLinkbase), namespaceManager))
+                {
+                    this.CalculationLinks.Add(new CalculationLink(calculationLinkElement));
+                }
 
-                    foreach (XElement calculationLinkElement in linkbaseRoot.XPathSelectElements(string.Format(@"//{0}:calculationLink", prefixLinkbase), namespaceManager))
-                    {
-                        this.CalculationLinks.Add(new CalculationLink(calculationLinkElement));
-                    }
+                foreach (XElement definitionLinkElement in linkbaseRoot.XPathSelectElements(string.Format(@"//{0}:definitionLink", prefixLinkbase), namespaceManager))
+                {
+                    this.DefinitionLinks.Add(new DefinitionLink(definitionLinkElement));
+                }
 
-                    foreach (XElement definitionLinkElement in linkbaseRoot.XPathSelectElements(string.Format(@"//{0}:definitionLink", prefixLinkbase), namespaceManager))
-                    {
-                        this.DefinitionLinks.Add(new DefinitionLink(definitionLinkElement));
-                    }
+                foreach (XElement labelLinkElement in linkbaseRoot.XPathSelectElements(string.Format(@"//{0}:labelLink", prefixLinkbase), namespaceManager))
+                {
+                    this.LabelLinks.Add(new LabelLink(labelLinkElement));
+                }
 
-                    foreach (XElement labelLinkElement in linkbaseRoot.XPathSelectElements(string.Format(@"//{0}:labelLink", prefixLinkbase), namespaceManager))
+                // Each assertion kind has its own namespace and therefore its own prefix. The
+                // namespace manager is passed on so the assertion can resolve prefixed names
+                // in its expressions.
+                String prefixExistanceAssertion = namespaceManager.LookupPrefix("http://xbrl.org/2008/assertion/existence");
+                if (prefixExistanceAssertion != null)
+                {
+                    foreach (XElement existenceAssertionElement in linkbaseRoot.XPathSelectElements(String.Format(@"//{0}:existenceAssertion", prefixExistanceAssertion), namespaceManager))
                     {
-                        this.LabelLinks.Add(new LabelLink(labelLinkElement));
-                    }
-
-                    // Each assertion kind has its own namespace and therefore its own prefix. The
-                    // namespace manager is passed on so the assertion can resolve prefixed names
-                    // in its expressions.
-                    String prefixExistanceAssertion = namespaceManager.LookupPrefix("http://xbrl.org/2008/assertion/existence");
-                    if (prefixExistanceAssertion != null)
-                    {
-                        foreach (XElement existenceAssertionElement in linkbaseRoot.XPathSelectElements(String.Format(@"//{0}:existenceAssertion", prefixExistanceAssertion), namespaceManager))
-                        {
-                            this.ExistenceAssertions.Add(new ExistenceAssertion(existenceAssertionElement, namespaceManager));
-                        }
-                    }
-
-                    String prefixValueAssertion = namespaceManager.LookupPrefix("http://xbrl.org/2008/assertion/value");
-                    foreach (XElement valueAssertionElement in linkbaseRoot.XPathSelectElements(String.Format(@"//{0}:valueAssertion", prefixValueAssertion), namespaceManager))
-                    {
-                        this.ValueAssertions.Add(new ValueAssertion(valueAssertionElement, namespaceManager));
+                        this.ExistenceAssertions.Add(new ExistenceAssertion(existenceAssertionElement, namespaceManager));
                     }
                 }
-            }
-            catch
-            {
+
+                String prefixValueAssertion = namespaceManager.LookupPrefix("http://xbrl.org/2008/assertion/value");
+                foreach (XElement valueAssertionElement in linkbaseRoot.XPathSelectElements(String.Format(@"//{0}:valueAssertion", prefixValueAssertion), namespaceManager))
+                {
+                    this.ValueAssertions.Add(new ValueAssertion(valueAssertionElement, namespaceManager));
+                }
             }
 		}
 

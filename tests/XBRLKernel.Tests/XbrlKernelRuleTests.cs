@@ -104,5 +104,20 @@ namespace XBRLKernel.Tests
 
             Assert.Empty(instance.VerifySummations());
         }
+
+        [Fact]
+        public void AnUnreadableInstanceOrLinkbaseThrows_AndTheLinkbaseIsReadOnceItIsThere()
+        {
+            var truncated = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(truncated, System.IO.File.ReadAllText(TestData.Instance).Substring(0, 600));
+            Assert.ThrowsAny<System.Xml.XmlException>(() => new XbrlInstance(truncated));
+            System.IO.File.Delete(truncated);
+
+            var linkbase = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            Assert.Throws<System.IO.FileNotFoundException>(() => XbrlLink.Get(linkbase));
+            System.IO.File.Copy(System.IO.Path.Combine(TestData.Dir, "http", "example.com", "xbrl", "test-lab.xml"), linkbase);
+            Assert.Single(XbrlLink.Get(linkbase).LabelLinks);
+            System.IO.File.Delete(linkbase);
+        }
     }
 }
