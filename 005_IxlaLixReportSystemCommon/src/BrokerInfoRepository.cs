@@ -49,10 +49,11 @@ namespace IxlaLix.ReportSystem.Common
 
         public void SaveAllBrokerInfos(List<BrokerInfo> brokerInfos)
         {
-            using (dbConnectionPool.GetConnection())
+            using (var connection = dbConnectionPool.GetConnection())
+            using (var transaction = connection.BeginTransaction())
             {
                 // All rows go first, so the list replaces the whole table; a null list leaves it
-                // empty.
+                // empty. Nothing changes unless every row is written.
                 BROKERINFO.Records.Delete();
                 if (brokerInfos != null)
                 {
@@ -78,6 +79,7 @@ namespace IxlaLix.ReportSystem.Common
                         });
                     }
                 }
+                transaction.Commit();
             }
         }
     }

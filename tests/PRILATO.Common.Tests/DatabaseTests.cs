@@ -110,5 +110,24 @@ namespace PRILATO.Common.Tests
                 Assert.Equal(new[] { "a2" }, history.Get().Select(h => Encoding.UTF8.GetString(history.GetFileContent(h.ContentId))));
             });
         }
+
+        [Fact]
+        public void RecentFiles_ATableThatCameBeforeItsSchemaVersionIsBroughtUpToDate()
+        {
+            Sandbox.Run(folder =>
+            {
+                var pool = PRILATO.Common.Sqlite.DBHelper.CreateDBConnectionPool<UserDBUpdater>(Path.Combine(folder, "带看数据库", "prilato.db"));
+                using (var connection = pool.GetConnection())
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = "CREATE TABLE [RecentFiles] ([FilePath] TEXT PRIMARY KEY, [LastAccessTime] TEXT)";
+                    command.ExecuteNonQuery();
+                }
+
+                var recent = new RecentFileRepository();
+                Assert.True(recent.AddOrUpdateRecentFile(new RecentFile { FileFullPath = @"C:\r\a.docx", LastAccessTime = new DateTime(2024, 1, 1) }));
+                Assert.Equal(@"C:\r\a.docx", recent.GetAllRecentFiles().Single().FileFullPath);
+            });
+        }
     }
 }

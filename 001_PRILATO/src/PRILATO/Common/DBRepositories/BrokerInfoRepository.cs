@@ -110,10 +110,12 @@ namespace PRILATO.Common.DBRepositories
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SaveAllBrokerInfos(List<BrokerInfo> brokerInfos)
         {
-            using (dbConnectionPool.GetConnection())
+            using (var connection = dbConnectionPool.GetConnection())
+            using (var transaction = connection.BeginTransaction())
             {
                 // Every existing row is removed first, so afterwards the table holds exactly the
-                // given list. A null or empty list leaves it empty.
+                // given list. A null or empty list leaves it empty. Nothing changes unless every
+                // row is written.
                 BROKERINFO.Records.Delete();
                 if (brokerInfos != null)
                 {
@@ -138,6 +140,7 @@ namespace PRILATO.Common.DBRepositories
                         });
                     }
                 }
+                transaction.Commit();
             }
         }
     }

@@ -35,7 +35,7 @@ namespace PRILATO.Common.DBRepositories
                 Actions[typeof(RECENTFILEUpdater)] = new List<UpdateAction>();
                 Versions[typeof(RECENTFILEUpdater)] = 0;
 
-                AddUpdateAction(typeof(RECENTFILEUpdater), "MigrateRecentFiles");
+                AddUpdateAction(typeof(RECENTFILEUpdater), "Init");
             }
         }
 

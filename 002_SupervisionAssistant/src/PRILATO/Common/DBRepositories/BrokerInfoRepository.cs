@@ -158,10 +158,11 @@ namespace PRILATO.Common.DBRepositories
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SaveAllBrokerInfos(List<BrokerInfo> brokerInfos)
         {
-            using (dbConnectionPool.GetConnection())
+            using (var connection = dbConnectionPool.GetConnection())
+            using (var transaction = connection.BeginTransaction())
             {
                 // Replaces the whole list: every row is deleted before the inserts. A null or
-                // empty list leaves the table empty.
+                // empty list leaves the table empty. Nothing changes unless every row is written.
                 BROKERINFO.Records.Delete();
                 if (brokerInfos != null)
                 {
@@ -188,6 +189,7 @@ namespace PRILATO.Common.DBRepositories
                             });
                     }
                 }
+                transaction.Commit();
             }
         }
        
