@@ -82,5 +82,27 @@ namespace GarteLix.Addin.Tests
                 report.Quit();
             });
         }
+
+        /// <summary>
+        /// A context named by the year placeholders "_[year-1]_[year]" (whole years, the report's
+        /// and the one before) is exported under the years and the period they span.
+        /// </summary>
+        [Fact]
+        public void Export_ResolvesTheYearPlaceholdersOfAWholeYearsPeriod()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder, Report.Mapping.Replace("'D2020'", "'D_[year-1]_[year]'"));
+                var report = Report.Open(Report.CreateFile(Path.Combine(folder, "report.docx"), "item.CompanyName", "测试股份有限公司"));
+
+                var instance = ExportReport.Export(report.Doc, DocumentInfo.Get(report.Doc).Mapping);
+
+                var context = instance.Facts.OfType<XBRLKernel.Item>().Single(f => f.Name == "CompanyName").ContextRef;
+                Assert.Equal("D2019_2020", context.Id);
+                Assert.Equal(new System.DateTime(2019, 1, 1), context.Period.StartDate);
+                Assert.Equal(new System.DateTime(2020, 12, 31), context.Period.EndDate);
+                report.Quit();
+            });
+        }
     }
 }

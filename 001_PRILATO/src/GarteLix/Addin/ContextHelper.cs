@@ -208,10 +208,10 @@ namespace GarteLix.Addin
                 var endDatePart = GetContextDatePart(m.Groups[3].Value, reportYear);
                 realContextId = contextPlaceholder.Replace(m.Value, $"{startDatePart}_{endDatePart}");
 
-                // ParseExact accepts only eight digits in yyyyMMdd form. Any other shape throws
-                // FormatException, which is not caught here.
-                startDate = DateTime.ParseExact(startDatePart, "yyyyMMdd", CultureInfo.CurrentCulture);
-                endDate = DateTime.ParseExact(endDatePart, "yyyyMMdd", CultureInfo.CurrentCulture);
+                // Each token resolves to a year alone: the period runs from 1 January of the start
+                // year to 31 December of the end year.
+                startDate = DateTime.ParseExact(startDatePart + "0101", "yyyyMMdd", CultureInfo.CurrentCulture);
+                endDate = DateTime.ParseExact(endDatePart + "1231", "yyyyMMdd", CultureInfo.CurrentCulture);
 
                 return true;
             }
@@ -237,7 +237,8 @@ namespace GarteLix.Addin
                 var datePart = GetContextDatePart(m.Value, reportYear);
                 realContextId = contextPlaceholder.Replace(m.Value, datePart);
 
-                startDate = DateTime.ParseExact(datePart, "yyyyMMdd", CultureInfo.CurrentCulture);
+                // The token resolves to a year alone: the instant is its 31 December.
+                startDate = DateTime.ParseExact(datePart + "1231", "yyyyMMdd", CultureInfo.CurrentCulture);
                 endDate = startDate;
 
                 return true;
@@ -459,8 +460,8 @@ namespace GarteLix.Addin
                     var endDatePart = GetContextDatePart(m.Groups[3].Value, reportYear.Value);
                     realContextId = contextPlaceholder.Replace(m.Value, $"{startDatePart}_{endDatePart}");
 
-                    startDate = DateTime.ParseExact(startDatePart, "yyyyMMdd", CultureInfo.CurrentCulture);
-                    endDate = DateTime.ParseExact(endDatePart, "yyyyMMdd", CultureInfo.CurrentCulture);
+                    startDate = DateTime.ParseExact(startDatePart + "0101", "yyyyMMdd", CultureInfo.CurrentCulture);
+                    endDate = DateTime.ParseExact(endDatePart + "1231", "yyyyMMdd", CultureInfo.CurrentCulture);
 
                     return true;
                 }
@@ -488,7 +489,7 @@ namespace GarteLix.Addin
                     var datePart = GetContextDatePart(m.Value, reportYear.Value);
                     realContextId = contextPlaceholder.Replace(m.Value, datePart);
 
-                    startDate = DateTime.ParseExact(datePart, "yyyyMMdd", CultureInfo.CurrentCulture);
+                    startDate = DateTime.ParseExact(datePart + "1231", "yyyyMMdd", CultureInfo.CurrentCulture);
                     endDate = startDate;
 
                     return true;
