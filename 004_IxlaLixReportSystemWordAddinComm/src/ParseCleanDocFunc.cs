@@ -796,7 +796,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         var fact = new XBRLKernel.Item(xbrlInstance, cellCCInfo.SchemaEle, context, value, unit, decimals);
                         xbrlInstance.Facts.Add(fact);
 
-                        var comment = string.Format("XBRL:name={0},contextRef={1}, value={2}", cellCCInfo.SchemaEle.Name, context.Id, value);
+                        var comment = string.Format("XBRL:name={0},contextRef={1}, value={2}", cellCCInfo.SchemaEle.Name, context?.Id, value);
                         // The Word comment on the read cell records the element, context and value
                         // behind that cell.
                         cleanDoc.Comments.Add(cell.Range, comment);
@@ -943,7 +943,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                                         tupleFact.Facts.Add(fact);
 
-                                        var comment = string.Format("XBRL:name={0},contextRef={1}, value={2}", schemaEle.Name, context.Id, value);
+                                        var comment = string.Format("XBRL:name={0},contextRef={1}, value={2}", schemaEle.Name, context?.Id, value);
                                         cleanDoc.Comments.Add(cell.Range, comment);
                                     }
                                 }
@@ -1097,7 +1097,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
                                         tupleFact.Facts.Add(fact);
 
-                                        var comment = string.Format("XBRL:name={0},contextRef={1}, value={2}", schemaEle.Name, context.Id, value);
+                                        var comment = string.Format("XBRL:name={0},contextRef={1}, value={2}", schemaEle.Name, context?.Id, value);
                                         cleanDoc.Comments.Add(cell.Range, comment);
                                     }
                                 }
@@ -1252,7 +1252,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     var fact = new XBRLKernel.Item(xbrlInstance, schemaEle, context, value, unit, decimals);
                     xbrlInstance.Facts.Add(fact);
 
-                    var comment = string.Format("XBRL:name={0},contextRef={1}, value={2}", schemaEle.Name, context.Id, value);
+                    var comment = string.Format("XBRL:name={0},contextRef={1}, value={2}", schemaEle.Name, context?.Id, value);
                     cleanDoc.Comments.Add(cell.Range, comment);
                 }
             }
@@ -1372,9 +1372,9 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     using (var range = cell.Range)
                     {
                         var txt = range.Text;
-                        // Tabs are removed before comparing with the placeholder and the entry
-                        // texts.
-                        txt = Regex.Replace(txt, "\t", "");
+                        // Tabs and the end-of-cell mark are removed before comparing with the
+                        // placeholder and the entry texts.
+                        txt = Regex.Replace(txt, "[\t\r\a]", "");
 
                         if (contentControl.PlaceholderText.Value == txt)
                         {
@@ -1397,13 +1397,13 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 }
                 else if (contentControlType == NetOffice.WordApi.Enums.WdContentControlType.wdContentControlComboBox)
                 {
-                    // Tabs are removed before any comparison, and the short 无 rule applies here as
-                    // well.
+                    // Tabs and the end-of-cell mark are removed before any comparison, and the
+                    // short 无 rule applies here as well.
                     using (var range = cell.Range)
                     using (var entries = contentControl.DropdownListEntries)
                     {
                         var txt = range.Text;
-                        txt = Regex.Replace(txt, "\t", "");
+                        txt = Regex.Replace(txt, "[\t\r\a]", "");
 
                         //只要有“无此项”且--只有极其个别的情况存在时这样理解。
                         if (txt.Contains("无") && txt.Length < 6)

@@ -118,6 +118,32 @@ namespace GarteLix_AddIn_x64.Tests
             });
         }
 
+        /// <summary>A mapped cell whose mapping names no context of the report is read without a context, and the import goes on.</summary>
+        [Fact]
+        public void ParseCleanDoc_ACellWhoseMappingNamesNoContext_DoesNotStopTheImport()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder);
+                var report = Report.FromTemplate(folder, false);
+                Host.Connect(report.App);
+                var mapping = new XbrlMapping(report.Doc);
+                mapping.ItemMappings.First(m => m.EleName == "Assets").ContextId = "";
+                mapping.SaveToWord(report.Doc);
+                var paper = report.App.Documents.Add();
+                TitledTable(paper, "1,300.00");
+                string file = Path.Combine(folder, "paper.docx");
+                paper.SaveAs(file);
+                paper.Close();
+
+                using (var dialogs = new Dialogs())
+                {
+                    ParseCleanDocFunc.Import(report.Doc, file);
+                    Assert.Equal(new[] { "导入电子底稿成功！" }, dialogs.Shown);
+                }
+            });
+        }
+
         /// <summary>A heading "一、资产情况", a line, and the table row "资产总计 | value".</summary>
         private static void TitledTable(NetOffice.WordApi.Document doc, string value)
         {

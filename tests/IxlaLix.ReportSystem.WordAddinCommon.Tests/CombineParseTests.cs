@@ -70,5 +70,21 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
                 Assert.Equal("公司基本情况", fragments[0].FirstLevelTitle.TrimEnd('\r'));
             });
         }
+
+        [Fact]
+        public void ParseCleanDoc_ReadsTheValueOfTheEntryChosenInADropdownCell()
+        {
+            Sandbox.Run(folder =>
+            {
+                var doc = new Application().Documents.Add();
+                var cell = doc.Tables.Add(doc.Content, 1, 1).Cell(1, 1);
+                var dropdown = doc.ContentControls.Add(WdContentControlType.wdContentControlDropdownList, cell.Range);
+                dropdown.DropdownListEntries.Add("是", "true");
+                dropdown.DropdownListEntries.Add("否", "false");
+                dropdown.Range.Text = "否";
+
+                Assert.Equal("false", Call(typeof(ParseCleanDocFunc), "ReadCellValue", null, null, null, dropdown, cell));
+            });
+        }
     }
 }
