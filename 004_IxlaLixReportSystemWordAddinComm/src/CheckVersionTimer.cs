@@ -39,9 +39,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             this.t.Start();
         }
 
-        private void theout(object sender, EventArgs e)
+        private async void theout(object sender, EventArgs e)
         {
-            if (!string.IsNullOrEmpty(this.CheckAppVersion()))
+            // The request runs off the UI thread, so a slow or unreachable server doesn't hold up
+            // Word; the rest of the tick goes on on the UI thread.
+            if (!string.IsNullOrEmpty(await System.Threading.Tasks.Task.Run(() => this.CheckAppVersion())))
             {
                 // The timer stops before the prompt so no further ticks fire while the dialog is
                 // open. It is not restarted after either answer.

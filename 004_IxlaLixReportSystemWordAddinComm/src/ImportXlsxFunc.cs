@@ -454,13 +454,14 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     using (var wb = excel.Workbooks.Open(xlsxFile))
                     {
                         // GetTempFileName creates an empty file. Alerts are turned off so SaveAs
-                        // replaces it without an overwrite prompt.
+                        // replaces it without an overwrite prompt, in the .xlsx format that is
+                        // read back (an .xls would otherwise stay .xls).
                         var repairedFullFile = Path.GetTempFileName();
 
                         excel.AlertBeforeOverwriting = false;
                         excel.DisplayAlerts = false;
 
-                        wb.SaveAs(repairedFullFile);
+                        wb.SaveAs(repairedFullFile, NetOffice.ExcelApi.Enums.XlFileFormat.xlOpenXMLWorkbook);
                         wb.Close();
                         excel.Quit();
 

@@ -176,11 +176,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         public void ImportFromFile(string fileName)
         {
-            // The list is emptied before the file is read. If Load throws, the previous entries
-            // are already gone, and a file without a consistency element also leaves the list
-            // empty.
-            this.thisConsistency.CCs = new List<ConsistencyCCXml>();
+            // The list is emptied once the file is read. If Load throws, the previous entries
+            // are kept, and a file without a consistency element leaves the list empty.
             XDocument xDoc = XDocument.Load(fileName);
+            this.thisConsistency.CCs = new List<ConsistencyCCXml>();
             this.Initialize(xDoc.Root);
         }
 

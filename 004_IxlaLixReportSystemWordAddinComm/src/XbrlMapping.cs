@@ -269,11 +269,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         /// <param name="fileName"></param>
         public void ImportFromFile(string fileName)
         {
-            // Only items and tuples are cleared. ContextsXML and UnitsXML keep their old values
-            // when the file has no contexts or units.
+            // A file that can't be loaded throws before anything is cleared. Only items and tuples
+            // are cleared. ContextsXML and UnitsXML keep their old values when the file has no
+            // contexts or units.
+            XDocument xmlDoc = XDocument.Load(fileName);
             thisItems.Clear();
             thisTuples.Clear();
-            XDocument xmlDoc = XDocument.Load(fileName);
             Initialize(xmlDoc.Root);
         }
         /// <summary>

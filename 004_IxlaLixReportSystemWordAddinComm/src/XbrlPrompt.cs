@@ -102,10 +102,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         public void ImportFromFile(string fileName)
         {
-            // Cleared first so an import replaces the links instead of adding to them. If Load
-            // then throws, Links is left empty.
-            thisLinks.Clear();
+            // Cleared so an import replaces the links instead of adding to them. If Load throws,
+            // Links is kept.
             var thisDoc = XDocument.Load(fileName);
+            thisLinks.Clear();
             Initialize(thisDoc.Root);
         }
 

@@ -33,9 +33,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Funcs
             t.Start();
         }
 
-        void theout(object sender, EventArgs e)
+        async void theout(object sender, EventArgs e)
         {
-            string newVersion = CheckAppVersion();
+            // The request runs off the UI thread, so a slow or unreachable server doesn't hold up
+            // Word; the rest of the tick goes on on the UI thread.
+            string newVersion = await System.Threading.Tasks.Task.Run(() => CheckAppVersion());
             // An empty result, including a failed download, counts as no update.
             if (!string.IsNullOrEmpty(newVersion))
             {

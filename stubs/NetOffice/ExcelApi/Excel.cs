@@ -288,3 +288,12 @@ namespace NetOffice.ExcelApi
         private static int ColumnNumber(string letters) => letters.Aggregate(0, (n, c) => n * 26 + (c - 'A' + 1));
     }
 }
+
+namespace NetOffice.ExcelApi.Enums
+{
+    /// <summary>The file formats a workbook is saved in; SaveAs here writes the .xlsx it holds.</summary>
+    public enum XlFileFormat
+    {
+        xlOpenXMLWorkbook = 51
+    }
+}

@@ -341,10 +341,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     if (f is XBRLKernel.Item)
                     {
                         XBRLKernel.Item item = (XBRLKernel.Item)f;
-                        // Facts are keyed as "Name@ContextRefName", and for duplicates the first
+                        // Facts are keyed as the statements name them, "_prefix_elementName_contextRef"
+                        // (an element's id is "prefix_elementName"), and for duplicates the first
                         // fact wins. Items inside tuples are included one level deep, and a tuple
                         // that throws is skipped.
-                        string key = String.Format("{0}@{1}", item.Name, item.ContextRefName);
+                        string key = String.Format("_{0}_{1}", item.SchemaElement.Id, item.ContextRefName);
                         if (!thisFactValueDic.ContainsKey(key))
                             thisFactValueDic.Add(key, item);
                     }
@@ -358,7 +359,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                                 if (fTuple is XBRLKernel.Item)
                                 {
                                     XBRLKernel.Item item = (XBRLKernel.Item)fTuple;
-                                    string key = String.Format("{0}@{1}", item.Name, item.ContextRefName);
+                                    string key = String.Format("_{0}_{1}", item.SchemaElement.Id, item.ContextRefName);
                                     if (!thisFactValueDic.ContainsKey(key))
                                         thisFactValueDic.Add(key, item);
                                 }

@@ -409,11 +409,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 using (var workbook = app.Workbooks.Open(xlsxFile))
                 {
                     // GetTempFileName creates an empty file. Alerts are turned off so SaveAs
-                    // overwrites it without prompting.
+                    // overwrites it without prompting, in the .xlsx format that is read back
+                    // (an .xls would otherwise stay .xls).
                     var tempfile = Path.GetTempFileName();
                     app.AlertBeforeOverwriting = false;
                     app.DisplayAlerts = false;
-                    workbook.SaveAs(tempfile);
+                    workbook.SaveAs(tempfile, NetOffice.ExcelApi.Enums.XlFileFormat.xlOpenXMLWorkbook);
                     workbook.Close();
                     app.Quit();
 
@@ -506,18 +507,19 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ConvertContextIdPlaceholder(string tTyped)
         {
-            // Each "[前N年]" token is replaced by "ctx_D_PYN" or "ctx_I_PYN", chosen by the id's
-            // prefix. For example, "[前2年]" becomes "ctx_D_PY2"; text outside the token is kept,
-            // and an id with neither prefix is returned unchanged.
+            // Each "[前N年]" token, with the id's "ctx_D_" or "ctx_I_" prefix before it, is
+            // replaced by "ctx_D_PYN" or "ctx_I_PYN". For example, "ctx_D_[前2年]" becomes
+            // "ctx_D_PY2"; text outside the token is kept, and an id with neither prefix is
+            // returned unchanged.
             if (tTyped.StartsWith("ctx_D_"))
             {
                 MatchEvaluator me = new MatchEvaluator(ReplaceContextId_Duration);
-                return System.Text.RegularExpressions.Regex.Replace(tTyped, @"(?:\[前(\d+)年\])", me);
+                return System.Text.RegularExpressions.Regex.Replace(tTyped, @"(?:(?:^ctx_D_)?\[前(\d+)年\])", me);
             }
             else if (tTyped.StartsWith("ctx_I_"))
             {
                 MatchEvaluator me = new MatchEvaluator(ReplaceContextId_Instant);
-                return System.Text.RegularExpressions.Regex.Replace(tTyped, @"(?:\[前(\d+)年\])", me);
+                return System.Text.RegularExpressions.Regex.Replace(tTyped, @"(?:(?:^ctx_I_)?\[前(\d+)年\])", me);
             }
             return tTyped;
         }

@@ -300,11 +300,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     var ds = 4;
                     if (decimals != null)
                         ds = (int)decimals;
-                    // Percent values are rounded to ds places as a fraction but shown with ds2 + 1
-                    // places. "#,##0." padded to ds2 + 7 characters adds ds2 + 1 zeros. With ds =
-                    // 4, "12.5%" becomes 0.125 and shows as "0.125" (format "#,##0.000"). With a
-                    // custom format it shows as "0.1250".
-                    var ds2 = ds - 2 < 0 ? 0 : ds - 2;
+                    // Percent values are rounded to ds places as a fraction and shown with ds
+                    // places. "#,##0." padded to ds + 6 characters adds ds zeros. With ds = 4,
+                    // "12.5%" becomes 0.125 and shows as "0.1250" (format "#,##0.0000"), as with a
+                    // custom format.
 
                     if (content.EndsWith("%"))
                     {
@@ -318,27 +317,26 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                             // A format of "0" counts as no custom format.
                             if (string.IsNullOrEmpty(customizedFormat) || customizedFormat == "0")
                                 return Math.Round(v / 100, ds, MidpointRounding.AwayFromZero)
-                                    .ToString("#,##0.".PadRight(ds2 + 7, '0'));
+                                    .ToString("#,##0.".PadRight(ds + 6, '0'));
                             return Math.Round(v / 100, ds, MidpointRounding.AwayFromZero)
                                 .ToString("F" + ds);
                         }
                         throw new FormatException("数据格式不正确！");
                     }
                     // Input without % is taken as already a fraction and is neither divided nor
-                    // rounded: with ds = 4, "12.5" becomes "12.500".
+                    // rounded: with ds = 4, "12.5" becomes "12.5000".
                     if (Decimal.TryParse(content.Trim(), System.Globalization.NumberStyles.Any, null, out v))
                     {
                         if (string.IsNullOrEmpty(customizedFormat) || customizedFormat == "0")
-                            return v.ToString("#,##0.".PadRight(ds2 + 7, '0'));
+                            return v.ToString("#,##0.".PadRight(ds + 6, '0'));
                         return v.ToString("F" + ds);
                     }
                     throw new FormatException("数据格式不正确！");
                 }
-                // Non-numeric text in any of these types, stringItemType included, throws
-                // FormatException. Precision defaults to two decimals.
+                // Non-numeric text in any of these types throws FormatException. Precision
+                // defaults to two decimals.
                 if (ele.TypeName.Name.IndexOf("monetaryItemType", StringComparison.OrdinalIgnoreCase) > -1
                     || ele.TypeName.Name.IndexOf("decimalItemType", StringComparison.OrdinalIgnoreCase) > -1
-                    || ele.TypeName.Name.IndexOf("stringItemType", StringComparison.OrdinalIgnoreCase) > -1
                     || ele.TypeName.Name.IndexOf("perShareItemType", StringComparison.OrdinalIgnoreCase) > -1)
                 {
                     var ds = 2;

@@ -184,11 +184,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         }
         public void ImportFromFile(string fileName)
         {
-            // Reset first, so a file without a consistency element leaves an empty list instead of
-            // the previous entries.
+            // Reset after loading, so a file without a consistency element leaves an empty list
+            // instead of the previous entries, and one that fails to load keeps them.
+            XDocument doc = XDocument.Load(fileName);
             thisConsistency.CCs = new List<ConsistencyCCXml>();
 
-            XDocument doc = XDocument.Load(fileName);
             Initialize(doc.Root);
         }
         public bool SaveToWord(Document doc)

@@ -288,10 +288,6 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         /// <param name="fileName"></param>
         public void ImportFromFile(string fileName)
         {
-            // Only the two lists are cleared. ContextsXML and UnitsXML keep their values unless
-            // the file has its own context or unit element.
-            thisItems.Clear();
-            thisTuples.Clear();
             // A file containing a DTD throws XmlException, and no external resource is resolved.
             XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
             XDocument doc;
@@ -299,8 +295,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             {
                 doc = XDocument.Load(reader);
             }
-            // A malformed file throws from Load above. Problems inside the parsed content are
-            // swallowed by Initialize.
+            // A malformed file throws from Load above, before the mappings change. Only the two
+            // lists are cleared. ContextsXML and UnitsXML keep their values unless the file has
+            // its own context or unit element. Problems inside the parsed content are swallowed
+            // by Initialize.
+            thisItems.Clear();
+            thisTuples.Clear();
             Initialize(doc.Root);
         }
         /// <summary>

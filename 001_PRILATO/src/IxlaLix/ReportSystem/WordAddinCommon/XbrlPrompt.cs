@@ -121,10 +121,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 
         public void ImportFromFile(string fileName)
         {
-            // Clearing first makes import a replace, not a merge. If the file fails to load, the
-            // exception propagates and the list is already empty.
-            thisLinks.Clear();
+            // Clearing makes import a replace, not a merge. If the file fails to load, the
+            // exception propagates and the list is kept.
             XDocument doc = XDocument.Load(fileName);
+            thisLinks.Clear();
             this.Initialize(doc.Root);
         }
 

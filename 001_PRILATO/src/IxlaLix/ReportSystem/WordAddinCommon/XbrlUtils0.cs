@@ -1101,6 +1101,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     }
 
                 }
+                if (!string.IsNullOrEmpty(mappingContent))
+                {
+                    return new XbrlMapping(mappingContent);
+                }
             }
             return null;
         }
@@ -1758,12 +1762,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 if (old == PRILATOConst.InstantContentControlPlaceholder)
                 {
                     context.Id = sInstant;
-                    context.Period = new XBRLKernel.Period(XBRLKernel.Enums.ContextPeriodType.Duration, date, date);
+                    context.Period = new XBRLKernel.Period(XBRLKernel.Enums.ContextPeriodType.Instant, date, null);
                 }
                 else if (old == PRILATOConst.DurationContentControlPlaceholder)
                 {
                     context.Id = sDuration;
-                    context.Period = new XBRLKernel.Period(XBRLKernel.Enums.ContextPeriodType.Instant, date, null);
+                    context.Period = new XBRLKernel.Period(XBRLKernel.Enums.ContextPeriodType.Duration, date, date);
                 }
                 context.Entity.Identifier.Value = xbrlInfo.ZhengQuanDaiMa;
             }
@@ -1801,12 +1805,12 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     if (context.Id.Contains(PRILATOConst.InstantString))
                     {
                         context.Id = newId;
-                        context.Period = new XBRLKernel.Period(XBRLKernel.Enums.ContextPeriodType.Duration, startDate, endDate);
+                        context.Period = new XBRLKernel.Period(XBRLKernel.Enums.ContextPeriodType.Instant, startDate, endDate);
                     }
                     else if (context.Id.Contains(PRILATOConst.DurationString))
                     {
                         context.Id = newId;
-                        context.Period = new XBRLKernel.Period(XBRLKernel.Enums.ContextPeriodType.Instant, startDate, endDate);
+                        context.Period = new XBRLKernel.Period(XBRLKernel.Enums.ContextPeriodType.Duration, startDate, endDate);
                     }
                 }
                 // Every context gets the securities code as entity identifier, matched or not.
