@@ -169,6 +169,13 @@ namespace GarteLix
             {
                 return;
             }
+            // The sections come from the main report's config, which a template that matches no
+            // configured report leaves null.
+            if (reportConfig == null)
+            {
+                MessageBox.Show(Application.Current.MainWindow, $@"未找到主报告模板对应的报告配置，无法按章节合并");
+                return;
+            }
 
             if (reportConfig.Parts != null)
             {

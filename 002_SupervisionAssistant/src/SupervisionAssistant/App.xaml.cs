@@ -507,7 +507,9 @@ namespace SupervisionAssistant
 			}
 			catch (Exception e)
 			{
+				// Logged and handed on: the caller keeps the switch file and reports the failure.
 				App.LogHelper.LogErrMsg(e);
+				throw;
 			}
 			finally
 			{

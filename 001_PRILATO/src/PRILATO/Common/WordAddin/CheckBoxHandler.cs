@@ -333,8 +333,8 @@ namespace PRILATO.Common.WordAddin
                         IsChecked = checkbox.Checked,
                     };
                     stat.CheckBoxs.Add(chkInfo);
+                    cusXMLNode.AppendChildSubtree(string.Format(e5d1OZESgxkHKTAiuF.eqqrt5LE3cVaS2s6Kr.e8Z2cyNK3(34020), checkbox.ID, pChk.ID, checkbox.Checked));
                 }
-                cusXMLNode.AppendChildSubtree(string.Format(e5d1OZESgxkHKTAiuF.eqqrt5LE3cVaS2s6Kr.e8Z2cyNK3(34020), checkbox.ID, pChk.ID, checkbox.Checked));
                 var nodeType = cusXMLNode.NodeType;
                 var xPath = string.Format(e5d1OZESgxkHKTAiuF.eqqrt5LE3cVaS2s6Kr.e8Z2cyNK3(34106), checkbox.ID, e5d1OZESgxkHKTAiuF.eqqrt5LE3cVaS2s6Kr.e8Z2cyNK3(33850));
                 var xPfx = string.Format(e5d1OZESgxkHKTAiuF.eqqrt5LE3cVaS2s6Kr.e8Z2cyNK3(34174), e5d1OZESgxkHKTAiuF.eqqrt5LE3cVaS2s6Kr.e8Z2cyNK3(33850));
