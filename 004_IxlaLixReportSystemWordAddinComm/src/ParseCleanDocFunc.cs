@@ -1291,7 +1291,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     using (var range = cell.Range)
                     {
-                        var txt = range.Text;
+                        // The cell's text is compared without its end-of-cell mark.
+                        var txt = range.Text.TrimEnd('\r', '\a');
                         // Text under six characters that contains 无 counts as empty, e.g. "无" or
                         // "无此项". Longer text containing it is kept.
                         if (contentControl.PlaceholderText.Value == txt)

@@ -71,19 +71,26 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
             });
         }
 
+        /// <summary>
+        /// A cell's text is read without its end-of-cell mark: a dropdown gives the value of the
+        /// chosen entry, and short text with 无 counts as empty.
+        /// </summary>
         [Fact]
-        public void ParseCleanDoc_ReadsTheValueOfTheEntryChosenInADropdownCell()
+        public void ParseCleanDoc_ReadsACellsTextWithoutItsEndOfCellMark()
         {
             Sandbox.Run(folder =>
             {
                 var doc = new Application().Documents.Add();
-                var cell = doc.Tables.Add(doc.Content, 1, 1).Cell(1, 1);
-                var dropdown = doc.ContentControls.Add(WdContentControlType.wdContentControlDropdownList, cell.Range);
+                var table = doc.Tables.Add(doc.Content, 1, 2);
+                var dropdown = doc.ContentControls.Add(WdContentControlType.wdContentControlDropdownList, table.Cell(1, 1).Range);
                 dropdown.DropdownListEntries.Add("是", "true");
                 dropdown.DropdownListEntries.Add("否", "false");
                 dropdown.Range.Text = "否";
+                var text = doc.ContentControls.Add(WdContentControlType.wdContentControlRichText, table.Cell(1, 2).Range);
+                text.Range.Text = "无此项目";
 
-                Assert.Equal("false", Call(typeof(ParseCleanDocFunc), "ReadCellValue", null, null, null, dropdown, cell));
+                Assert.Equal("false", Call(typeof(ParseCleanDocFunc), "ReadCellValue", null, null, null, dropdown, table.Cell(1, 1)));
+                Assert.Null(Call(typeof(ParseCleanDocFunc), "ReadCellValue", null, null, null, text, table.Cell(1, 2)));
             });
         }
     }
