@@ -103,17 +103,8 @@ namespace GarteLix_AddIn_x64.Tests
                 Report.PrepareProgramFolder(folder);
                 var report = Report.FromTemplate(folder, false);
                 Host.Connect(report.App);
-                var paper = report.App.Documents.Add();
-                TitledTable(paper, "1,300.00");
-                string file = Path.Combine(folder, "paper.docx");
-                paper.SaveAs(file);
-                paper.Close();
 
-                using (var dialogs = new Dialogs())
-                {
-                    ParseCleanDocFunc.Import(report.Doc, file);
-                    Assert.Equal(new[] { "导入电子底稿成功！" }, dialogs.Shown);
-                }
+                Assert.Equal(new[] { "导入电子底稿成功！" }, ImportWorkingPaper(report, folder, "1,300.00"));
                 Assert.Equal("1,300", report.Controls["Assets"].Range.Text);
             });
         }
@@ -130,18 +121,24 @@ namespace GarteLix_AddIn_x64.Tests
                 var mapping = new XbrlMapping(report.Doc);
                 mapping.ItemMappings.First(m => m.EleName == "Assets").ContextId = "";
                 mapping.SaveToWord(report.Doc);
-                var paper = report.App.Documents.Add();
-                TitledTable(paper, "1,300.00");
-                string file = Path.Combine(folder, "paper.docx");
-                paper.SaveAs(file);
-                paper.Close();
 
-                using (var dialogs = new Dialogs())
-                {
-                    ParseCleanDocFunc.Import(report.Doc, file);
-                    Assert.Equal(new[] { "导入电子底稿成功！" }, dialogs.Shown);
-                }
+                Assert.Equal(new[] { "导入电子底稿成功！" }, ImportWorkingPaper(report, folder, "1,300.00"));
             });
+        }
+
+        /// <summary>Imports a working paper holding the titled table with the value; gives the dialogs shown.</summary>
+        private static string[] ImportWorkingPaper(Report report, string folder, string value)
+        {
+            var paper = report.App.Documents.Add();
+            TitledTable(paper, value);
+            string file = Path.Combine(folder, "paper.docx");
+            paper.SaveAs(file);
+            paper.Close();
+            using (var dialogs = new Dialogs())
+            {
+                ParseCleanDocFunc.Import(report.Doc, file);
+                return dialogs.Shown.ToArray();
+            }
         }
 
         /// <summary>A heading "一、资产情况", a line, and the table row "资产总计 | value".</summary>
