@@ -73,9 +73,7 @@ namespace GarteLix.Addin.Tests
                 var report = Report.Open(Report.CreateFile(Path.Combine(folder, "report.docx"), "item.CompanyName", "测试股份有限公司"));
                 DocumentInfo.Get(report.Doc).XbrlInfo.GongGaoRiQi = new System.DateTime(2021, 3, 31);
 
-                var instance = ExportReport.Export(report.Doc, DocumentInfo.Get(report.Doc).Mapping);
-
-                var context = instance.Facts.OfType<XBRLKernel.Item>().Single(f => f.Name == "CompanyName").ContextRef;
+                var context = ExportedContextOfCompanyName(report);
                 Assert.Equal("ctTx20200101_20200331", context.Id);
                 Assert.Equal(new System.DateTime(2020, 1, 1), context.Period.StartDate);
                 Assert.Equal(new System.DateTime(2020, 3, 31), context.Period.EndDate);
@@ -95,14 +93,19 @@ namespace GarteLix.Addin.Tests
                 Report.PrepareProgramFolder(folder, Report.Mapping.Replace("'D2020'", "'D_[year-1]_[year]'"));
                 var report = Report.Open(Report.CreateFile(Path.Combine(folder, "report.docx"), "item.CompanyName", "测试股份有限公司"));
 
-                var instance = ExportReport.Export(report.Doc, DocumentInfo.Get(report.Doc).Mapping);
-
-                var context = instance.Facts.OfType<XBRLKernel.Item>().Single(f => f.Name == "CompanyName").ContextRef;
+                var context = ExportedContextOfCompanyName(report);
                 Assert.Equal("D2019_2020", context.Id);
                 Assert.Equal(new System.DateTime(2019, 1, 1), context.Period.StartDate);
                 Assert.Equal(new System.DateTime(2020, 12, 31), context.Period.EndDate);
                 report.Quit();
             });
+        }
+
+        /// <summary>The context under which the export writes the report's CompanyName.</summary>
+        private static XBRLKernel.Context ExportedContextOfCompanyName(Report report)
+        {
+            var instance = ExportReport.Export(report.Doc, DocumentInfo.Get(report.Doc).Mapping);
+            return instance.Facts.OfType<XBRLKernel.Item>().Single(f => f.Name == "CompanyName").ContextRef;
         }
     }
 }
