@@ -964,8 +964,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ExportMixedTable(NetOffice.WordApi.Table thisDocTable, NetOffice.WordApi.Table cleanDocTable, XbrlInstance xbrlInstance, XbrlMapping xbrlMapping)
         {
-            // The tuple rows are bounded by two markers. headRowsCount is the row of the last
-            // tuple control, and footRowsCount is the row of the first one.
+            // The tuple rows are bounded by two markers. headRowsCount is the row of the first
+            // tuple control, and footRowsCount is the row of the last one.
             var headRowsCount = 1;
             var footRowsCount = 1;
             var cleanDoc = cleanDocTable.Range.Document;
@@ -986,11 +986,11 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                     {
                         tupleMappings.Add(mapping as TupleMapping);
                         // This tuple control is the last one in document order. It supplies the
-                        // tuple element and its row.
+                        // tuple element and the last tuple row.
                         if (cc.Range.Start > maxRange)
                         {
                             maxRange = cc.Range.Start;
-                            headerRangeCC = cc;
+                            footerRangeCC = cc;
                             maxTupleMapping = mapping as TupleMapping;
                         }
 
@@ -998,7 +998,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                         if (cc.Range.Start < minRange)
                         {
                             minRange = cc.Range.Start;
-                            footerRangeCC = cc;
+                            headerRangeCC = cc;
                         }
                     }
                 }
@@ -1006,10 +1006,10 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 headRowsCount = headerRangeCC.Range.Cells.First().RowIndex;
                 footRowsCount = footerRangeCC.Range.Cells.First().RowIndex;
                 // Worked example: an 8-row table with tuple controls in rows 3 and 4 gives
-                // footRowsCount 3 and headRowsCount 4. The body count is 8 - 3 = 5.
+                // headRowsCount 3 and footRowsCount 4. The body count is 8 - 4 = 4.
                 var thisDocTableBodyRowsCount = thisDocTable.Rows.Count - footRowsCount;
-                // Continuing the example, a 12-row table on the other side gives 12 - 5 = 7, so
-                // its rows 4 to 7 become tuple rows.
+                // Continuing the example, a 12-row table on the other side gives 12 - 4 = 8, so
+                // its rows 3 to 8 become tuple rows.
                 var cleanDocTableBodyMaxRowIndex = cleanDocTable.Rows.Count - thisDocTableBodyRowsCount;
 
 

@@ -93,5 +93,41 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
                 Assert.Null(Call(typeof(ParseCleanDocFunc), "ReadCellValue", null, null, null, text, table.Cell(1, 2)));
             });
         }
+
+        /// <summary>
+        /// A mixed table whose tuple spans two rows (a tuple control beside each shareholder's
+        /// shares): each of those rows becomes a Shareholder tuple, and only the other rows give
+        /// standalone facts.
+        /// </summary>
+        [Fact]
+        public void ParseCleanDoc_ExportsTheRowsOfAMixedTablesTupleOnlyAsTuples()
+        {
+            Sandbox.Run(folder =>
+            {
+                Report.PrepareProgramFolder(folder);
+                var report = Report.Create(Report.Item("CompanyName", Report.Duration, "", "Company"));
+                var instance = XbrlUtils.ExportXbrlInstance(report.Doc, true);
+                instance.Facts.Clear();
+                var table = report.Doc.Tables.Add(report.Doc.Content, 4, 2);
+                ContentControl Control(int row, int column, string text)
+                {
+                    var cc = report.Doc.ContentControls.Add(WdContentControlType.wdContentControlText, table.Cell(row, column).Range);
+                    cc.Range.Text = text;
+                    return cc;
+                }
+                report.Mapping.AddItemMapping(Control(1, 2, "1300").ID, "Assets", Report.Instant, "", "CNY", 2);
+                foreach (var row in new[] { 2, 3 })
+                {
+                    var tuple = report.Mapping.AddTupleMapping(Control(row, 1, "Shareholder").ID, "Shareholder");
+                    report.Mapping.AddItemMapping(Control(row, 2, row + "00").ID, "ShareholderShares", Report.Instant, tuple.Id);
+                }
+                report.Mapping.AddItemMapping(Control(4, 2, "50").ID, "Revenue", Report.Duration, "", "CNY", 2);
+
+                Call(typeof(ParseCleanDocFunc), "ExportMixedTable", table, table, instance, report.Mapping);
+
+                Assert.Equal(new[] { "200", "300" }, instance.Facts.OfType<XBRLKernel.Tuple>().Select(t => ((XBRLKernel.Item)t.Facts.Single()).Value));
+                Assert.Equal(new[] { "Assets", "Revenue" }, instance.Facts.OfType<XBRLKernel.Item>().Select(f => f.Name));
+            });
+        }
     }
 }

@@ -495,7 +495,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
         {
             // Only elements that carry the context-ref attribute are changed. Instant and duration
             // contexts are replaced by their placeholders, and other values stay as they are.
-            XmlNodeList xn = xmlDoc.GetElementsByTagName(PRILATOConst.XbrlInstanceContextRefAttribute);
+            XmlNodeList xn = xmlDoc.GetElementsByTagName("*");
             foreach (XmlElement node in xn)
             {
                 if (node.HasAttribute(PRILATOConst.XbrlInstanceContextRefAttribute))
@@ -520,7 +520,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void ResetContextAndRef_RegularReport(XmlDocument xmlDoc, DocumentContext docContext, int reportYear)
         {
-            XmlNodeList xn = xmlDoc.GetElementsByTagName(PRILATOConst.XbrlInstanceContextRefAttribute);
+            XmlNodeList xn = xmlDoc.GetElementsByTagName("*");
             var xbrlInfo = new XbrlInfo(docContext.Doc);
             foreach (XmlElement node in xn)
             {
@@ -1752,8 +1752,8 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
             // One timestamp is used for every context, so all contexts in a temporary report share
             // the same date.
             var date = DateTime.Now;
-            var sInstant = string.Format("{0}{1}{2}", PRILATOConst.TempReportContextIdPrefix, PRILATOConst.InstantString, date);
-            var sDuration = string.Format("{0}{1}{2}", PRILATOConst.TempReportContextIdPrefix, PRILATOConst.DurationString, date);
+            var sInstant = string.Format("{0}{1}{2:yyyyMMdd}", PRILATOConst.TempReportContextIdPrefix, PRILATOConst.InstantString, date);
+            var sDuration = string.Format("{0}{1}{2:yyyyMMdd}", PRILATOConst.TempReportContextIdPrefix, PRILATOConst.DurationString, date);
             var xbrlInfo = new XbrlInfo(wordDoc);
             foreach (var context in xbrlInstance.Contexts)
             {
