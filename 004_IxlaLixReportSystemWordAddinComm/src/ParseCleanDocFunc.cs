@@ -1464,7 +1464,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon
                 {
                     using (var range = cell.Range)
                     {
-                        var txt = range.Text;
+                        var txt = range.Text.TrimEnd('\r', '\a');
                         // For any other control type, placeholder text yields null and real text
                         // is converted and formatted.
                         if (contentControl.PlaceholderText.Value != txt)

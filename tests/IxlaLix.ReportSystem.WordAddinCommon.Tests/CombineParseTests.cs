@@ -73,7 +73,7 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
 
         /// <summary>
         /// A cell's text is read without its end-of-cell mark: a dropdown gives the value of the
-        /// chosen entry, and short text with 无 counts as empty.
+        /// chosen entry, and short text with 无 and a plain text control's placeholder count as empty.
         /// </summary>
         [Fact]
         public void ParseCleanDoc_ReadsACellsTextWithoutItsEndOfCellMark()
@@ -81,16 +81,20 @@ namespace IxlaLix.ReportSystem.WordAddinCommon.Tests
             Sandbox.Run(folder =>
             {
                 var doc = new Application().Documents.Add();
-                var table = doc.Tables.Add(doc.Content, 1, 2);
+                var table = doc.Tables.Add(doc.Content, 1, 3);
                 var dropdown = doc.ContentControls.Add(WdContentControlType.wdContentControlDropdownList, table.Cell(1, 1).Range);
                 dropdown.DropdownListEntries.Add("是", "true");
                 dropdown.DropdownListEntries.Add("否", "false");
                 dropdown.Range.Text = "否";
                 var text = doc.ContentControls.Add(WdContentControlType.wdContentControlRichText, table.Cell(1, 2).Range);
                 text.Range.Text = "无此项目";
+                var plain = doc.ContentControls.Add(WdContentControlType.wdContentControlText, table.Cell(1, 3).Range);
+                plain.Range.Text = plain.PlaceholderText.Value;
 
                 Assert.Equal("false", Call(typeof(ParseCleanDocFunc), "ReadCellValue", null, null, null, dropdown, table.Cell(1, 1)));
                 Assert.Null(Call(typeof(ParseCleanDocFunc), "ReadCellValue", null, null, null, text, table.Cell(1, 2)));
+                var mapping = new XbrlMapping().AddItemMapping(plain.ID, "CompanyName", Report.Duration, dec: 0);
+                Assert.Null(Call(typeof(ParseCleanDocFunc), "ReadCellValue", null, null, mapping, plain, table.Cell(1, 3)));
             });
         }
 
